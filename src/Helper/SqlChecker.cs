@@ -1,0 +1,8 @@
+using MelvoZa.Form.Data;
+
+namespace MelvoZa.Form.Core.Helper
+{
+    public class SqlChecker
+    {
+    }
+}

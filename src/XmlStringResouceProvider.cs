@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Xml;
+using MelvoZa.Form.Common;
+
+namespace MelvoZa.Form.Core
+{
+    public class XmlStringResouceProvider : IStringResouceProvider
+    {
+        Dictionary<string, string> _resourceDict = null;
+        public XmlStringResouceProvider(string xmlPath)
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.Load(xmlPath);
+            XmlNamespaceManager xnm = new XmlNamespaceManager(xml.NameTable);
+            xnm.AddNamespace("sr", xml.DocumentElement.NamespaceURI);
+            XmlNodeList xList = xml.DocumentElement.SelectNodes("//sr:item", xnm);
+
+            _resourceDict = new Dictionary<string, string>();
+            string name = string.Empty;
+            string value = string.Empty;
+            foreach (XmlNode item in xList)
+            {
+                name = XmlHelper.GetAttributeValue(item, "name", string.Empty);
+                value = XmlHelper.GetChildNodeValue(item, "value", string.Empty);
+                _resourceDict[name] = value;
+            }
+        }
+        #region IStringResouceProvider 成员
+
+        public string GetString(string name)
+        {
+            if (_resourceDict.ContainsKey(name))
+            {
+                return _resourceDict[name];
+            }
+
+            return name;
+        }
+
+        public Dictionary<string, string> GetResources()
+        {
+            return _resourceDict;
+        }
+
+        #endregion
+    }
+}
