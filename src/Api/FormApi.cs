@@ -13,7 +13,6 @@ using MelvoZa.Form.Data;
 using MelvoZa.Form.Core.Engine;
 using MelvoZa.Form.Core.Helper;
 using MelvoZa.Form.Core.Service;
-using MelvoZa.Form.DbProvider.DapperExtensions.Common;
 using MelvoZa.Form.DbProvider.DBHelper;
 using MelvoZa.Form.IApi.Domain;
 using MelvoZa.Package.Log;

@@ -1,5 +1,4 @@
 using MelvoZa.Form.Common;
-using MelvoZa.Form.Common.Exceptions;
 using MelvoZa.Form.Data;
 using MelvoZa.Form.IApi.Domain;
 using MelvoZa.Package.Log;

@@ -3,7 +3,7 @@ using MelvoZa.Dto.Org;
 using MelvoZa.Form.Common;
 using MelvoZa.Form.DbProvider.DapperExtensions.DbContext;
 using MelvoZa.Form.IApi.Domain;
-using MelvoZa.Form.Core.Service.OperationLogService;
+using static MelvoZa.Form.Core.Service.OperationLogService;
 using MelvoZa.Package.Log;
 using Newtonsoft.Json;
 using System;

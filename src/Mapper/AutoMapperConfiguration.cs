@@ -3,6 +3,7 @@ using MelvoZa.Form.Core.Mapper.Profiles;
 
 namespace MelvoZa.Form.Core.Mapper
 {
+    using Mapper = AutoMapper.Mapper;
     /// <summary>
     /// Auto mapper configuration.
     /// </summary>

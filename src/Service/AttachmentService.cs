@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 
 namespace MelvoZa.Form.Core.Service
 {
+    using Mapper = AutoMapper.Mapper;
     /// <summary>
     /// 附件信息接口实现类
     /// </summary>

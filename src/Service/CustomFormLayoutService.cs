@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using MelvoZa.Form.Data;
-using MelvoZa.Form.Common.Config;
 using MelvoZa.Form.Core.Helper;
 using MelvoZa.Form.IApi.Domain;
 

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using MelvoZa.Form.Data;
-using MelvoZa.Form.Common.Config;
 
 namespace MelvoZa.Form.Core.Service
 {

@@ -3,11 +3,9 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 using Dapper;
-using MelvoZa.Number;
 using System.Collections.Generic;
 using MelvoZa.Form.Data;
 using MelvoZa.Form.IApi.Domain;
-using MelvoZa.Form.IApi.Enum;
 using System.IO;
 
 namespace MelvoZa.Form.Core.Service

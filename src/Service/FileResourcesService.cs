@@ -6,7 +6,6 @@ using MelvoZa.Form.Data;
 using MelvoZa.Dto.Org;
 using System.Collections.Generic;
 using MelvoZa.Form.IApi.Domain;
-using MelvoZa.Form.IApi.Enum;
 
 namespace MelvoZa.Form.Core.Service
 {

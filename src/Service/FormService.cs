@@ -5,7 +5,7 @@ using System.Web;
 using MelvoZa.Common.Cache;
 using MelvoZa.Common.Cache.CacheDependency;
 using MelvoZa.Dto.Org;
-using MelvoZa.Form.Core.Engine.Permission;
+using static MelvoZa.Form.Core.Engine.Permission;
 using MelvoZa.ESProvider.Log;
 using MelvoZa.Form.Common;
 using MelvoZa.Form.Data;
@@ -16,20 +16,17 @@ using Newtonsoft.Json;
 using MelvoZa.ESProvider.Dto;
 using AutoMapper;
 using MelvoZa.Form.Core.Engine;
-using MelvoZa.PermOpr.Domain;
 using Newtonsoft.Json.Linq;
-using MelvoZa.PermCtrl.Domain;
 using MelvoZa.PermCtrl;
 using MelvoZa.Form.DbProvider.DBHelper;
-using MelvoZa.Form.DbProvider.DBHelper.Sql.Transfers;
 using MelvoZa.Package.Log;
-using MelvoZa.Form.DbProvider.DBHelper.Abstracts;
 using MelvoZa.Common.Helpers;
 using System.ComponentModel;
 using System.Collections;
 
 namespace MelvoZa.Form.Core.Service
 {
+    using Mapper = AutoMapper.Mapper;
     /// <summary>
     /// 表单服务，继承<see cref="MelvoZa.Form.IApi.IFormService"/>，定义表单变更的接口
     /// </summary>

@@ -7,13 +7,13 @@ using MelvoZa.Form.Core.Helper;
 using MelvoZa.Form.Data;
 using MelvoZa.Form.IApi;
 using MelvoZa.Form.IApi.Domain;
-using MelvoZa.Web.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace MelvoZa.Form.Core.Service
 {
+    using Mapper = AutoMapper.Mapper;
     /// <summary>
     /// Form <see cref="FormTemplateData" /> Service
     /// </summary>
@@ -67,6 +67,32 @@ namespace MelvoZa.Form.Core.Service
 
             // The returned info is mapped from the stored data, so callers get the generated Id
             // and timestamps, not the request values.
+            return Mapper.Map<FormTemplateData, FormTemplateInfo>(data);
+        }
+
+        /// <summary>
+        /// Inserts the given template as it is, keeping its Id, creator and modifier; unset times
+        /// become now.
+        /// </summary>
+        public FormTemplateInfo CreateExistsModel(FormTemplateInfo createInfo)
+        {
+            var data = new FormTemplateData
+            {
+                Id = createInfo.Id,
+                TemplateName = createInfo.TemplateName,
+                TemplateCode = createInfo.TemplateCode,
+                CreateTime = createInfo.CreateTime == DateTime.MinValue ? DateTime.Now : createInfo.CreateTime,
+                ModifiedTime = createInfo.ModifiedTime == DateTime.MinValue ? DateTime.Now : createInfo.ModifiedTime,
+                CreatorId = createInfo.CreatorId,
+                ModifiedId = createInfo.ModifiedID,
+                ParentId = createInfo.ParentId,
+                TemplateSize = createInfo.TemplateSize,
+                IsSystem = createInfo.IsSystem,
+                CreatorOperatorName = createInfo.CreatorOperatorName,
+                ModifiedfyOperatorName = createInfo.ModifiedfyOperatorName
+            };
+            FormTemplateDao.Insert(data);
+            Created(data);
             return Mapper.Map<FormTemplateData, FormTemplateInfo>(data);
         }
 

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace MelvoZa.Form.Core.Service
 {
+    using Mapper = AutoMapper.Mapper;
     /// <summary>
     /// 语言处理类
     /// </summary>

@@ -37,6 +37,15 @@ namespace MelvoZa.Form.Core.Service
             return AutoMapper.Mapper.Map<ESProvider.Dto.EFormOperationLogData, OperationLogInfo>(result);
         }
 
+        /// <summary>
+        /// Every entry: the search with no filter set, unpaged (PageSize 0).
+        /// </summary>
+        public IList<OperationLogInfo> GetLogs()
+        {
+            long totalCount;
+            return Search(new OptLogEsSearchModel(), out totalCount) ?? new List<OperationLogInfo>();
+        }
+
         public void Create(OperationLogInfo createInfo)
         {
             if (createInfo == null)

@@ -19,7 +19,7 @@ namespace MelvoZa.Form.Core.Mapper.Profiles
                 .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.PublishStatus))
                 .ForMember(dest => dest.GroupId, opt => opt.MapFrom(src => src.FormGroup.Id))
                 .ForMember(dest => dest.RootId, opt => opt.MapFrom(src=>string.IsNullOrEmpty(src.FormGroup.RootId) ? src.FormGroup.Id : src.FormGroup.RootId))
-                .ForMember(dest => dest.FormInfo, opt => opt.ResolveUsing<Resolvers.FormInfoResolver>());
+                .ForMember(dest => dest.FormInfo, opt => opt.MapFrom<Resolvers.FormInfoResolver>());
             
             // Every FormData to FormInfo map goes through FormInfoConverter instead of member
             // matching.

@@ -20,6 +20,7 @@ namespace MelvoZa.Form.Core.Mapper.Profiles
             CreateMap<FormGroupData, EFormOperationLogData>().ConvertUsing<FormGroupData2OperationLogDataConverter>();
             CreateMap<FormGroupInfo, EFormOperationLogData>().ConvertUsing<FormGroupInfo2OperationLogDataConverter>();
             CreateMap<AttachmentData, EFormOperationLogData>().ConvertUsing<AttachmentData2OperationLogDataConverter>();
+            CreateMap<FormTemplateInfo, EFormOperationLogData>().ConvertUsing<FormTemplateInfo2OperationLogDataConverter>();
 
         }
         public override string ProfileName => this.GetType().Name;
@@ -117,6 +118,33 @@ namespace MelvoZa.Form.Core.Mapper.Profiles
                 OptBefore = string.Empty,
                 OptAfter = string.Empty,
                 OptTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+            };
+            return destination;
+        }
+    }
+
+    /// <summary>
+    /// Template entries keep the template's Id, and its modifier as the user; the caller sets the
+    /// time, type and content, and the other members are empty.
+    /// </summary>
+    public class FormTemplateInfo2OperationLogDataConverter : ITypeConverter<FormTemplateInfo, EFormOperationLogData>
+    {
+        public EFormOperationLogData Convert(FormTemplateInfo source, EFormOperationLogData destination, ResolutionContext context)
+        {
+            destination = new EFormOperationLogData
+            {
+                Id = source.Id,
+                FormId = string.Empty,
+                FormName = string.Empty,
+                OptUserId = source.ModifiedID,
+                OptUserName = source.ModifiedfyOperatorName,
+                GroupId = string.Empty,
+                GroupName = string.Empty,
+                RootGroupId = string.Empty,
+                TableName = string.Empty,
+                RecordId = string.Empty,
+                OptBefore = string.Empty,
+                OptAfter = string.Empty
             };
             return destination;
         }

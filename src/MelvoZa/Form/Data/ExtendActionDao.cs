@@ -1,0 +1,10 @@
+namespace MelvoZa.Form.Data
+{
+    public interface IExtendActionDao
+    {
+    }
+
+    public class ExtendActionDao : IExtendActionDao
+    {
+    }
+}
