@@ -82,14 +82,17 @@ namespace MelvoZa.Form.Core.Service
                         if (!IsExist(attachmentData.RefId, attachmentData.FileId))
                         {
                             AttachmentDao.Insert(attachmentData);
+                            Created(userInfo, attachmentData);
                         }
                         break;
                     case AttachmentOperateType.Modify:
                         var snapshot = AttachmentDao.GetById(attachmentInfo.Id);
                         AttachmentDao.Update(attachmentData);
+                        Updated(userInfo, snapshot, attachmentData);
                         break;
                     case AttachmentOperateType.Del:
                         AttachmentDao.Delete(attachmentData);
+                        Deleted(userInfo, attachmentData);
                         break;
                     default:
                         break;
