@@ -35,10 +35,9 @@ namespace MelvoZa.Form.Core.Tests
             return formInfo;
         }
 
-        private static string RegisterHandler()
+        private static string RegisterHandler(DirectoryInfo folder)
         {
-            var root = Path.Combine(Utility.WebRootPath, "eform", "formhandler");
-            var folder = Directory.CreateDirectory(Path.Combine(root, Make.Unique("h")));
+            var root = folder.Parent.FullName;
             var file = Path.GetFileName(typeof(PageLoadHandler).Assembly.Location);
             File.Copy(typeof(PageLoadHandler).Assembly.Location, Path.Combine(folder.FullName, file));
             var id = Make.Unique("ext");
@@ -66,7 +65,8 @@ namespace MelvoZa.Form.Core.Tests
         {
             string block, hidden, readOnly;
             var formInfo = TwoBlockForm(out block, out hidden, out readOnly);
-            formInfo.Assembly = RegisterHandler();
+            var folder = Directory.CreateDirectory(Path.Combine(Utility.WebRootPath, "eform", "formhandler", Make.Unique("h")));
+            formInfo.Assembly = RegisterHandler(folder);
             Startup.Access.Grant(Id("lilei"), "melvoza.form.block", block, 1);
             Startup.Access.Grant(Id("lilei"), "melvoza.form.control", hidden, 1);
             Startup.Access.Grant(Id("lilei"), "melvoza.form.block", formInfo.Container.Blocks[0].Id, 2);
@@ -78,6 +78,7 @@ namespace MelvoZa.Form.Core.Tests
             finally
             {
                 Startup.SignIn("admin");
+                folder.Delete(true);
             }
 
             Assert.Equal("lilei:1:v", formInfo.Description);
@@ -88,14 +89,15 @@ namespace MelvoZa.Form.Core.Tests
         }
 
         [Fact]
-        public void FilterPermKeepsEverythingWritableForAnAdminAndClearsTheFormOnFailure()
+        public void ParseKeepsEverythingWritableForAnAdminSkipsAnUnknownHandlerAndClearsTheFormOnFailure()
         {
             string block, hidden, readOnly;
             var formInfo = TwoBlockForm(out block, out hidden, out readOnly);
             Startup.Access.Grant(Id("admin"), "melvoza.form.block", block, 1);
             Startup.Access.Grant(Id("admin"), "melvoza.form.control", hidden, 1);
             Startup.Access.Grant(Id("admin"), "melvoza.form.control", readOnly, 2);
-            new PermFilter().FilterPerm(formInfo, Id("admin"));
+            formInfo.Assembly = Make.Unique("ext");
+            Parser.Parse(formInfo, Id("admin"), null);
 
             Assert.Equal(2, formInfo.Container.Blocks.Count);
             Assert.Equal(3, formInfo.GetControls().Count);
