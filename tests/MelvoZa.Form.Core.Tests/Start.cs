@@ -42,7 +42,9 @@ namespace MelvoZa.Form.Core.Tests
         public static FormInfo Form(string groupId = null)
         {
             var user = Startup.SignIn("admin");
-            var formInfo = FormApi.CreateForm(Program.ExampleForm(groupId ?? Group().Id, Unique("t_"), user.ID));
+            var formDto = Program.ExampleForm(groupId ?? Group().Id, Unique("t_"), user.ID);
+            formDto.Id = Unique("f");
+            var formInfo = FormApi.CreateForm(formDto);
             FormHelper.AddFormFields(ServiceHelper.FormService.Get(formInfo.Id));
             return formInfo;
         }
