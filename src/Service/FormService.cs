@@ -2665,7 +2665,7 @@ namespace MelvoZa.Form.Core.Service
 
                 try
                 {
-                    formSettingDao.Update(settingData);
+                    formSettingDao.Insert(settingData);
                     formDao.Update(formData);
                 }
                 catch (Exception exc)
