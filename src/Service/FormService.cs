@@ -2799,7 +2799,7 @@ namespace MelvoZa.Form.Core.Service
                 Style = pcDevelopFormDto.Style,
                 Readonly = pcDevelopFormDto.Readonly,
                 RequiredMark = pcDevelopFormDto.RequiredMark,
-                ChartTheme = pcPublishFormDto.ChartTheme,
+                ChartTheme = pcDevelopFormDto.ChartTheme,
                 FormName = pcDevelopFormDto.FormName,
                 ModifiedTime = DateTime.Now,
                 JsExtend = string.Empty,
