@@ -1392,7 +1392,7 @@ namespace MelvoZa.Form.Core.Service
                     isMe = isMe,
                     formVerType = formVerType,
                     userName,
-                    updateTime = formSettingData.CreateTime.ToString("yyyy-MM-dd hh:mm:ss")
+                    updateTime = formSettingData.CreateTime.ToString("yyyy-MM-dd HH:mm:ss")
                 };
 
                 // Published versions keep the order of the query. The develop row is moved to the
