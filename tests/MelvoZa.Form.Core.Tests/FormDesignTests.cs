@@ -16,7 +16,7 @@ namespace MelvoZa.Form.Core.Tests
         internal static FormService Forms => ServiceHelper.FormService;
         internal static FormSettingDao Settings => ServiceHelper.Service<FormSettingDao>();
 
-        internal static FormDTO Dto(string groupId = null, string contents = null)
+        internal static FormDTO NewDto(string groupId = null, string contents = null)
         {
             var dto = Program.ExampleForm(groupId ?? Make.Group().Id, Make.Unique("t_"), Startup.SignIn("admin").ID);
             dto.Id = Make.Unique("f");
@@ -36,9 +36,9 @@ namespace MelvoZa.Form.Core.Tests
             return "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + string.Join(",", controls) + "]}]}]}}";
         }
 
-        internal static FormInfo Form()
+        internal static FormInfo NewForm()
         {
-            var info = FormApi.CreateForm(Dto());
+            var info = FormApi.CreateForm(NewDto());
             FormHelper.AddFormFields(Forms.Get(info.Id));
             return info;
         }
@@ -56,7 +56,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void CreateFormStoresTheFormAndItsTableAndDeleteRenamesTheTable()
         {
-            var dto = Dto();
+            var dto = NewDto();
             var info = FormApi.CreateForm(dto);
             FormHelper.AddFormFields(Forms.Get(info.Id));
 
@@ -77,14 +77,14 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void CreateDeleteAndToggleRefuseWhatTheyCannotDo()
         {
-            var dto = Dto();
+            var dto = NewDto();
             dto.FormName = "";
             Assert.Null(FormApi.CreateForm(dto));
             Assert.True(Forms.IsExist(Make.Unique("nogroup"), "Example form"));
             Assert.False(Forms.Delete(null, Make.Unique("noform")));
             Assert.False(Forms.TogglePublish(Make.Unique("noform")));
 
-            var kept = Dto();
+            var kept = NewDto();
             var info = Forms.Create(kept);
             Assert.True(Forms.DeleteList(null, new[] { info.Id, Make.Unique("noform") }));
             Assert.Null(Forms.Get(info.Id));
@@ -93,7 +93,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void FieldsAreAddedOnceWithoutReservedNamesAndDeleted()
         {
-            var form = Form();
+            var form = NewForm();
             var table = Forms.Get(form.Id).TableName;
             FormHelper.AddFormField(form.Id, "amount", "", "edoc2TextBox");
             FormHelper.AddFormField(form.Id, "CreateTime", "", "edoc2TextBox");
@@ -108,8 +108,8 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void TogglePublishFlipsTheFormAndItsMobileForm()
         {
-            var form = Form();
-            var mobile = Dto(form.GroupId);
+            var form = NewForm();
+            var mobile = NewDto(form.GroupId);
             mobile.PageType = PageType.Mobile;
             mobile.FormSettingId = form.FormSettingId;
             mobile.ModifiedTime = DateTime.Now;
@@ -126,7 +126,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void SyncCreatesTheMobileFormFromTheDevelopVersion()
         {
-            var dto = Dto();
+            var dto = NewDto();
             dto.ChartTheme = "published";
             var form = Forms.Create(dto);
             var develop = Forms.GetByVer(form.Id, "0");
@@ -142,7 +142,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { "codeBox", "titleBox" }, mobile.FormInfo.GetControls().Select(c => c.Id).OrderBy(i => i));
             Assert.Equal("developed", (string)JObject.Parse(Develop(form.Id).MbContents)["ChartTheme"]);
             Assert.Equal("published", (string)JObject.Parse(Settings.GetById(form.FormSettingId).MbContents)["ChartTheme"]);
-            Assert.Equal(string.Empty, Forms.SyncOtherTerminalForm(Form().Id, false));
+            Assert.Equal(string.Empty, Forms.SyncOtherTerminalForm(NewForm().Id, false));
 
             var pcDevelop = Forms.GetByVer(form.Id, "0");
             pcDevelop.Contents = Layout(Box("titleBox", "title"), Box("noteBox", "note"));
@@ -155,7 +155,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void AMissingSettingRowIsWrittenWhenTheFormIsRead()
         {
-            var form = FormApi.CreateForm(Dto());
+            var form = FormApi.CreateForm(NewDto());
             Settings.Delete(Settings.GetDataByFormId(form.Id, "", null, null, null, null), false);
 
             Assert.Equal("Example form", Forms.Get(form.Id).FormName);
@@ -167,7 +167,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void ImportWritesThePcFormThenItsMobileForm()
         {
-            var dto = Dto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"source\",\"value\":\"old42/list\"}")));
+            var dto = NewDto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"source\",\"value\":\"old42/list\"}")));
             dto.ConnStringKey = "1";
             dto.PrimaryKey = "";
             dto.CreateTime = DateTime.Now;
@@ -180,7 +180,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(1, stored.FormVer);
             Assert.Equal(dto.Id + "/list", stored.FormInfo.GetControls()[0].GetPropertyInfo("source").value);
 
-            var mobile = Dto(dto.GroupId, Layout(Box("titleBox", "title")));
+            var mobile = NewDto(dto.GroupId, Layout(Box("titleBox", "title")));
             mobile.PageType = PageType.Mobile;
             mobile.FormSettingId = Make.Unique("nosetting");
             Assert.Null(Forms.CreateForImport(null, mobile));
@@ -202,9 +202,9 @@ namespace MelvoZa.Form.Core.Tests
         {
             var grid = Box("gridBox", "", "edoc2ListGrid", ",{\"id\":\"config\",\"value\":\"{\\\"Fields\\\":[{\\\"Key\\\":\\\"a\\\",\\\"Value\\\":{\\\"field\\\":\\\"x\\\"}},"
                 + "{\\\"Key\\\":\\\"b\\\",\\\"Value\\\":{\\\"field\\\":\\\"y\\\"}},{\\\"Key\\\":\\\"c\\\",\\\"Value\\\":{\\\"field\\\":\\\"ID\\\"}}]}\"}");
-            var master = Forms.Get(Forms.Create(Dto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"width\",\"value\":\"9\"}"), Box("remarkBox", "remark"), grid))).Id);
+            var master = Forms.Get(Forms.Create(NewDto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"width\",\"value\":\"9\"}"), Box("remarkBox", "remark"), grid))).Id);
             string devSettingId;
-            var dev = Forms.CreateByMaster_EDRMS(Dto(master.GroupId), out devSettingId);
+            var dev = Forms.CreateByMaster_EDRMS(NewDto(master.GroupId), out devSettingId);
             Assert.Equal(Develop(dev.Id).Id, devSettingId);
 
             var devDto = Forms.GetByVer(dev.Id, "0");
@@ -220,13 +220,13 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(".x{}", Develop(dev.Id).PublicCss);
             Assert.Equal("Example form", Develop(dev.Id).FormName);
 
-            var other = Forms.Get(Forms.Create(Dto(master.GroupId, Layout(Box("titleBox", "title"), Box("codeBox", "code")))).Id);
+            var other = Forms.Get(Forms.Create(NewDto(master.GroupId, Layout(Box("titleBox", "title"), Box("codeBox", "code")))).Id);
             var otherDev = Forms.GetByVer(other.Id, "0");
             Forms.UpdateByCompare_EDRMS(master, otherDev);
             var compared = Forms.GetByVer(other.Id, "0").FormInfo.GetControls();
             Assert.Equal("9", compared.First(c => c.Id == "titleBox").GetPropertyInfo("width").value);
             Assert.Equal(2, compared.Count);
-            Assert.Throws<Exception>(() => Forms.UpdateByCompare_EDRMS(master, Dto()));
+            Assert.Throws<Exception>(() => Forms.UpdateByCompare_EDRMS(master, NewDto()));
         }
     }
 }
