@@ -43,6 +43,15 @@ namespace MelvoZa.Form.Core.Tests
             return info;
         }
 
+        private static string InASecondOfItsOwn(Func<string> createWithTimeId)
+        {
+            var second = DateTime.Now.ToString("yyMMddHHmmss");
+            SpinWait.SpinUntil(() => DateTime.Now.ToString("yyMMddHHmmss") != second);
+            var id = createWithTimeId();
+            SpinWait.SpinUntil(() => DateTime.Now.ToString("yyMMddHHmmss") != id);
+            return id;
+        }
+
         private static string[] Columns(string table)
         {
             return DbHelper.DbApi("edoc2v5").GetTableFields(table).Select(f => f.Name.ToLower()).OrderBy(n => n).ToArray();
@@ -72,6 +81,10 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Null(Forms.Get(info.Id));
             Assert.Empty(Settings.GetDataByFormId(info.Id, "", null, null, null, null));
             Assert.False(Forms.IsExistTable("edoc2v5", dto.TableName));
+            Assert.Contains(DbHelper.DbApi("edoc2v5").GetDbTables(), t => t.StartsWith(dto.TableName + "_"));
+            long total;
+            var logs = ServiceHelper.OperationLogService.Search(new OptLogEsSearchModel { FormId = info.Id }, out total);
+            Assert.Equal(new[] { 16, 64 }, logs.Select(l => l.OptType).OrderBy(t => t));
         }
 
         [Fact]
@@ -84,10 +97,10 @@ namespace MelvoZa.Form.Core.Tests
             Assert.False(Forms.Delete(null, Make.Unique("noform")));
             Assert.False(Forms.TogglePublish(Make.Unique("noform")));
 
-            var kept = NewDto();
-            var info = Forms.Create(kept);
+            var info = NewForm();
             Assert.True(Forms.DeleteList(null, new[] { info.Id, Make.Unique("noform") }));
             Assert.Null(Forms.Get(info.Id));
+            Assert.True(Forms.IsExistTable("edoc2v5", info.TableName));
         }
 
         [Fact]
@@ -135,7 +148,7 @@ namespace MelvoZa.Form.Core.Tests
             develop.FormInfo = null;
             Forms.Update(develop);
 
-            var mobileId = Forms.SyncOtherTerminalForm(form.Id);
+            var mobileId = InASecondOfItsOwn(() => Forms.SyncOtherTerminalForm(form.Id));
             var mobile = Forms.GetByVer(mobileId, "0");
             Assert.Equal(PageType.Mobile, mobile.PageType);
             Assert.Equal(form.Id, Forms.GetPcFormIdBySettingId(Forms.formDao.GetById(mobileId).FormSettingId));
