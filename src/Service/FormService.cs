@@ -1392,7 +1392,7 @@ namespace MelvoZa.Form.Core.Service
                     isMe = isMe,
                     formVerType = formVerType,
                     userName,
-                    updateTime = formSettingData.CreateTime.ToString("yyyy-MM-dd hh:mm:ss")
+                    updateTime = formSettingData.CreateTime.ToString("yyyy-MM-dd HH:mm:ss")
                 };
 
                 // Published versions keep the order of the query. The develop row is moved to the
@@ -2665,7 +2665,7 @@ namespace MelvoZa.Form.Core.Service
 
                 try
                 {
-                    formSettingDao.Update(settingData);
+                    formSettingDao.Insert(settingData);
                     formDao.Update(formData);
                 }
                 catch (Exception exc)
@@ -2799,7 +2799,7 @@ namespace MelvoZa.Form.Core.Service
                 Style = pcDevelopFormDto.Style,
                 Readonly = pcDevelopFormDto.Readonly,
                 RequiredMark = pcDevelopFormDto.RequiredMark,
-                ChartTheme = pcPublishFormDto.ChartTheme,
+                ChartTheme = pcDevelopFormDto.ChartTheme,
                 FormName = pcDevelopFormDto.FormName,
                 ModifiedTime = DateTime.Now,
                 JsExtend = string.Empty,
