@@ -852,27 +852,27 @@ namespace MelvoZa.Form.Core.Helper
                         key = key,
                         value = value
                     });
+                }
 
-                    //加入缓存
-                    if (DataPairInfos.Count > 0)
+                //加入缓存
+                if (DataPairInfos.Count > 0)
+                {
+                    int secondslv = 0;  
+                    if (Utility.MetaDataGroupId == formDto.RootId)
                     {
-                        int secondslv = 0;  
-                        if (Utility.MetaDataGroupId == formDto.RootId)
+                        if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"]))
                         {
-                            if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"]))
-                            {
-                                int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out secondslv);
-                            }
+                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out secondslv);
                         }
-                        else if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["FormRecordDataCacheSecond"]))
-                        {
-                            int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
-                        }
+                    }
+                    else if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["FormRecordDataCacheSecond"]))
+                    {
+                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
+                    }
 
-                        if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cahceKey))
-                        {
-                            Utility.FormCacheManager.Add(cahceKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
-                        }
+                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cahceKey))
+                    {
+                        Utility.FormCacheManager.Add(cahceKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
                     }
                 }
 
