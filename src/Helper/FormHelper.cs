@@ -1188,23 +1188,23 @@ namespace MelvoZa.Form.Core.Helper
                 // converter also return the stored value as is.
                 if (control != null && !string.IsNullOrEmpty(value))
                 {
-                    if (control.ControlType == ControlType.Edoc2DropDownList.ToString())
+                    if (string.Equals(control.ControlType, ControlType.Edoc2DropDownList.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return GetEdoc2DropDownListShowValueByValue(control, value);
                     }
-                    else if (control.ControlType == ControlType.Edoc2SelectFolder.ToString())
+                    else if (string.Equals(control.ControlType, ControlType.Edoc2SelectFolder.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return GetEdoc2SelectFolderShowValueByValue(control, value);
                     }
-                    else if (control.ControlType == ControlType.Edoc2SelectFile.ToString())
+                    else if (string.Equals(control.ControlType, ControlType.Edoc2SelectFile.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return GetEdoc2SelectFileShowValueByValue(control, value);
                     }
-                    else if (control.ControlType == ControlType.Edoc2Upload.ToString())
+                    else if (string.Equals(control.ControlType, ControlType.Edoc2Upload.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return GetEdoc2UploadShowValueByValue(control, value);
                     }
-                    else if (control.ControlType == ControlType.Edoc2SelectMember.ToString())
+                    else if (string.Equals(control.ControlType, ControlType.Edoc2SelectMember.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         return GetEdoc2SelectMemberShowValueByValue(control, value);
                     }
