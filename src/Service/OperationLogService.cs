@@ -280,16 +280,14 @@ namespace MelvoZa.Form.Core.Service
                 }
                 var formInfo = formService.Get(entity.Id).FormInfo;
 
-                var opLogEntity = AutoMapper.Mapper.Map<Data.FormData, ESProvider.Dto.EFormOperationLogData>(entity);
-
                 foreach (var dic in waitDeleteValueDicList)
                 {
                     // IndexOf finds the first equal element, so the same dictionary instance
                     // listed twice gets the first position's record id both times.
                     var i = waitDeleteValueDicList.IndexOf(dic);
-                    // This is the same object, not a copy. When a later dictionary is null or
-                    // empty, its OptBefore keeps the previous record's value.
-                    var tempOpLogEntity = opLogEntity;
+                    // A new entry per record: its own Id, and OptBefore stays empty when the
+                    // dictionary is null or empty.
+                    var tempOpLogEntity = AutoMapper.Mapper.Map<Data.FormData, ESProvider.Dto.EFormOperationLogData>(entity);
 
                     if (dic != null && dic.Count > 0)
                     {
@@ -362,6 +360,8 @@ namespace MelvoZa.Form.Core.Service
             }
 
             var entity = AutoMapper.Mapper.Map<OperationLogInfo, ESProvider.Dto.EFormOperationLogData>(updateInfo);
+            // The same text form as Create, so Search's time ranges still match.
+            entity.OptTime = updateInfo.OptTime.ToString("yyyy-MM-dd HH:mm:ss");
 
             try
             {
