@@ -442,7 +442,7 @@ namespace MelvoZa.Form.Core.Api
         {
             IDictionary<string, IDictionary<string, string>> dicRet = new Dictionary<string, IDictionary<string, string>>();
             var formService = ServiceHelper.Service<FormService>();
-            var formDto = formService.Get(formId);
+            var formDto = formService.GetByVer(formId, formVer);
             if (formDto != null)
             {
                 string tableName = formDto.TableName;
@@ -787,7 +787,7 @@ namespace MelvoZa.Form.Core.Api
                 return false;
             }
 
-            return  TableHelper.DeleteData(formId, null, new[] { recordId }) > 0;
+            return  TableHelper.DeleteData(formId, formVer, new[] { recordId }) > 0;
         }
         #endregion
 
@@ -1294,6 +1294,8 @@ namespace MelvoZa.Form.Core.Api
             
             ParamWhere paramWhere = new ParamWhere(connStringKey);
             paramWhere.AndWhere("GroupId", "52c689db-197d-4fa5-8898-e4b9226d2b8e", CompareType.Equal);
+            paramWhere.AndWhere("PublishStatus", 1, CompareType.Equal);
+            paramWhere.AndWhere("PageType", 0, CompareType.Equal);
             total  = ServiceHelper.Service<FormDao>().Count(paramWhere);
 
             string cacheKey = $"GetMetaTypeListPage-{pageNum}-{pageSize}-{isFillMetaAttr}";
@@ -1502,7 +1504,7 @@ namespace MelvoZa.Form.Core.Api
                 TypeName = formModel.Name,
                 TypeDescription = formModel.Description,
                 FormModel = formModel,
-                MetaAttrList = GetMetaAttrRecordDataList(formModel.Id, recordId, "", token)
+                MetaAttrList = GetMetaAttrRecordDataList(formModel.Id, recordId, typeVer, token)
             };
             if (metaTypeModel != null)
             {
