@@ -23,6 +23,15 @@ namespace MelvoZa.Form.Core.Tests
             FormHelper.AddFormFields(ServiceHelper.FormService.Get(formInfo.Id));
             return formInfo;
         }
+
+        /// <summary>Points the develop version (0) of a form at the table of another form.</summary>
+        public static void DevelopOn(string formId, string tableFormId)
+        {
+            var dao = ServiceHelper.Service<FormSettingDao>();
+            var develop = dao.GetDataByFormIdAndFormVer(formId, 0);
+            develop.TableName = ServiceHelper.FormService.Get(tableFormId).TableName;
+            ((IBaseServiceDao<FormSettingTable, FormSettingData>)dao).Update(develop);
+        }
     }
 
     [Collection("start")]
@@ -127,11 +136,7 @@ namespace MelvoZa.Form.Core.Tests
         {
             var form = RecordMake.Form();
             var other = RecordMake.Form();
-            var developTable = ServiceHelper.FormService.Get(other.Id).TableName;
-            var dao = ServiceHelper.Service<FormSettingDao>();
-            var develop = dao.GetDataByFormIdAndFormVer(form.Id, 0);
-            develop.TableName = developTable;
-            ((IBaseServiceDao<FormSettingTable, FormSettingData>)dao).Update(develop);
+            RecordMake.DevelopOn(form.Id, other.Id);
 
             var id = FormApi.SaveFormRecordData("title=dev", form.Id, "0", saveType: "insert");
 
