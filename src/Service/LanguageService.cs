@@ -352,7 +352,7 @@ namespace MelvoZa.Form.Core.Service
 
                 var languageData = new LanguageData()
                 {
-                    Id = Guid.NewGuid().ToString(),
+                    Id = vmlan.Id,
                     LangKey = vmlan.Key,
                     Cn = vmlan.Cn,
                     Tw = vmlan.Tw,
