@@ -128,5 +128,17 @@ namespace MelvoZa.Form.Core.Tests
 
             Helper.DeleteCustomResource(keys);
         }
+
+        [Fact]
+        public void BuiltInTextsFollowTheUsersLanguage()
+        {
+            Assert.Equal("操作失败", Utility.CurrentUserSR.GetString("Global_Fail"));
+            Assert.Equal("該語言鍵已存在", InLanguage("zh-tw", () => Utility.CurrentUserSR.GetString("Sys_Lan_ExistsKey")));
+            Assert.Equal("操作に失敗しました", InLanguage("jp", () => Utility.CurrentUserSR.GetString("Global_Fail")));
+            Assert.Equal("Operation failed", Utility.getUserSR("en-us").GetString("Global_Fail"));
+            Assert.Equal("操作失败", Utility.getUserSR("fr").GetString("Global_Fail"));
+            Assert.Equal("No_Such_Name", Utility.getUserSR("ja").GetString("No_Such_Name"));
+            Assert.Equal(Utility.getUserSR("zh-cn").GetResources().Keys, Utility.getUserSR("zh_tw").GetResources().Keys);
+        }
     }
 }
