@@ -426,7 +426,7 @@ namespace MelvoZa.Form.Core
             }
             int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
-            for (int i = sheet.FirstRowNum + 1; i < sheet.LastRowNum; i++)
+            for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
                 DataRow dataRow = table.NewRow();
@@ -434,7 +434,7 @@ namespace MelvoZa.Form.Core
                 for (int j = row.FirstCellNum; j < cellCount; j++)
                 {
                     ICell cell = row.GetCell(j);
-                    string tempValue = "";
+                    string tempValue = cell.ToString();
                     if (cell.GetType() == typeof(DateTime))
                     {
                         tempValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
@@ -445,6 +445,7 @@ namespace MelvoZa.Form.Core
                     }
                     dataRow[j] = tempValue.ToString();
                 }
+                table.Rows.Add(dataRow);
             }
             // The caller's stream is closed here.
             ExcelFileStream.Close();
@@ -477,7 +478,7 @@ namespace MelvoZa.Form.Core
             }
             int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
-            for (int i = sheet.FirstRowNum + 1; i < sheet.LastRowNum; i++)
+            for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
                 DataRow dataRow = table.NewRow();
@@ -841,11 +842,11 @@ namespace MelvoZa.Form.Core
             cellValue = Regex.Replace(cellValue, @"&(lt|#60);", "<", RegexOptions.IgnoreCase);
             cellValue = Regex.Replace(cellValue, @"&(gt|#62);", ">", RegexOptions.IgnoreCase);
             cellValue = Regex.Replace(cellValue, @"&(nbsp|#160);", " ", RegexOptions.IgnoreCase);
-            cellValue = Regex.Replace(cellValue, @"&(iexcl|#161);", "/xa1", RegexOptions.IgnoreCase);
-            cellValue = Regex.Replace(cellValue, @"&(cent|#162);", "/xa2", RegexOptions.IgnoreCase);
-            cellValue = Regex.Replace(cellValue, @"&(pound|#163);", "/xa3", RegexOptions.IgnoreCase);
-            cellValue = Regex.Replace(cellValue, @"&(copy|#169);", "/xa9", RegexOptions.IgnoreCase);
-            cellValue = Regex.Replace(cellValue, @"&#(/d+);", "", RegexOptions.IgnoreCase);
+            cellValue = Regex.Replace(cellValue, @"&(iexcl|#161);", "\xa1", RegexOptions.IgnoreCase);
+            cellValue = Regex.Replace(cellValue, @"&(cent|#162);", "\xa2", RegexOptions.IgnoreCase);
+            cellValue = Regex.Replace(cellValue, @"&(pound|#163);", "\xa3", RegexOptions.IgnoreCase);
+            cellValue = Regex.Replace(cellValue, @"&(copy|#169);", "\xa9", RegexOptions.IgnoreCase);
+            cellValue = Regex.Replace(cellValue, @"&#(\d+);", "", RegexOptions.IgnoreCase);
             // Removes every remaining <...> tag, including those produced by the entity decoding
             // above.
             cellValue = Regex.Replace(cellValue, @"<(.[^>]*)>", "", RegexOptions.IgnoreCase);
