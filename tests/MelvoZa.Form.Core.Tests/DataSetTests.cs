@@ -111,6 +111,7 @@ namespace MelvoZa.Form.Core.Tests
             Sql("create view " + name + "_v as select 1 x");
             Sql("create procedure " + name + "_p(in a varchar(10), inout b bigint) begin end");
             var dto = Program.ExampleForm(group, name + "_t", Startup.Directory.GetUserByAccount("admin").ID);
+            dto.Id = Make.Unique("f");
             dto.DataSourceType = DataSourceType.TableInfo;
             FormApi.CreateForm(dto);
 

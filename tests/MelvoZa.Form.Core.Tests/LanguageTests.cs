@@ -120,6 +120,7 @@ namespace MelvoZa.Form.Core.Tests
 
             var dto = Program.ExampleForm(group, Make.Unique("t_"), Startup.Directory.GetUserByAccount("admin").ID);
             dto.Contents = dto.Contents.Replace("\"Name\":\"title\"", "\"Name\":\"" + keys[1] + "\"").Replace("\"Name\":\"remark\"", "\"Name\":\"" + keys[1] + " CUSTOM_0\"");
+            dto.Id = Make.Unique("f");
             var form = FormApi.CreateForm(dto);
             var byForm = Service.GetByPageByFormId(null, null, null, out total, 1, 10, form.Id);
             Assert.Equal(1, total);
