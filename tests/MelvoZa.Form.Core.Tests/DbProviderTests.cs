@@ -1,0 +1,122 @@
+using System.Data;
+using Example;
+using MelvoZa.Form.Core.Helper;
+using MelvoZa.Form.DbProvider.APIs;
+using MelvoZa.Form.DbProvider.DapperExtensions.Data;
+using MelvoZa.Form.DbProvider.DBHelper;
+using MelvoZa.Form.DbProvider.Exceptions;
+using MelvoZa.Form.DbProvider.Models;
+using MelvoZa.Form.IApi.Domain;
+using Xunit;
+
+namespace MelvoZa.Form.Core.Tests
+{
+    [Collection("start")]
+    public class DbProviderTests
+    {
+        private static string Control(string type, string field)
+        {
+            return "{\"Id\":\"" + field + "Box\",\"ControlType\":\"" + type + "\",\"Setting\":[{\"id\":\"controlId\",\"value\":\"" + field + "Box\"},{\"id\":\"fieldName\",\"value\":\"" + field + "\"}]}";
+        }
+
+        private static Dictionary<string, DataFieldInfo> Fields(string table)
+        {
+            return DbHelper.DbApi("edoc2v5").GetTableFields(table).ToDictionary(x => x.Name);
+        }
+
+        [Fact]
+        public void AFormTableIsCreatedAndItsFieldsAddedAndDeleted()
+        {
+            var form = Own.Form(Make.Group().Id, "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":["
+                + Control("edoc2TextBox", "title") + "," + Control("edoc2Date", "day") + "," + Control("edoc2RichText", "body") + "," + Control("edoc2TextBox", "CreateTime") + "]}]}]}}");
+            var dto = ServiceHelper.FormService.Get(form.Id);
+            var db = DbHelper.DbApi("edoc2v5");
+
+            FormHelper.CreateTableIfNotExist(dto);
+            FormHelper.CreateTableIfNotExist(dto);
+            Assert.True(db.CheckTableExist(dto.TableName));
+            Assert.False(db.CheckTableExist(dto.TableName.ToUpper()));
+            Assert.Contains(dto.TableName, db.GetDbTables());
+            var standard = db.GetTableFields(dto.TableName);
+            Assert.Equal(new[] { "Id", "createTime", "modifiedTime", "createId", "updateId" }, standard.Select(x => x.Name));
+            Assert.True(standard[0].IsPrimaryKey && standard[0].NotNull && standard[0].Length == 50);
+            Assert.Equal(new[] { "string", "date", "date", "string", "string" }, standard.Select(x => x.ControlDbType));
+
+            FormHelper.AddFormFields(dto);
+            FormHelper.AddFormFields(dto);
+            FormHelper.AddFormField(form.Id, "extra", "", "edoc2TextBox");
+            FormHelper.AddFormField(form.Id, "UPDATEID", "", "edoc2TextBox");
+            var fields = Fields(dto.TableName);
+            Assert.Equal(9, fields.Count);
+            Assert.Equal(("varchar", 500, false), (fields["title"].Type, fields["title"].Length, fields["title"].NotNull));
+            Assert.Equal(("datetime", "date"), (fields["day"].Type, fields["day"].ControlDbType));
+            Assert.Equal("longtext", fields["body"].Type);
+            Assert.Equal("varchar", fields["extra"].Type);
+
+            FormHelper.DeleteFormField(dto, "extra");
+            Assert.False(Fields(dto.TableName).ContainsKey("extra"));
+        }
+
+        [Fact]
+        public void RowsWrittenInATransactionAreSeenOnlyAfterCommit()
+        {
+            var dto = ServiceHelper.FormService.Get(Own.Form(Make.Group().Id).Id);
+            FormHelper.AddFormFields(dto);
+            var table = dto.TableName;
+            var now = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            var db = DbHelper.DbApi("edoc2v5");
+            Func<DataTable> read = () => db.QueryDataTable(table, "`Id` as ID,*", new ParamWhere("edoc2v5").OrWhere("Id", "a", CompareType.Equal).OrWhere("Id", "b", CompareType.Equal));
+
+            var context = DbHelper.Context("edoc2v5").UseTransaction(true);
+            foreach (var id in new[] { "a", "b", "c" })
+            {
+                Assert.Equal(1, context.Insert(table).Column("Id", id, DataTypes.Char).Column("createTime", now, DataTypes.Date).Column("modifiedTime", now, DataTypes.Date)
+                    .Column("createId", "u", DataTypes.Char).Column("updateId", "u", DataTypes.Char).Column("title", "标题 " + id, DataTypes.Char).Column("remark", null, DataTypes.Char).Execute());
+            }
+            Assert.Equal(1, context.Update(table).Column("remark", "r", DataTypes.Char).Where("Id", "b", DataTypes.Char).Where("createId", "u", DataTypes.Char).Execute());
+            Assert.Equal(0, context.Update(table).Where("Id", "b", DataTypes.Char).Execute());
+            Assert.Equal(0, read().Rows.Count);
+            context.Commit().UseTransaction(false);
+
+            var rows = read();
+            Assert.Equal(new[] { "a", "b" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]).OrderBy(x => x));
+            Assert.Equal(now, (DateTime)rows.Rows[0]["createTime"]);
+            var noRemark = db.QueryDataTable(table, "*", new ParamWhere("edoc2v5").AndWhere("remark", null, CompareType.Equal));
+            Assert.Equal(new[] { "a", "c" }, noRemark.Rows.Cast<DataRow>().Select(r => (string)r["Id"]).OrderBy(x => x));
+            Assert.Equal("标题 a", noRemark.Rows.Cast<DataRow>().Single(r => (string)r["Id"] == "a")["title"]);
+
+            context.UseTransaction(true);
+            Assert.Equal(1, context.Delete(table).Where("Id", "a", DataTypes.Char).Execute());
+            context.Rollback().UseTransaction(false);
+            Assert.Equal(2, read().Rows.Count);
+            using (var deleting = DbHelper.Context("edoc2v5").UseTransaction(true))
+            {
+                Assert.Equal(0, deleting.Delete(table).Where("Id", "none", DataTypes.Char).Execute());
+                deleting.Delete(table).Where("Id", "a", DataTypes.Char).Execute();
+                deleting.Delete(table).Where("Id", "b", DataTypes.Char).Execute();
+            }
+            Assert.Equal(2, read().Rows.Count);
+        }
+
+        [Fact]
+        public void AKeyWithoutAConnectionStringFailsOnlyWhenUsed()
+        {
+            var key = Make.Unique("nokey");
+            var info = ConStringApi.GetConStringInfo(key);
+            Assert.Equal((key, ProviderType.Unknown), (info.Key, info.ProviderType));
+            Assert.Equal(ProviderType.MySql, ConStringApi.GetConStringInfo("edoc2v5").ProviderType);
+
+            var context = DbHelper.Context(key);
+            Assert.Throws<ConStrException>(() => context.OpenConnection());
+            Assert.Throws<NotSupportedException>(() => DbHelper.DbApi(key));
+        }
+
+        [Fact]
+        public void DangerousSqlIsTold()
+        {
+            Assert.False(SafeHelper.checkSqlDanger("select createTime, dropped from t where name = 'a-b' and x = @x;"));
+            foreach (var sql in new[] { "select 1; delete from t", "select 1 -- x", "select /* x */ 1", "DROP TABLE t", "exec xp_cmdshell 'dir'" })
+                Assert.True(SafeHelper.checkSqlDanger(sql), sql);
+        }
+    }
+}
