@@ -11,11 +11,12 @@ namespace MelvoZa.Form.Core.Tests
     internal static class Own
     {
         /// <summary>A form with the example layout (no table) and an id of its own.</summary>
-        public static FormInfo Form(string groupId, string contents = null)
+        public static FormInfo Form(string groupId, string contents = null, Action<FormDTO> change = null)
         {
             var form = Program.ExampleForm(groupId, Make.Unique("t_"), Startup.SignIn("admin").ID);
             form.Id = Make.Unique("f");
             form.Contents = contents ?? form.Contents;
+            change?.Invoke(form);
             return FormApi.CreateForm(form);
         }
     }
