@@ -47,6 +47,9 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { child.Id }, Groups.GetChildrenFormGroups(root.Id).Select(x => x.Id));
             Assert.Equal(new[] { child.Id, grandChild.Id }, Groups.GetChildrenFormGroupData(root.Id, true).Select(x => x.Id));
             Assert.Equal(new[] { root.Id, child.Id, grandChild.Id }, FormHelper.GetFormGroups(root.Id).Select(x => x.Id));
+            Assert.Equal(new[] { root.Id, child.Id, grandChild.Id }, FormHelper.GetGroupDataPair(root.Id).Select(x => x.key));
+            Assert.Equal(new[] { "Published" }, FormHelper.GetGroupDataPair(Groups.GetPublishedGroutId()).Select(x => x.value));
+            Assert.Null(FormHelper.GetGroupDataPair(Make.Unique("none")));
             var tree = Assert.Single(Groups.GetChildrenFormGroups(root.Id, true));
             Assert.Equal(grandChild.Id, Assert.Single(tree.Children).Id);
             Assert.Empty(Assert.Single(tree.Children).Children);
@@ -72,6 +75,15 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { from.Id, fromChild.Id }, Groups.GetShareFormGroupInfos(to1.Id).Select(x => x.Id));
             Assert.Equal(new[] { from.Id }, Groups.GetShareFormGroupInfos(to2.Id, false).Select(x => x.Id));
             Assert.Equal(new[] { to1.Id, from.Id }, FormHelper.GetFormGroupsByRootIdAndCurrentId(to1.Id, to1.Id).Select(x => x.Id));
+
+            var form = Own.Form(fromChild.Id);
+            Own.Form(to1.Id);
+            List<string> tables;
+            Assert.Equal(new[] { to1.Id }, FormHelper.GetFormGroupDataPair(to1.Id, out tables).Select(x => x.key));
+            Assert.Equal(2, tables.Count);
+            Assert.Contains(form.TableName, tables);
+            FormHelper.GetFormGroupDataPair(to1.Id, out tables, false);
+            Assert.DoesNotContain(form.TableName, tables);
 
             Assert.True(Groups.ShareGroup(from.Id, to2.Id));
             Assert.Empty(Groups.GetShareFormGroupInfos(to1.Id));
