@@ -107,6 +107,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.False(Groups.IsCanDeleteGroup(withForm.Id));
             Assert.True(Groups.IsCanDeleteGroup(withForm.Id, "1"));
             Assert.False(Groups.IsCanDeleteGroup(Groups.GetPublishedGroutId()));
+            Assert.False(Groups.Delete(admin, Groups.GetSystemFormGroup(PublishStatus.UNPUBLISHED).Id));
             Assert.False(Groups.Delete(admin, Make.Unique("none")));
 
             Assert.True(Groups.Delete(admin, child.Id));
