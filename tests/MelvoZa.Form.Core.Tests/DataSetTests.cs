@@ -99,6 +99,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(DataSetApiResultCode.SqlError, DataSetApi.ExecDataSet(query, new[] { P("k", 1), P("name", "x' or 1=1 -- ") }, "admin").ResultCode);
             Assert.Equal(DataSetApiResultCode.DataSetNotExist, DataSetApi.ExecDataSet("no-such-key", group, null, "admin").ResultCode);
             Assert.Equal(DataSetApiResultCode.DbNotSupport, DataSetApi.ExecDataSet(DataSet(group, "select 1", conString: "no-such-connection"), null, "admin").ResultCode);
+            Assert.Equal(DataSetApiResultCode.ConnectionStringError, DataSetApi.ExecDataSet(DataSet(group, "select 1", conString: "noconn"), null, "admin").ResultCode);
             Assert.Equal(DataSetApiResultCode.SqlError, DataSetApi.ExecDataSet(DataSet(group, "select * from no_such_table_x"), null, "admin").ResultCode);
         }
 
