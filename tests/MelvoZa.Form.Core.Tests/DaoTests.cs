@@ -1,4 +1,5 @@
 using Example;
+using MelvoZa.Form.Core.Api;
 using MelvoZa.Form.Core.Helper;
 using MelvoZa.Form.Data;
 using MelvoZa.Form.IApi.Domain;
@@ -16,7 +17,10 @@ namespace MelvoZa.Form.Core.Tests
 
         private static string Form(FormGroupInfo group, string name = "form", PageType pageType = PageType.Computer)
         {
-            return Own.Form(group.Id, "{}", x => { x.FormName = name; x.PageType = pageType; }).Id;
+            var dto = Make.Dto(group.Id, "{}");
+            dto.FormName = name;
+            dto.PageType = pageType;
+            return FormApi.CreateForm(dto).Id;
         }
 
         private static string[] Names(string groupId, string sort, string order, int pageIndex, int pageSize, out int total, string name = null, string status = null, string pageType = "0")

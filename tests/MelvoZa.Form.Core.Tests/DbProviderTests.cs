@@ -14,11 +14,6 @@ namespace MelvoZa.Form.Core.Tests
     [Collection("start")]
     public class DbProviderTests
     {
-        private static string Control(string type, string field)
-        {
-            return "{\"Id\":\"" + field + "Box\",\"ControlType\":\"" + type + "\",\"Setting\":[{\"id\":\"controlId\",\"value\":\"" + field + "Box\"},{\"id\":\"fieldName\",\"value\":\"" + field + "\"}]}";
-        }
-
         private static Dictionary<string, DataFieldInfo> Fields(string table)
         {
             return DbHelper.DbApi("edoc2v5").GetTableFields(table).ToDictionary(x => x.Name);
@@ -27,8 +22,8 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void AFormTableIsCreatedAndItsFieldsAddedAndDeleted()
         {
-            var form = Own.Form(Make.Group().Id, "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":["
-                + Control("edoc2TextBox", "title") + "," + Control("edoc2Date", "day") + "," + Control("edoc2RichText", "body") + "," + Control("edoc2TextBox", "CreateTime") + "]}]}]}}");
+            var form = Make.Form(Make.Group().Id, Make.Layout(Make.Box("titleBox", "title"), Make.Box("dayBox", "day", "edoc2Date"),
+                Make.Box("bodyBox", "body", "edoc2RichText"), Make.Box("CreateTimeBox", "CreateTime")), false);
             var dto = ServiceHelper.FormService.Get(form.Id);
             var db = DbHelper.DbApi("edoc2v5");
 
@@ -60,7 +55,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void RowsWrittenInATransactionAreSeenOnlyAfterCommit()
         {
-            var dto = ServiceHelper.FormService.Get(Own.Form(Make.Group().Id).Id);
+            var dto = ServiceHelper.FormService.Get(Make.Form(Make.Group().Id, null, false).Id);
             FormHelper.AddFormFields(dto);
             var table = dto.TableName;
             var now = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));

@@ -16,31 +16,15 @@ namespace MelvoZa.Form.Core.Tests
         internal static FormService Forms => ServiceHelper.FormService;
         internal static FormSettingDao Settings => ServiceHelper.Service<FormSettingDao>();
 
-        internal static FormDTO NewDto(string groupId = null, string contents = null)
+        /// <summary>The mobile form of a PC form, imported onto its setting row.</summary>
+        internal static FormDTO ImportMobile(FormInfo form)
         {
-            var dto = Program.ExampleForm(groupId ?? Make.Group().Id, Make.Unique("t_"), Startup.SignIn("admin").ID);
-            dto.Id = Make.Unique("f");
-            dto.FormSettingId = Guid.NewGuid().ToString();
-            dto.Contents = contents ?? dto.Contents;
-            return dto;
-        }
-
-        internal static string Box(string id, string field, string type = "edoc2TextBox", string extra = "")
-        {
-            return "{\"Id\":\"" + id + "\",\"ControlType\":\"" + type + "\",\"Name\":\"" + field + "\",\"Setting\":[{\"id\":\"controlId\",\"value\":\""
-                + id + "\"}" + (field == "" ? "" : ",{\"id\":\"fieldName\",\"value\":\"" + field + "\"}") + extra + "]}";
-        }
-
-        internal static string Layout(params string[] controls)
-        {
-            return "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + string.Join(",", controls) + "]}]}]}}";
-        }
-
-        internal static FormInfo NewForm()
-        {
-            var info = FormApi.CreateForm(NewDto());
-            FormHelper.AddFormFields(Forms.Get(info.Id));
-            return info;
+            var mobile = Make.Dto(form.GroupId);
+            mobile.PageType = PageType.Mobile;
+            mobile.FormSettingId = form.FormSettingId;
+            mobile.ModifiedTime = DateTime.Now;
+            Forms.CreateForImport(null, mobile);
+            return mobile;
         }
 
         private static string InASecondOfItsOwn(Func<string> createWithTimeId)
@@ -65,7 +49,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void CreateFormStoresTheFormAndItsTableAndDeleteRenamesTheTable()
         {
-            var dto = NewDto();
+            var dto = Make.Dto();
             var info = FormApi.CreateForm(dto);
             FormHelper.AddFormFields(Forms.Get(info.Id));
 
@@ -90,14 +74,14 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void CreateDeleteAndToggleRefuseWhatTheyCannotDo()
         {
-            var dto = NewDto();
+            var dto = Make.Dto();
             dto.FormName = "";
             Assert.Null(FormApi.CreateForm(dto));
             Assert.True(Forms.IsExist(Make.Unique("nogroup"), "Example form"));
             Assert.False(Forms.Delete(null, Make.Unique("noform")));
             Assert.False(Forms.TogglePublish(Make.Unique("noform")));
 
-            var info = NewForm();
+            var info = Make.Form();
             Assert.True(Forms.DeleteList(null, new[] { info.Id, Make.Unique("noform") }));
             Assert.Null(Forms.Get(info.Id));
             Assert.True(Forms.IsExistTable("edoc2v5", info.TableName));
@@ -106,7 +90,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void FieldsAreAddedOnceWithoutReservedNamesAndDeleted()
         {
-            var form = NewForm();
+            var form = Make.Form();
             var table = Forms.Get(form.Id).TableName;
             FormHelper.AddFormField(form.Id, "amount", "", "edoc2TextBox");
             FormHelper.AddFormField(form.Id, "CreateTime", "", "edoc2TextBox");
@@ -121,12 +105,8 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void TogglePublishFlipsTheFormAndItsMobileForm()
         {
-            var form = NewForm();
-            var mobile = NewDto(form.GroupId);
-            mobile.PageType = PageType.Mobile;
-            mobile.FormSettingId = form.FormSettingId;
-            mobile.ModifiedTime = DateTime.Now;
-            Forms.CreateForImport(null, mobile);
+            var form = Make.Form();
+            var mobile = ImportMobile(form);
 
             Assert.True(Forms.TogglePublish(form.Id));
             Assert.Equal(PublishStatus.Origin, Forms.formDao.GetById(form.Id).PublishStatus);
@@ -139,12 +119,12 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void SyncCreatesTheMobileFormFromTheDevelopVersion()
         {
-            var dto = NewDto();
+            var dto = Make.Dto();
             dto.ChartTheme = "published";
             var form = Forms.Create(dto);
             var develop = Forms.GetByVer(form.Id, "0");
             develop.ChartTheme = "developed";
-            develop.Contents = Layout(Box("titleBox", "title"), Box("codeBox", "code"));
+            develop.Contents = Make.Layout(Make.Box("titleBox", "title"), Make.Box("codeBox", "code"));
             develop.FormInfo = null;
             Forms.Update(develop);
 
@@ -155,10 +135,10 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { "codeBox", "titleBox" }, mobile.FormInfo.GetControls().Select(c => c.Id).OrderBy(i => i));
             Assert.Equal("developed", (string)JObject.Parse(Develop(form.Id).MbContents)["ChartTheme"]);
             Assert.Equal("published", (string)JObject.Parse(Settings.GetById(form.FormSettingId).MbContents)["ChartTheme"]);
-            Assert.Equal(string.Empty, Forms.SyncOtherTerminalForm(NewForm().Id, false));
+            Assert.Equal(string.Empty, Forms.SyncOtherTerminalForm(Make.Form().Id, false));
 
             var pcDevelop = Forms.GetByVer(form.Id, "0");
-            pcDevelop.Contents = Layout(Box("titleBox", "title"), Box("noteBox", "note"));
+            pcDevelop.Contents = Make.Layout(Make.Box("titleBox", "title"), Make.Box("noteBox", "note"));
             pcDevelop.FormInfo = null;
             Forms.Update(pcDevelop);
             Assert.Equal(mobileId, Forms.SyncOtherTerminalForm(form.Id));
@@ -168,7 +148,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void AMissingSettingRowIsWrittenWhenTheFormIsRead()
         {
-            var form = FormApi.CreateForm(NewDto());
+            var form = FormApi.CreateForm(Make.Dto());
             Settings.Delete(Settings.GetDataByFormId(form.Id, "", null, null, null, null), false);
 
             Assert.Equal("Example form", Forms.Get(form.Id).FormName);
@@ -180,7 +160,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void ImportWritesThePcFormThenItsMobileForm()
         {
-            var dto = NewDto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"source\",\"value\":\"old42/list\"}")));
+            var dto = Make.Dto(contents: Make.Layout(Make.Box("titleBox", "title", extra: ",{\"id\":\"source\",\"value\":\"old42/list\"}")));
             dto.ConnStringKey = "1";
             dto.PrimaryKey = "";
             dto.CreateTime = DateTime.Now;
@@ -193,7 +173,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(1, stored.FormVer);
             Assert.Equal(dto.Id + "/list", stored.FormInfo.GetControls()[0].GetPropertyInfo("source").value);
 
-            var mobile = NewDto(dto.GroupId, Layout(Box("titleBox", "title")));
+            var mobile = Make.Dto(dto.GroupId, Make.Layout(Make.Box("titleBox", "title")));
             mobile.PageType = PageType.Mobile;
             mobile.FormSettingId = Make.Unique("nosetting");
             Assert.Null(Forms.CreateForImport(null, mobile));
@@ -203,7 +183,7 @@ namespace MelvoZa.Form.Core.Tests
 
             dto.FormName = "Imported again";
             dto.FormInfo = null;
-            dto.Contents = Layout(Box("titleBox", "title"), Box("codeBox", "code"));
+            dto.Contents = Make.Layout(Make.Box("titleBox", "title"), Make.Box("codeBox", "code"));
             Forms.UpdateForImport(null, dto);
             stored = Forms.Get(pc.Id);
             Assert.Equal("Imported again", stored.FormName);
@@ -213,11 +193,11 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void DeveloperFormsTakeTheMasterControlsTheyAskFor()
         {
-            var grid = Box("gridBox", "", "edoc2ListGrid", ",{\"id\":\"config\",\"value\":\"{\\\"Fields\\\":[{\\\"Key\\\":\\\"a\\\",\\\"Value\\\":{\\\"field\\\":\\\"x\\\"}},"
+            var grid = Make.Box("gridBox", "", "edoc2ListGrid", ",{\"id\":\"config\",\"value\":\"{\\\"Fields\\\":[{\\\"Key\\\":\\\"a\\\",\\\"Value\\\":{\\\"field\\\":\\\"x\\\"}},"
                 + "{\\\"Key\\\":\\\"b\\\",\\\"Value\\\":{\\\"field\\\":\\\"y\\\"}},{\\\"Key\\\":\\\"c\\\",\\\"Value\\\":{\\\"field\\\":\\\"ID\\\"}}]}\"}");
-            var master = Forms.Get(Forms.Create(NewDto(contents: Layout(Box("titleBox", "title", extra: ",{\"id\":\"width\",\"value\":\"9\"}"), Box("remarkBox", "remark"), grid))).Id);
+            var master = Forms.Get(Forms.Create(Make.Dto(contents: Make.Layout(Make.Box("titleBox", "title", extra: ",{\"id\":\"width\",\"value\":\"9\"}"), Make.Box("remarkBox", "remark"), grid))).Id);
             string devSettingId;
-            var dev = Forms.CreateByMaster_EDRMS(NewDto(master.GroupId), out devSettingId);
+            var dev = Forms.CreateByMaster_EDRMS(Make.Dto(master.GroupId), out devSettingId);
             Assert.Equal(Develop(dev.Id).Id, devSettingId);
 
             var devDto = Forms.GetByVer(dev.Id, "0");
@@ -233,13 +213,13 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(".x{}", Develop(dev.Id).PublicCss);
             Assert.Equal("Example form", Develop(dev.Id).FormName);
 
-            var other = Forms.Get(Forms.Create(NewDto(master.GroupId, Layout(Box("titleBox", "title"), Box("codeBox", "code")))).Id);
+            var other = Forms.Get(Forms.Create(Make.Dto(master.GroupId, Make.Layout(Make.Box("titleBox", "title"), Make.Box("codeBox", "code")))).Id);
             var otherDev = Forms.GetByVer(other.Id, "0");
             Forms.UpdateByCompare_EDRMS(master, otherDev);
             var compared = Forms.GetByVer(other.Id, "0").FormInfo.GetControls();
             Assert.Equal("9", compared.First(c => c.Id == "titleBox").GetPropertyInfo("width").value);
             Assert.Equal(2, compared.Count);
-            Assert.Throws<Exception>(() => Forms.UpdateByCompare_EDRMS(master, NewDto()));
+            Assert.Throws<Exception>(() => Forms.UpdateByCompare_EDRMS(master, Make.Dto()));
         }
     }
 }

@@ -8,19 +8,6 @@ using Xunit;
 
 namespace MelvoZa.Form.Core.Tests
 {
-    internal static class Own
-    {
-        /// <summary>A form with the example layout (no table) and an id of its own.</summary>
-        public static FormInfo Form(string groupId, string contents = null, Action<FormDTO> change = null)
-        {
-            var form = Program.ExampleForm(groupId, Make.Unique("t_"), Startup.SignIn("admin").ID);
-            form.Id = Make.Unique("f");
-            form.Contents = contents ?? form.Contents;
-            change?.Invoke(form);
-            return FormApi.CreateForm(form);
-        }
-    }
-
     [Collection("start")]
     public class FormGroupTests
     {
@@ -76,8 +63,8 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { from.Id }, Groups.GetShareFormGroupInfos(to2.Id, false).Select(x => x.Id));
             Assert.Equal(new[] { to1.Id, from.Id }, FormHelper.GetFormGroupsByRootIdAndCurrentId(to1.Id, to1.Id).Select(x => x.Id));
 
-            var form = Own.Form(fromChild.Id);
-            Own.Form(to1.Id);
+            var form = Make.Form(fromChild.Id, null, false);
+            Make.Form(to1.Id, null, false);
             List<string> tables;
             Assert.Equal(new[] { to1.Id }, FormHelper.GetFormGroupDataPair(to1.Id, out tables).Select(x => x.key));
             Assert.Equal(2, tables.Count);
@@ -100,7 +87,7 @@ namespace MelvoZa.Form.Core.Tests
             var parent = NewGroup();
             var child = NewGroup(parent.Id);
             var withForm = NewGroup();
-            Own.Form(withForm.Id);
+            Make.Form(withForm.Id, null, false);
 
             Assert.False(Groups.IsCanDeleteGroup(parent.Id));
             Assert.False(Groups.Delete(admin, parent.Id));
@@ -166,7 +153,7 @@ namespace MelvoZa.Form.Core.Tests
         {
             var admin = Startup.SignIn("admin");
             var group = NewGroup();
-            var form = Own.Form(group.Id);
+            var form = Make.Form(group.Id, null, false);
             var forms = ServiceHelper.Service<FormDao>();
             Assert.Equal(PublishStatus.Origin, forms.GetById(form.Id).PublishStatus);
 

@@ -14,7 +14,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void TheFormModelCarriesTheStoredFormAndItsCreator()
         {
-            var form = NewForm();
+            var form = Make.Form();
             var model = FormApi.GetFormModel(form.Id);
             Assert.Equal(form.Id, model.Id);
             Assert.Equal("Example form", model.Name);
@@ -38,8 +38,8 @@ namespace MelvoZa.Form.Core.Tests
             ServiceHelper.Service<StaticDataSourceDao>().Insert(new StaticDataSourceData { Id = staticId, DataSourceItems = "[{\"value\":\"1\",\"text\":\"One\"},{\"value\":\"2\"}]" });
             var custom = ",{\"id\":\"dataSourceType\",\"value\":\"custom\"},{\"id\":\"dataSource\",\"value\":\"[{\\\"value\\\":\\\"a\\\"}]\"}";
             var fixedItems = ",{\"id\":\"dataSourceType\",\"value\":\"static\"},{\"id\":\"staticDataSource\",\"value\":\"" + staticId + "\"}";
-            var form = FormApi.CreateForm(NewDto(contents: Layout(Box("failBox", "Global_Fail"), Box("lineBox", "", "edoc2Line"),
-                Box("customBox", "c", "edoc2SelectBox", custom), Box("staticBox", "s", "edoc2SelectBox", fixedItems))));
+            var form = FormApi.CreateForm(Make.Dto(contents: Make.Layout(Make.Box("failBox", "Global_Fail"), Make.Box("lineBox", "", "edoc2Line"),
+                Make.Box("customBox", "c", "edoc2SelectBox", custom), Make.Box("staticBox", "s", "edoc2SelectBox", fixedItems))));
 
             var models = FormApi.GetControlsModel(form.Id, "", "en");
             Assert.Equal(new[] { "failBox", "customBox", "staticBox" }, models.Select(m => m.Id));
@@ -55,12 +55,8 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void GroupListsHoldThePublishedPcForms()
         {
-            var form = NewForm();
-            var mobile = NewDto(form.GroupId);
-            mobile.PageType = PageType.Mobile;
-            mobile.FormSettingId = form.FormSettingId;
-            mobile.ModifiedTime = DateTime.Now;
-            Forms.CreateForImport(null, mobile);
+            var form = Make.Form();
+            var mobile = ImportMobile(form);
             var table = Forms.Get(form.Id).TableName;
 
             Assert.Equal(new[] { form.Id }, FormApi.GetFormsByGroupId(form.GroupId).Select(m => m.Id));

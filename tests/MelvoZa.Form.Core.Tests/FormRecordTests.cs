@@ -10,30 +10,6 @@ using DataTypes = MelvoZa.Form.DbProvider.DapperExtensions.Data.DataTypes;
 
 namespace MelvoZa.Form.Core.Tests
 {
-    /// <summary>Make.Form with an id of its own: CreateForm's default id (yyMMddHHmmss) repeats within a second.</summary>
-    internal static class RecordMake
-    {
-        public static FormInfo Form(string groupId = null, string contents = null)
-        {
-            var user = Startup.SignIn("admin");
-            var dto = Program.ExampleForm(groupId ?? Make.Group().Id, Make.Unique("t_"), user.ID);
-            dto.Id = Guid.NewGuid().ToString();
-            dto.Contents = contents ?? dto.Contents;
-            var formInfo = FormApi.CreateForm(dto);
-            FormHelper.AddFormFields(ServiceHelper.FormService.Get(formInfo.Id));
-            return formInfo;
-        }
-
-        /// <summary>Points the develop version (0) of a form at the table of another form.</summary>
-        public static void DevelopOn(string formId, string tableFormId)
-        {
-            var dao = ServiceHelper.Service<FormSettingDao>();
-            var develop = dao.GetDataByFormIdAndFormVer(formId, 0);
-            develop.TableName = ServiceHelper.FormService.Get(tableFormId).TableName;
-            ((IBaseServiceDao<FormSettingTable, FormSettingData>)dao).Update(develop);
-        }
-    }
-
     [Collection("start")]
     public class FormRecordTests
     {
@@ -46,7 +22,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void SavesReadsCopiesAndDeletesRecords()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var lilei = Startup.Directory.GetUserByAccount("lilei");
             Startup.SignIn("lilei");
             var liToken = Startup.Token;
@@ -77,7 +53,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void RejectedSavesAndDeletesChangeNothing()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             Assert.Equal("", FormApi.SaveFormRecordData("", form.Id, saveType: "insert"));
             Assert.Equal("", FormApi.SaveFormRecordData("title=a", Make.Unique("noform"), saveType: "insert"));
             Assert.Equal("", FormApi.CopyFormRecordData(form.Id, Make.Unique("norecord")));
@@ -92,7 +68,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void DeletingSeveralRecordsLogsEachOne()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var a = FormApi.SaveFormRecordData("title=first", form.Id, saveType: "insert");
             var b = FormApi.SaveFormRecordData("title=second", form.Id, saveType: "insert");
 
@@ -108,13 +84,12 @@ namespace MelvoZa.Form.Core.Tests
         public void LogShowsDisplayValuesOfSelectorsAndDropDowns()
         {
             var user = Startup.SignIn("admin");
-            var colours = RecordMake.Form();
+            var colours = Make.Form();
             var red = FormApi.SaveFormRecordData("title=Red", colours.Id, saveType: "insert");
             var blue = FormApi.SaveFormRecordData("title=Blue", colours.Id, saveType: "insert");
-            var form = RecordMake.Form(contents: "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":["
-                + Control("member", "edoc2SelectMember", "Member") + ","
-                + Control("colour", "edoc2DropDownList", "Colour", "{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
-                    + "\"},{\"id\":\"showfield\",\"value\":\"title\"}") + "]}]}]}}");
+            var form = Make.Form(contents: Make.Layout(Control("member", "edoc2SelectMember", "Member"),
+                Control("colour", "edoc2DropDownList", "Colour", "{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
+                    + "\"},{\"id\":\"showfield\",\"value\":\"title\"}")));
             var member = "[{\"id\":\"" + user.ID + "\",\"text\":\"Li Lei\"},{\"id\":\"x\",\"text\":\"Han Mei\"}]";
 
             var id = FormApi.SaveFormRecordData("member=" + Uri.EscapeDataString(member) + "|colour=" + red + "," + blue, form.Id, saveType: "insert");
@@ -134,9 +109,9 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void RequestedVersionDecidesTheTable()
         {
-            var form = RecordMake.Form();
-            var other = RecordMake.Form();
-            RecordMake.DevelopOn(form.Id, other.Id);
+            var form = Make.Form();
+            var other = Make.Form();
+            Make.DevelopOn(form.Id, other.Id);
 
             var id = FormApi.SaveFormRecordData("title=dev", form.Id, "0", saveType: "insert");
 
@@ -150,7 +125,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void ApiReadReturnsEveryColumnWhenTheCacheSettingIsMissing()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var id = FormApi.SaveFormRecordData("title=t|remark=r", form.Id, saveType: "insert");
             var seconds = FormAppConfig.AppSettings["FormRecordDataCacheSecond"];
             FormAppConfig.AppSettings.Remove("FormRecordDataCacheSecond");
@@ -167,7 +142,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void ClearingTheRecordCacheShowsTheStoredRow()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var id = FormApi.SaveFormRecordData("title=old", form.Id, saveType: "insert");
             var seconds = FormAppConfig.AppSettings["FormRecordDataCacheSecond"];
             FormAppConfig.AppSettings["FormRecordDataCacheSecond"] = "60";

@@ -11,7 +11,7 @@ namespace MelvoZa.Form.Core.Tests
         private static void Design(string formId, params string[] controls)
         {
             var develop = Forms.GetByVer(formId, "0");
-            develop.Contents = Layout(controls);
+            develop.Contents = Make.Layout(controls);
             develop.FormInfo = null;
             Forms.Update(develop);
         }
@@ -24,13 +24,9 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void VersionsArePublishedListedCheckedOutPutOnlineAndDeleted()
         {
-            var form = NewForm();
-            var mobile = NewDto(form.GroupId);
-            mobile.PageType = PageType.Mobile;
-            mobile.FormSettingId = form.FormSettingId;
-            mobile.ModifiedTime = DateTime.Now;
-            Forms.CreateForImport(null, mobile);
-            Design(form.Id, Box("titleBox", "title"), Box("codeBox", "code"));
+            var form = Make.Form();
+            var mobile = ImportMobile(form);
+            Design(form.Id, Make.Box("titleBox", "title"), Make.Box("codeBox", "code"));
 
             Forms.PublishFormVersion(form.Id, "");
             var current = Forms.Get(form.Id);
@@ -51,7 +47,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(new[] { "remarkBox", "titleBox" }, ControlIds(Forms.Get(form.Id)));
             Assert.Equal(1, Forms.formDao.GetById(mobile.Id).FormVer);
 
-            Design(form.Id, Box("noteBox", "note"));
+            Design(form.Id, Make.Box("noteBox", "note"));
             Forms.CheckoutFormVersion(form.Id, 2);
             Assert.Equal(new[] { "codeBox", "titleBox" }, ControlIds(Forms.GetByVer(form.Id, "0")));
             Assert.Equal(1, Forms.Get(form.Id).FormVer);
@@ -74,7 +70,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void TheVersionListShowsTheTimeOnA24HourClock()
         {
-            var form = NewForm();
+            var form = Make.Form();
             var first = Settings.GetDataByFormIdAndFormVer(form.Id, 1);
             first.CreateTime = new DateTime(2024, 1, 2, 13, 5, 6);
             Settings.Update(first);
@@ -85,7 +81,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void ResourcesGoToTheFormTheDevelopRowAndTheCurrentVersion()
         {
-            var form = NewForm();
+            var form = Make.Form();
             Forms.PublishFormVersion(form.Id, "");
             Forms.UpdateResourcesById(form.Id, "{\"k\":\"v\"}");
             Assert.Equal("{\"k\":\"v\"}", Forms.Get(form.Id).Resources);

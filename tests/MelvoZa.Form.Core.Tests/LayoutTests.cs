@@ -29,7 +29,7 @@ namespace MelvoZa.Form.Core.Tests
         public void ALayoutReadFromJsonIsSearchedAcrossNestedContainers()
         {
             var contents = Layout("innerBox");
-            var info = ServiceHelper.FormService.GetFormInfo(Own.Form(Make.Group().Id, contents).Id);
+            var info = ServiceHelper.FormService.GetFormInfo(Make.Form(Make.Group().Id, contents, false).Id);
 
             var order = new[] { "titleBox", "tabs", "innerBox", "dupBox", "remarkBox" };
             Assert.Equal(order, info.GetControls().Select(x => x.Id));
@@ -50,7 +50,7 @@ namespace MelvoZa.Form.Core.Tests
         public void AControlWithoutRightsIsRemovedWhereverItSits()
         {
             var inner = Make.Unique("inner");
-            var info = ServiceHelper.FormService.GetFormInfo(Own.Form(Make.Group().Id, Layout(inner)).Id);
+            var info = ServiceHelper.FormService.GetFormInfo(Make.Form(Make.Group().Id, Layout(inner), false).Id);
             var lilei = Startup.Directory.GetUserByAccount("lilei").ID;
             Startup.Access.Grant(lilei, "melvoza.form.control", inner, 1);
 
@@ -65,13 +65,13 @@ namespace MelvoZa.Form.Core.Tests
         public void AnEmptyOrOldLayoutReadsAsAContainer()
         {
             var group = Make.Group().Id;
-            var empty = ServiceHelper.FormService.GetFormInfo(Own.Form(group, "{}").Id);
+            var empty = ServiceHelper.FormService.GetFormInfo(Make.Form(group, "{}", false).Id);
             Assert.NotNull(empty.Container);
             Assert.Empty(empty.Container.Blocks);
             Assert.Empty(empty.GetControls());
             Assert.Empty(TableHelper.GetControlFields(empty));
 
-            var old = ServiceHelper.FormService.GetFormInfo(Own.Form(group, "{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + Box("oldBox", "old") + "]}]}]}").Id);
+            var old = ServiceHelper.FormService.GetFormInfo(Make.Form(group, "{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + Box("oldBox", "old") + "]}]}]}", false).Id);
             Assert.False(string.IsNullOrEmpty(old.Container.Id));
             Assert.Equal("oldBox", FormHelper.GetControl(old, "oldBox").Id);
         }

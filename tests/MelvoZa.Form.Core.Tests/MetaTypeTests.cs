@@ -93,8 +93,8 @@ namespace MelvoZa.Form.Core.Tests
         public void RecordOfARequestedVersionComesFromThatVersion()
         {
             var type = NewType(Make.Unique("type"));
-            var other = RecordMake.Form();
-            RecordMake.DevelopOn(type.Id, other.Id);
+            var other = Make.Form();
+            Make.DevelopOn(type.Id, other.Id);
             var id = FormApi.SaveMetaTypeRecordData("title=dev", type.Id, "0", saveType: "insert");
 
             var record = FormApi.GetMetaTypeRecordData(type.Id, id, "0");

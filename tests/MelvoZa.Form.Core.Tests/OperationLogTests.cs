@@ -18,7 +18,7 @@ namespace MelvoZa.Form.Core.Tests
         public void RecordOperationsAreLoggedSearchedEditedAndDeleted()
         {
             var admin = Startup.SignIn("admin");
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var start = DateTime.Now.AddSeconds(-1);
             var id = FormApi.SaveFormRecordData("title=one", form.Id, saveType: "insert");
             FormApi.SaveFormRecordData("title=two|oldValues=" + Uri.EscapeDataString("{\"title\":\"one\"}"), form.Id, recordId: id, saveType: "update");
@@ -50,7 +50,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void UpdatedEntryKeepsItsTimeForRangeSearches()
         {
-            var form = RecordMake.Form();
+            var form = Make.Form();
             var id = FormApi.SaveFormRecordData("title=one", form.Id, saveType: "insert");
             long total;
             var entry = Assert.Single(Search(new OptLogEsSearchModel { RecorldId = id }, out total));

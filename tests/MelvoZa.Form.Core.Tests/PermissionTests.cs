@@ -26,15 +26,6 @@ namespace MelvoZa.Form.Core.Tests
             return Startup.Directory.GetUserByAccount(account).ID;
         }
 
-        private static FormInfo NewForm()
-        {
-            var dto = Program.ExampleForm(Make.Group().Id, Make.Unique("t_"), Id("admin"));
-            dto.Id = Make.Unique("form");
-            var formInfo = FormApi.CreateForm(dto);
-            FormHelper.AddFormFields(ServiceHelper.FormService.Get(formInfo.Id));
-            return formInfo;
-        }
-
         private static string RegisterHandler(DirectoryInfo folder)
         {
             var root = folder.Parent.FullName;
@@ -49,7 +40,7 @@ namespace MelvoZa.Form.Core.Tests
 
         private static FormInfo TwoBlockForm(out string block, out string hidden, out string readOnly)
         {
-            var formInfo = ServiceHelper.FormService.Get(NewForm().Id).FormInfo;
+            var formInfo = ServiceHelper.FormService.Get(Make.Form().Id).FormInfo;
             formInfo.Container.Blocks[0].Id = Make.Unique("blk");
             block = Make.Unique("blk");
             hidden = Make.Unique("ctl");
@@ -138,7 +129,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void FormAndDesignerPermissionsFallBackFromFormToRootGroupToSystemGroup()
         {
-            var form = NewForm();
+            var form = Make.Form();
             var dto = ServiceHelper.FormService.Get(form.Id);
             var service = ServiceHelper.FormService;
             var unpublished = ServiceHelper.FormGroupService.GetSystemFormGroup(dto.Status).Id;
@@ -170,7 +161,7 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void TokenChecksListOnlyTheControlsTheUserMaySee()
         {
-            var form = NewForm();
+            var form = Make.Form();
             var lilei = OrganizationHelper.GetToken("lilei");
             Startup.Access.Grant(Id("lilei"), "melvoza.form.control", "remarkBox", 1);
             try
