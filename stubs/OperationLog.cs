@@ -98,8 +98,8 @@ namespace MelvoZa.ESProvider.Log
         }
 
         /// <summary>
-        /// Matches sorted by sorts (objects such as new { opttime = "desc" }), then paged (pageIndex
-        /// from 1; pageSize 0 or less gives all). totalCount counts the matches before paging.
+        /// Matches sorted by the one sort object the caller may send (such as new { opttime = "desc" }), then
+        /// paged (pageIndex from 1; pageSize 0 or less gives all). totalCount counts the matches before paging.
         /// </summary>
         public static List<EFormOperationLogData> Search(string queryString, int pageIndex, int pageSize, List<object> sorts, out long totalCount)
         {
@@ -112,19 +112,14 @@ namespace MelvoZa.ESProvider.Log
 
             totalCount = matches.Count;
             IEnumerable<EFormOperationLogData> result = matches;
-            IOrderedEnumerable<EFormOperationLogData> ordered = null;
-            foreach (var sort in sorts ?? new List<object>())
+            var sort = sorts == null ? null : sorts.FirstOrDefault();
+            if (sort != null)
             {
-                foreach (var property in sort.GetType().GetProperties())
-                {
-                    var field = property.Name;
-                    var descending = string.Equals(property.GetValue(sort) as string, "desc", StringComparison.OrdinalIgnoreCase);
-                    Func<EFormOperationLogData, object> key = l => FieldValue(l, field);
-                    ordered = ordered == null
-                        ? (descending ? matches.OrderByDescending(key) : matches.OrderBy(key))
-                        : (descending ? ordered.ThenByDescending(key) : ordered.ThenBy(key));
-                    result = ordered;
-                }
+                var property = sort.GetType().GetProperties().Single();
+                Func<EFormOperationLogData, object> key = l => FieldValue(l, property.Name);
+                result = string.Equals(property.GetValue(sort) as string, "desc", StringComparison.OrdinalIgnoreCase)
+                    ? matches.OrderByDescending(key)
+                    : matches.OrderBy(key);
             }
 
             if (pageSize > 0)
