@@ -27,6 +27,5 @@ namespace MelvoZa.Form.DbProvider.DapperExtensions.Data
         public const System.Data.ParameterDirection Input = System.Data.ParameterDirection.Input;
         public const System.Data.ParameterDirection Output = System.Data.ParameterDirection.Output;
         public const System.Data.ParameterDirection InputOutput = System.Data.ParameterDirection.InputOutput;
-        public const System.Data.ParameterDirection ReturnValue = System.Data.ParameterDirection.ReturnValue;
     }
 }
