@@ -73,12 +73,12 @@ namespace MelvoZa.Form.DbProvider.APIs
 
         public bool CheckTableExist(string tableName)
         {
-            return Names(TablesSql + " and TABLE_NAME = binary @name", new { type = "BASE TABLE", name = tableName }).Any();
+            return HasTable("BASE TABLE", tableName);
         }
 
         public bool CheckViewExist(string viewName)
         {
-            return Names(TablesSql + " and TABLE_NAME = binary @name", new { type = "VIEW", name = viewName }).Any();
+            return HasTable("VIEW", viewName);
         }
 
         public bool CheckProcedureExist(string procedureName)
@@ -88,7 +88,7 @@ namespace MelvoZa.Form.DbProvider.APIs
 
         public void CreateTable(string tableName, IList<DataFieldInfo> fields)
         {
-            var columns = fields.Select(f => _dialect.EscapeColumnName(f.Name) + " " + ColumnType(f) + (f.NotNull ? " not null" : " null")).ToList();
+            var columns = fields.Select(f => ColumnDefinition(f, f.NotNull)).ToList();
             var keys = fields.Where(f => f.IsPrimaryKey).Select(f => _dialect.EscapeColumnName(f.Name)).ToList();
             if (keys.Count > 0)
             {
@@ -99,12 +99,12 @@ namespace MelvoZa.Form.DbProvider.APIs
 
         public void AddFields(string tableName, IList<DataFieldInfo> fields)
         {
-            AlterTable(tableName, fields.Select(f => "add column " + _dialect.EscapeColumnName(f.Name) + " " + ColumnType(f) + " null"));
+            AlterTable(tableName, fields.Select(f => "add column " + ColumnDefinition(f, false)));
         }
 
         public void AlterFields(string tableName, IList<DataFieldInfo> fields)
         {
-            AlterTable(tableName, fields.Select(f => "modify column " + _dialect.EscapeColumnName(f.Name) + " " + ColumnType(f) + (f.NotNull ? " not null" : " null")));
+            AlterTable(tableName, fields.Select(f => "modify column " + ColumnDefinition(f, f.NotNull)));
         }
 
         public void AddIndex(string tableName, IList<DataFieldInfo> fields)
@@ -198,6 +198,11 @@ namespace MelvoZa.Form.DbProvider.APIs
             }
         }
 
+        private string ColumnDefinition(DataFieldInfo field, bool notNull)
+        {
+            return _dialect.EscapeColumnName(field.Name) + " " + ColumnType(field) + (notNull ? " not null" : " null");
+        }
+
         /// <summary>
         /// "string" is varchar(Length, 500 when 0), "datetime" is datetime, anything else a column type as given.
         /// </summary>
@@ -222,6 +227,11 @@ namespace MelvoZa.Form.DbProvider.APIs
             {
                 Execute("alter table " + _dialect.EscapeColumnName(tableName) + " " + list);
             }
+        }
+
+        private bool HasTable(string type, string name)
+        {
+            return Names(TablesSql + " and TABLE_NAME = binary @name", new { type, name }).Any();
         }
 
         private List<string> Names(string sql, object param)
