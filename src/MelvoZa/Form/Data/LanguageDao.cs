@@ -110,7 +110,7 @@ namespace MelvoZa.Form.Data
 
         public int GetCount()
         {
-            return Scalar<int>("SELECT COUNT(*)" + From(null), null);
+            return Count(null);
         }
 
         public LanguageData GetDataForModifiedTime()
