@@ -34,7 +34,7 @@ namespace MelvoZa.Form.Data
 
         public IEnumerable<FormData> GetForms(string formGroupId, bool containShared)
         {
-            return Query(InGroup(containShared), new { groupId = formGroupId });
+            return GetForms(formGroupId, null, containShared);
         }
 
         public IEnumerable<FormData> GetForms(string formGroupId, string pageType, bool containShared)
@@ -64,7 +64,7 @@ namespace MelvoZa.Form.Data
 
         public IEnumerable<FormData> GetFormsByGroupId(string groupId, PagingContext pagingContext, string pageType)
         {
-            return Query(Where("`GroupId` = @groupId", If(pageType, "`PageType` = @pageType")), new { groupId, pageType }, null, pagingContext);
+            return GetForms(groupId, null, null, null, null, pagingContext, pageType);
         }
 
         public FormData GetFormBySettingId(string formSettingId, PageType pageType)
