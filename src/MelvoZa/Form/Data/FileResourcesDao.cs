@@ -92,7 +92,7 @@ namespace MelvoZa.Form.Data
 
         public bool IsExtis(string folderId)
         {
-            return GetById(folderId) != null;
+            return Extis(folderId);
         }
 
         private FileResourcesData Find(string parentId, string folderName)
