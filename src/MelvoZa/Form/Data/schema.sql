@@ -89,10 +89,8 @@ CREATE TABLE IF NOT EXISTS `c_formgroup` (
   `CreateTime` datetime NOT NULL,
   `ModifiedTime` datetime NOT NULL,
   PRIMARY KEY (`Id`),
-  KEY `ix_c_formgroup_parent` (`ParentId`),
   KEY `ix_c_formgroup_root` (`RootId`),
-  KEY `ix_c_formgroup_app` (`AppId`),
-  KEY `ix_c_formgroup_no` (`GroupNo`)
+  KEY `ix_c_formgroup_app` (`AppId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE IF NOT EXISTS `c_formgroupshare` (
@@ -111,8 +109,7 @@ CREATE TABLE IF NOT EXISTS `c_attachment` (
   `Remark` varchar(500) NULL,
   `FileType` varchar(100) NULL,
   PRIMARY KEY (`Id`),
-  KEY `ix_c_attachment_control` (`RefId`, `ControlId`),
-  KEY `ix_c_attachment_file` (`RefId`, `FileId`)
+  KEY `ix_c_attachment_control` (`RefId`, `ControlId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE IF NOT EXISTS `c_clipboard` (
