@@ -434,6 +434,7 @@ namespace MelvoZa.Form.Core
                 for (int j = row.FirstCellNum; j < cellCount; j++)
                 {
                     ICell cell = row.GetCell(j);
+                    if (cell == null) continue;
                     string tempValue = cell.ToString();
                     if (cell.GetType() == typeof(DateTime))
                     {

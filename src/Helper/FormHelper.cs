@@ -230,9 +230,9 @@ namespace MelvoZa.Form.Core.Helper
             {
                 for (int k = 0; k < controls.Count; k++)
                 {
-                    // An empty type matches every control; otherwise the type string must match
-                    // exactly.
-                    if (string.IsNullOrEmpty(controlType) || !(controls[k].ControlType != controlType))
+                    // An empty type matches every control; otherwise the type string must match,
+                    // ignoring case.
+                    if (string.IsNullOrEmpty(controlType) || string.Equals(controls[k].ControlType, controlType, StringComparison.OrdinalIgnoreCase))
                     {
                         if (string.IsNullOrEmpty(ctlId))
                         {

@@ -249,11 +249,9 @@ namespace MelvoZa.Form.Core.Service
             bool isSuccess = FileResourcesDetailDao.UpdateById(fileId, fileName, fleSize, userId, storagePath, out msg);
             if (isSuccess)
             {
-                string key = string.Format("eformfileresourcesdetail_{0}", fileId);
-                if (Utility.FormFileResourcesDetailCacheManger.ContainsKey(key))
-                {
-                    Utility.FormFileResourcesDetailCacheManger.Remove(key);
-                }
+                // The file's details and its group's include tags are both in the detail cache,
+                // which is cleared entirely, as DeleteById does.
+                Utility.FormFileResourcesDetailCacheManger.ClearAll();
                 Utility.FormFileResourceDataCacheManger.ClearAll();
             }
             return isSuccess;
@@ -290,15 +288,14 @@ namespace MelvoZa.Form.Core.Service
 
         public bool CreateHistoryFile(string folderId, string fileId, string fileName, long fleSize, string userId, string storagePath, out string msg)
         {
-            // Unlike CreateFile, only the folder-keyed include cache is removed, not the one for
-            // the resolved group.
-            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey("fileresourcessystem_" + folderId)) {
-                Utility.FormFileResourcesDetailCacheManger.Remove("fileresourcessystem_" + folderId);
-            }
-            Utility.FormFileResourceDataCacheManger.ClearAll();
+            // As in CreateFile, the include cache of the resolved group is removed.
             var type =Path.GetExtension(storagePath);
             string groupId;
             var filePath = Path.Combine(GetFilePath(folderId, "", out groupId), fileName);
+            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey("fileresourcessystem_" + groupId)) {
+                Utility.FormFileResourcesDetailCacheManger.Remove("fileresourcessystem_" + groupId);
+            }
+            Utility.FormFileResourceDataCacheManger.ClearAll();
             return FileResourcesDetailDao.CreateHistoryFile(folderId, fileId, fileName, fleSize, type, userId, filePath, storagePath, groupId, out msg);
         }
         public bool Extis(string fileId)

@@ -92,6 +92,10 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(DataSetApiResultCode.ExecSuccess, result.ResultCode);
             Assert.Equal(10L, Convert.ToInt64(Row(result)["twice"]));
             Assert.Equal(6L, Convert.ToInt64(Row(result, 1)["b"]));
+            Sql("create procedure " + proc + "_n() select 7 as seven");
+            result = DataSetApi.ExecDataSet(DataSet(group, proc + "_n", ExeuteType.SqlProcedure), null, "admin");
+            Assert.Equal(DataSetApiResultCode.ExecSuccess, result.ResultCode);
+            Assert.Equal(7L, Convert.ToInt64(Row(result)["seven"]));
 
             var danger = DataSetApi.ExecDataSet(DataSet(group, "select 1; drop table " + table), null, "admin");
             Assert.Equal(DataSetApiResultCode.SqlError, danger.ResultCode);

@@ -66,6 +66,21 @@ namespace MelvoZa.Form.Core.Tests
             var table = Table(new object[] { "Ann", "x", null, "2020-01-05" }, new object[] { "Bob", "y", "z", "d" });
             Assert.Equal(Cells(table), Cells(ExcelUtility.RenderDataTableFromExcel(ExcelUtility.ExportDataTableToExcel1(table), "sheet1", 0)));
 
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var orders = book.CreateSheet("Orders");
+            var rows = new[] { new[] { "Customer", "When", "Qty" }, new[] { "Ann", "2020-01-05", "1" }, new[] { "Bob", null, "2" }, new[] { "Cy", "2020-01-07", "3" } };
+            for (var r = 0; r < rows.Length; r++)
+            {
+                var row = orders.CreateRow(r);
+                for (var c = 0; c < 3; c++)
+                    if (rows[r][c] != null) row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            var stream = new MemoryStream();
+            book.Write(stream);
+            var read = ExcelUtility.RenderDataTableFromExcel(new MemoryStream(stream.ToArray()), "Orders", 0);
+            Assert.Equal(new[] { "Ann", "Bob", "Cy" }, read.Rows.Cast<DataRow>().Select(r => r["Customer"]));
+            Assert.Equal(DBNull.Value, read.Rows[1]["When"]);
+
             var dated = new DataTable();
             dated.Columns.Add("when", typeof(DateTime));
             dated.Columns.Add("n", typeof(int));

@@ -62,7 +62,8 @@ namespace MelvoZa.Form.Core.Tests
 
             var cssFile = Guid.NewGuid().ToString();
             Assert.True(Files.CreateFile(system.Id, cssFile, "a.css", 10, userId, "files/a.CSS", out msg));
-            Assert.True(Files.CreateFile(system.Id, Guid.NewGuid().ToString(), "b.js", 10, userId, "files/b.js", out msg));
+            var jsFile = Guid.NewGuid().ToString();
+            Assert.True(Files.CreateFile(system.Id, jsFile, "b.js", 10, userId, "files/b.js", out msg));
             Assert.True(Files.CreateFile(system.Id, Guid.NewGuid().ToString(), "c.txt", 10, userId, "files/c.txt", out msg));
             Assert.True(Files.CreateFile(jsId, Guid.NewGuid().ToString(), "d.js", 10, userId, "files/d.js", out msg));
 
@@ -79,6 +80,9 @@ namespace MelvoZa.Form.Core.Tests
 
             Assert.True(Files.UpdateById(cssFile, "a2.css", 20, userId, "files/a2.css", out msg));
             Assert.Equal("a2.css", Files.GetFileResourcesDetailById(cssFile).FileName);
+            Assert.Contains("href=\"/files/a2.css?t=", Files.GetSystemFileResources(group.Id));
+            Assert.True(Files.CreateHistoryFile(system.Id, jsFile, "b2.js", 10, userId, "files/b2.js", out msg));
+            Assert.Contains("<script src=\"/files/b2.js?t=", Files.GetSystemFileResources(group.Id));
             Assert.True(Files.DeleteById(cssFile, out msg));
             Assert.DoesNotContain("a2.css", Files.GetSystemFileResources(group.Id));
             Assert.Null(Files.GetFileResourcesDetailById(cssFile));

@@ -11,24 +11,18 @@ namespace MelvoZa.Form.Core.Tests
     [Collection("start")]
     public class LayoutTests
     {
-        private static string Box(string id, string field = null)
+        /// <summary>A title box, a tab control whose own container holds the inner box and dupBox, and a member box.</summary>
+        private static string Tabbed(string inner)
         {
-            return "{\"Id\":\"" + id + "\",\"ControlType\":\"edoc2TextBox\",\"Name\":\"" + id + "\",\"Setting\":[{\"id\":\"controlId\",\"value\":\"" + id + "\"}"
-                + (field == null ? "" : ",{\"id\":\"fieldName\",\"value\":\"" + field + "\"}") + "]}";
-        }
-
-        private static string Layout(string inner)
-        {
-            return "{\"Container\":{\"Blocks\":[{\"Id\":\"b1\",\"Title\":\"Main\",\"Merge\":true,\"Columns\":[{\"Id\":\"c1\",\"Width\":\"50%\",\"Controls\":["
-                + Box("titleBox", "title") + ",{\"Id\":\"tabs\",\"ControlType\":\"edoc2Tabs\",\"Name\":\"tabs\",\"Setting\":[{\"id\":\"controlId\",\"value\":\"tabs\"}],"
-                + "\"Containers\":[{\"Id\":\"k1\",\"Blocks\":[{\"Id\":\"b2\",\"Columns\":[{\"Id\":\"c2\",\"Controls\":[" + Box(inner, "inner") + "," + Box("dupBox", "TITLE")
-                + "]}]}]}]}]},{\"Id\":\"c3\",\"Controls\":[" + Box("remarkBox", "remark") + "]}]}]}}";
+            var tab = JObject.Parse(Make.Layout(Make.Box(inner, "inner"), Make.Box("dupBox", "TITLE")))["Container"].ToString(Formatting.None);
+            return Make.Layout(Make.Box("titleBox", "title"), Make.Box("tabs", "", "edoc2Tabs").TrimEnd('}') + ",\"Containers\":[" + tab + "]}",
+                Make.Box("remarkBox", "remark", "edoc2SelectMember"));
         }
 
         [Fact]
         public void ALayoutReadFromJsonIsSearchedAcrossNestedContainers()
         {
-            var contents = Layout("innerBox");
+            var contents = Tabbed("innerBox");
             var info = ServiceHelper.FormService.GetFormInfo(Make.Form(Make.Group().Id, contents, false).Id);
 
             var order = new[] { "titleBox", "tabs", "innerBox", "dupBox", "remarkBox" };
@@ -38,7 +32,9 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Equal(order, byContainer.Select(x => x.Id));
             Assert.Equal("innerBox", FormHelper.GetControl(info, "innerBox").Id);
             Assert.Null(FormHelper.GetControl(info, "nothing"));
-            Assert.Equal(new[] { "titleBox", "innerBox", "dupBox", "remarkBox" }, FormHelper.GetControl(info, "edoc2TextBox", "").Select(x => x.Id));
+            Assert.Equal(new[] { "titleBox", "innerBox", "dupBox" }, FormHelper.GetControl(info, "edoc2TextBox", "").Select(x => x.Id));
+            Assert.Equal("remarkBox", Assert.Single(FormHelper.GetControl(info, ControlType.Edoc2SelectMember)).Id);
+            Assert.Equal("remarkBox", FormHelper.GetControl(info, ControlType.Edoc2SelectMember, "remarkBox").Id);
             Assert.Equal("innerBox", FormHelper.GetControlByField(info, "INNER").Id);
             Assert.Equal(new[] { "title", "inner", "remark" }, TableHelper.GetControlFields(info).Select(x => x.Name));
 
@@ -50,7 +46,7 @@ namespace MelvoZa.Form.Core.Tests
         public void AControlWithoutRightsIsRemovedWhereverItSits()
         {
             var inner = Make.Unique("inner");
-            var info = ServiceHelper.FormService.GetFormInfo(Make.Form(Make.Group().Id, Layout(inner), false).Id);
+            var info = ServiceHelper.FormService.GetFormInfo(Make.Form(Make.Group().Id, Tabbed(inner), false).Id);
             var lilei = Startup.Directory.GetUserByAccount("lilei").ID;
             Startup.Access.Grant(lilei, "melvoza.form.control", inner, 1);
 
@@ -71,7 +67,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Empty(empty.GetControls());
             Assert.Empty(TableHelper.GetControlFields(empty));
 
-            var old = ServiceHelper.FormService.GetFormInfo(Make.Form(group, "{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + Box("oldBox", "old") + "]}]}]}", false).Id);
+            var old = ServiceHelper.FormService.GetFormInfo(Make.Form(group, "{\"Blocks\":[{\"Id\":\"b1\",\"Columns\":[{\"Id\":\"c1\",\"Controls\":[" + Make.Box("oldBox", "old") + "]}]}]}", false).Id);
             Assert.False(string.IsNullOrEmpty(old.Container.Id));
             Assert.Equal("oldBox", FormHelper.GetControl(old, "oldBox").Id);
         }

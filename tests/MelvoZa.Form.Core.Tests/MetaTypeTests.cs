@@ -16,13 +16,6 @@ namespace MelvoZa.Form.Core.Tests
         private static FormInfo NewType(string name)
         {
             var admin = Startup.SignIn("admin");
-            if (ServiceHelper.FormGroupService.Get(Utility.MetaDataGroupId) == null)
-            {
-                ServiceHelper.FormGroupService.CreateExistsModel(new FormGroupInfo
-                {
-                    Id = Utility.MetaDataGroupId, GroupName = "MetaData", CreatorID = admin.ID, PublishStatus = PublishStatus.Published
-                });
-            }
             while (DateTime.Now.ToString("yyMMddHHmmss").CompareTo(_lastId) <= 0)
             {
                 Thread.Sleep(100);

@@ -258,3 +258,7 @@ CREATE TABLE IF NOT EXISTS `c_staticdatasource` (
   `DataSourceItems` longtext NULL,
   PRIMARY KEY (`Id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- The metadata root group (Utility.MetaDataGroupId): metadata types are forms under it.
+INSERT IGNORE INTO `c_formgroup` (`Id`, `GroupName`, `GroupType`, `RootId`, `PublishStatus`, `CreateTime`, `ModifiedTime`)
+VALUES ('52c689db-197d-4fa5-8898-e4b9226d2b8e', 'MetaData', 0, '', 1, NOW(), NOW());

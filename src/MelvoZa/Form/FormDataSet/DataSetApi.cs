@@ -508,7 +508,7 @@ namespace MelvoZa.Form.FormDataSet
 
                 List<object> outputInfos = new List<object>();
                 Dictionary<string, object> argDic = new Dictionary<string, object>();
-                foreach (var parameterInfo in paras)
+                foreach (var parameterInfo in paras ?? new List<ParameterInfo>())
                 {
                     if (parameterInfo.ParamDirection == ParameterDirection.InputOutput ||
                         parameterInfo.ParamDirection == ParameterDirection.Output)
@@ -625,7 +625,7 @@ namespace MelvoZa.Form.FormDataSet
 
                 List<object> outputInfos = new List<object>();
                 Dictionary<string, object> argDic = new Dictionary<string, object>();
-                foreach (var parameterInfo in ParameterInfos)
+                foreach (var parameterInfo in ParameterInfos ?? new List<ParameterInfo>())
                 {
                     if (parameterInfo.ParamDirection == ParameterDirection.InputOutput ||
                         parameterInfo.ParamDirection == ParameterDirection.Output)
@@ -773,7 +773,7 @@ namespace MelvoZa.Form.FormDataSet
 
                 List<object> outputInfos = new List<object>();
                 Dictionary<string, object> argDic = new Dictionary<string, object>();
-                foreach (var parameterInfo in paras)
+                foreach (var parameterInfo in paras ?? new List<ParameterInfo>())
                 {
                     if (parameterInfo.ParamDirection == ParameterDirection.InputOutput ||
                         parameterInfo.ParamDirection == ParameterDirection.Output)
