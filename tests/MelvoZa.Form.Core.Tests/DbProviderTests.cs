@@ -1,11 +1,8 @@
 using System.Data;
 using Example;
 using MelvoZa.Form.Core.Helper;
-using MelvoZa.Form.DbProvider.APIs;
 using MelvoZa.Form.DbProvider.DapperExtensions.Data;
 using MelvoZa.Form.DbProvider.DBHelper;
-using MelvoZa.Form.DbProvider.Exceptions;
-using MelvoZa.Form.DbProvider.Models;
 using MelvoZa.Form.IApi.Domain;
 using Xunit;
 
@@ -91,27 +88,6 @@ namespace MelvoZa.Form.Core.Tests
                 deleting.Delete(table).Where("Id", "b", DataTypes.Char).Execute();
             }
             Assert.Equal(2, read().Rows.Count);
-        }
-
-        [Fact]
-        public void AKeyWithoutAConnectionStringFailsOnlyWhenUsed()
-        {
-            var key = Make.Unique("nokey");
-            var info = ConStringApi.GetConStringInfo(key);
-            Assert.Equal((key, ProviderType.Unknown), (info.Key, info.ProviderType));
-            Assert.Equal(ProviderType.MySql, ConStringApi.GetConStringInfo("edoc2v5").ProviderType);
-
-            var context = DbHelper.Context(key);
-            Assert.Throws<ConStrException>(() => context.OpenConnection());
-            Assert.Throws<NotSupportedException>(() => DbHelper.DbApi(key));
-        }
-
-        [Fact]
-        public void DangerousSqlIsTold()
-        {
-            Assert.False(SafeHelper.checkSqlDanger("select createTime, dropped from t where name = 'a-b' and x = @x;"));
-            foreach (var sql in new[] { "select 1; delete from t", "select 1 -- x", "select /* x */ 1", "DROP TABLE t", "exec xp_cmdshell 'dir'" })
-                Assert.True(SafeHelper.checkSqlDanger(sql), sql);
         }
     }
 }

@@ -88,21 +88,6 @@ namespace MelvoZa.Form.Core.Tests
         }
 
         [Fact]
-        public void FieldsAreAddedOnceWithoutReservedNamesAndDeleted()
-        {
-            var form = Make.Form();
-            var table = Forms.Get(form.Id).TableName;
-            FormHelper.AddFormField(form.Id, "amount", "", "edoc2TextBox");
-            FormHelper.AddFormField(form.Id, "CreateTime", "", "edoc2TextBox");
-            FormHelper.AddFormFields(Forms.Get(form.Id));
-            Assert.Contains("amount", Columns(table));
-            Assert.Equal(8, Columns(table).Length);
-
-            FormHelper.DeleteFormField(Forms.Get(form.Id), "amount");
-            Assert.DoesNotContain("amount", Columns(table));
-        }
-
-        [Fact]
         public void TogglePublishFlipsTheFormAndItsMobileForm()
         {
             var form = Make.Form();

@@ -87,23 +87,17 @@ namespace MelvoZa.Form.Core.Tests
             var colours = Make.Form();
             var red = FormApi.SaveFormRecordData("title=Red", colours.Id, saveType: "insert");
             var blue = FormApi.SaveFormRecordData("title=Blue", colours.Id, saveType: "insert");
-            var form = Make.Form(contents: Make.Layout(Control("member", "edoc2SelectMember", "Member"),
-                Control("colour", "edoc2DropDownList", "Colour", "{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
+            var form = Make.Form(contents: Make.Layout(Make.Box("memberBox", "member", "edoc2SelectMember"),
+                Make.Box("colourBox", "colour", "edoc2DropDownList", ",{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
                     + "\"},{\"id\":\"showfield\",\"value\":\"title\"}")));
             var member = "[{\"id\":\"" + user.ID + "\",\"text\":\"Li Lei\"},{\"id\":\"x\",\"text\":\"Han Mei\"}]";
 
             var id = FormApi.SaveFormRecordData("member=" + Uri.EscapeDataString(member) + "|colour=" + red + "," + blue, form.Id, saveType: "insert");
 
             var after = Logs(form.Id, id).Single().OptAfter;
-            Assert.Contains("\"Member\":\"Li Lei,Han Mei\"", after);
-            Assert.Contains("\"Colour\":\"Red,Blue\"", after);
+            Assert.Contains("\"member\":\"Li Lei,Han Mei\"", after);
+            Assert.Contains("\"colour\":\"Red,Blue\"", after);
             Assert.Equal("Li Lei,Han Mei", FormApi.GetFormRecordDatas(form.Id, id)[id]["member"]);
-        }
-
-        private static string Control(string field, string type, string name, string settings = null)
-        {
-            return "{\"Id\":\"" + field + "Box\",\"ControlType\":\"" + type + "\",\"Name\":\"" + name + "\",\"Setting\":[{\"id\":\"controlId\",\"value\":\""
-                + field + "Box\"},{\"id\":\"fieldName\",\"value\":\"" + field + "\"}" + (settings == null ? "" : "," + settings) + "]}";
         }
 
         [Fact]

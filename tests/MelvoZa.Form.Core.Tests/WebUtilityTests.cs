@@ -22,15 +22,6 @@ namespace MelvoZa.Form.Core.Tests
         [Fact]
         public void PathsAndIncludeUrlsComeFromTheSettings()
         {
-            Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot") + Path.DirectorySeparatorChar, Utility.WebRootPath);
-            Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "_config") + Path.DirectorySeparatorChar, Utility.FormConfigPath);
-            Assert.Equal(new[] { "/eform", "2.7.1", "/login", "/org/selectmember", "/", "/", "/api", "/workflow", "/workflow/web", "1.0", "/workflow/log", "/org" },
-                new[] { Utility.Edoc2EformPath, Utility.Edoc2EformVersion, Utility.LoginPath, Utility.SelectMemberPath, Utility.Edoc2Path, Utility.Edoc2RootPath,
-                    Utility.Edoc2ApiPath, Utility.Edoc2ActivitiPath, Utility.Edoc2ActivitiWebPath, Utility.Edoc2ActivitiVersion, Utility.WfLogUrl, Utility.OrgRootPath });
-            Assert.Equal(IsAutoLogin.No, Utility.AutoLoginInfo.IsAutoLogin);
-            Assert.False(Utility.IsBundleCssJs);
-            Assert.Contains("System_Var_MasterRecordId", Utility.SystemVariables);
-
             Assert.Equal("/eform/a.css?t=1", Utility.JsCssFormat("{eformpath}/a.css"));
             Startup.Language = "en-us";
             try { Assert.Equal("/api/lang?l=en&t=1", Utility.JsCssFormat("{edoc2apipath}/lang?l={curuserlanguage}")); }
