@@ -429,6 +429,7 @@ namespace MelvoZa.Form.Core
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
+                if (row == null) continue;
                 DataRow dataRow = table.NewRow();
 
                 for (int j = row.FirstCellNum; j < cellCount; j++)
@@ -482,6 +483,7 @@ namespace MelvoZa.Form.Core
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
+                if (row == null) continue;
                 DataRow dataRow = table.NewRow();
 
                 // Cell index j is used as the DataTable column index, so data cells line up with
@@ -504,7 +506,7 @@ namespace MelvoZa.Form.Core
         }
         /// <summary>
         /// Reads the first sheet of an .xls file. Row 0 supplies the column names, and every later
-        /// row becomes a DataRow of strings.
+        /// row that is not blank becomes a DataRow of strings.
         /// </summary>
         public static DataTable RenderDataTableFromExcel(string path)
         {
@@ -542,6 +544,7 @@ namespace MelvoZa.Form.Core
                 {
                     //获取数据的行
                     IRow row = sheet.GetRow(i);
+                    if (row == null) continue;
                     //新建每一行
                     DataRow dataRow = table.NewRow();
 
@@ -638,6 +641,7 @@ namespace MelvoZa.Form.Core
 				{
 					//获取数据的行
 					IRow row = sheet.GetRow(i);
+					if (row == null) continue;
 					//新建每一行
 					DataRow dataRow = table.NewRow();
 

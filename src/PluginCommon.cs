@@ -9,15 +9,17 @@ namespace MelvoZa.Form.Core
     public static class PluginCommon
     {
         private static Dictionary<string, string> fileExtNameList;
+        private static readonly object fileExtNameLock = new object();
 
         /// <summary>
         /// Keys keep the leading dot and are case-sensitive, so ".PDF" does not match ".pdf". The
-        /// table is built on first access.
+        /// table is built on first access, under a lock.
         /// </summary>
         public static Dictionary<string, string> FileExtNameList
         {
             get
             {
+                lock (fileExtNameLock)
                 if (fileExtNameList == null)
                 {
                     fileExtNameList = new Dictionary<string, string>();

@@ -181,8 +181,8 @@ namespace MelvoZa.Form.Core
                         string[] autoLoginArr = autoLoginString.Split(',');
 
                         string zero = autoLoginArr[0];
-                        string userAccount = autoLoginArr[1];
-                        string sign = autoLoginArr[2];
+                        string userAccount = autoLoginArr.Length > 1 ? autoLoginArr[1] : string.Empty;
+                        string sign = autoLoginArr.Length > 2 ? autoLoginArr[2] : string.Empty;
 
                         if (string.IsNullOrEmpty(userAccount) || zero.Equals("0"))
                         {
@@ -466,11 +466,11 @@ namespace MelvoZa.Form.Core
 
         public static string GetClearUrl(string url)
         {
-            url = Regex.Replace(url, @"[\?&]token=[^&]+", string.Empty);
-            url = Regex.Replace(url, @"[\?&]appid=[^&]+", string.Empty);
-            url = Regex.Replace(url, @"[\?&]timestamp=[^&]+", string.Empty);
-            url = Regex.Replace(url, @"[\?&]noncestr=[^&]+", string.Empty);
-            url = Regex.Replace(url, @"[\?&]signature=[^&]+", string.Empty);
+            url = Regex.Replace(url, @"(\?)token=[^&]+&|[\?&]token=[^&]+", "$1");
+            url = Regex.Replace(url, @"(\?)appid=[^&]+&|[\?&]appid=[^&]+", "$1");
+            url = Regex.Replace(url, @"(\?)timestamp=[^&]+&|[\?&]timestamp=[^&]+", "$1");
+            url = Regex.Replace(url, @"(\?)noncestr=[^&]+&|[\?&]noncestr=[^&]+", "$1");
+            url = Regex.Replace(url, @"(\?)signature=[^&]+&|[\?&]signature=[^&]+", "$1");
             return url;
         }
 
@@ -662,13 +662,15 @@ namespace MelvoZa.Form.Core
         }
         public static IStringResouceProvider getUserSR(string lang)
         {
-            switch (lang)
+            switch (lang?.ToLower())
             {
+                case "tw":
                 case "zh-tw":
                 case "zh_tw":
                     lang = "zh-tw";
                     break;
                 case "ja":
+                case "jp":
                 case "ja-jp":
                     lang = "ja";
                     break;

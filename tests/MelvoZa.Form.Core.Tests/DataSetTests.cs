@@ -78,12 +78,15 @@ namespace MelvoZa.Form.Core.Tests
             var insert = DataSet(group, "insert into $system_var_prefix$t (name, n) values ('#name', @n)", ExeuteType.SqlExecute);
             Assert.Equal(1, DataSetApi.ExecDataSet(insert, new[] { P("name", "a"), P("n", 1, DataTypes.Int32) }, "admin").EffectOfRow);
             Assert.Equal(1, DataSetApi.ExecDataSet(insert, group, new[] { P("name", "b"), P("n", 2, DataTypes.Int32) }, "admin").EffectOfRow);
+            Assert.Equal(1, DataSetApi.ExecDataSet(insert, group, new[] { P("name", "O'Brien"), P("n", 0, DataTypes.Int32) }, "admin").EffectOfRow);
 
             var query = DataSet(group, "select name, n from $system_var_prefix$t where n > @k or name = '#name' order by n desc");
             var result = DataSetApi.ExecDataSet(query, new[] { P("k", 2, DataTypes.Int32), P("name", "a"), P("x", null) }, "admin");
             Assert.Equal(DataSetApiResultCode.ExecSuccess, result.ResultCode);
             Assert.Equal("a", Row(result)["name"]);
             Assert.Single((IList<object>)Assert.Single((IList<object>)result.Data));
+            result = DataSetApi.ExecDataSet(query, new[] { P("k", 5, DataTypes.Int32), P("name", "O'Brien") }, "admin");
+            Assert.Equal(0L, Convert.ToInt64(Row(result)["n"]));
 
             var proc = "p_" + groupNo;
             Sql("create procedure " + proc + "(in a int, out b int) begin select a * 2 as twice; set b = a + 1; end");
@@ -100,7 +103,7 @@ namespace MelvoZa.Form.Core.Tests
             var danger = DataSetApi.ExecDataSet(DataSet(group, "select 1; drop table " + table), null, "admin");
             Assert.Equal(DataSetApiResultCode.SqlError, danger.ResultCode);
             Assert.Equal("SqlError,DANG SQL", danger.Msg);
-            Assert.Equal(DataSetApiResultCode.SqlError, DataSetApi.ExecDataSet(query, new[] { P("k", 1), P("name", "x' or 1=1 -- ") }, "admin").ResultCode);
+            Assert.Empty((IList<object>)Assert.Single((IList<object>)DataSetApi.ExecDataSet(query, new[] { P("k", 5), P("name", "x' or 1=1 -- ") }, "admin").Data));
             Assert.Equal(DataSetApiResultCode.DataSetNotExist, DataSetApi.ExecDataSet("no-such-key", group, null, "admin").ResultCode);
             Assert.Equal(DataSetApiResultCode.DbNotSupport, DataSetApi.ExecDataSet(DataSet(group, "select 1", conString: "no-such-connection"), null, "admin").ResultCode);
             Assert.Equal(DataSetApiResultCode.ConnectionStringError, DataSetApi.ExecDataSet(DataSet(group, "select 1", conString: "noconn"), null, "admin").ResultCode);

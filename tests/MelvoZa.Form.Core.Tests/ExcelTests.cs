@@ -68,9 +68,10 @@ namespace MelvoZa.Form.Core.Tests
 
             var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
             var orders = book.CreateSheet("Orders");
-            var rows = new[] { new[] { "Customer", "When", "Qty" }, new[] { "Ann", "2020-01-05", "1" }, new[] { "Bob", null, "2" }, new[] { "Cy", "2020-01-07", "3" } };
+            var rows = new[] { new[] { "Customer", "When", "Qty" }, new[] { "Ann", "2020-01-05", "1" }, null, new[] { "Bob", null, "2" }, new[] { "Cy", "2020-01-07", "3" } };
             for (var r = 0; r < rows.Length; r++)
             {
+                if (rows[r] == null) continue;
                 var row = orders.CreateRow(r);
                 for (var c = 0; c < 3; c++)
                     if (rows[r][c] != null) row.CreateCell(c).SetCellValue(rows[r][c]);
@@ -80,6 +81,17 @@ namespace MelvoZa.Form.Core.Tests
             var read = ExcelUtility.RenderDataTableFromExcel(new MemoryStream(stream.ToArray()), "Orders", 0);
             Assert.Equal(new[] { "Ann", "Bob", "Cy" }, read.Rows.Cast<DataRow>().Select(r => r["Customer"]));
             Assert.Equal(DBNull.Value, read.Rows[1]["When"]);
+            var blankRow = TempFile();
+            File.WriteAllBytes(blankRow, stream.ToArray());
+            try
+            {
+                Assert.Equal(3, ExcelUtility.RenderDataTableFromExcel(blankRow).Rows.Count);
+                Assert.Equal(3, ExcelUtility.RenderDataTableFromFormExcel(new List<ControlModel>(), blankRow).Rows.Count);
+            }
+            finally
+            {
+                File.Delete(blankRow);
+            }
 
             var dated = new DataTable();
             dated.Columns.Add("when", typeof(DateTime));

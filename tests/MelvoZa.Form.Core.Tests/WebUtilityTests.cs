@@ -28,6 +28,7 @@ namespace MelvoZa.Form.Core.Tests
             finally { Startup.Language = "zh-cn"; }
 
             Assert.Equal("/p?x=1", Utility.GetClearUrl("/p?x=1&token=abc&noncestr=n&signature=s"));
+            Assert.Equal("/p?x=1", Utility.GetClearUrl("/p?token=abc&appid=a&x=1"));
             Assert.Equal("abc", Utility.RepacleRequestString("a<script>b'(c);"));
         }
 

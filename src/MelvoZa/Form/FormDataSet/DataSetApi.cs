@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Dapper;
 using Dm;
 using MelvoZa.Form.Core.Helper;
@@ -258,6 +259,16 @@ namespace MelvoZa.Form.FormDataSet
             DbContext = DbHelper.Context(sqlExecuteData.ConString);
         }
 
+        /// <summary>
+        /// Turns the placeholder #name, quoted or not, into the parameter @name, so the value is
+        /// passed as a parameter and never becomes SQL text.
+        /// </summary>
+        protected static string ToParameter(string sql, string paramName)
+        {
+            var name = Regex.Escape(paramName);
+            return Regex.Replace(sql, "'#" + name + "'|#" + name + "\\b", "@" + paramName);
+        }
+
         public virtual SqlMapper.IDynamicParameters BuilderParameters()
         {
             var sql = SqlExecuteData.Sql;
@@ -271,13 +282,13 @@ namespace MelvoZa.Form.FormDataSet
                     {
                         var paramName = parameterInfo.Name;
                         var paramValue = parameterInfo.Value.ToString();
-                        sql = sql.Replace("#" + paramName, paramValue);
+                        sql = ToParameter(sql, paramName);
                         dynamicParameters.Add(paramName, paramValue);
                     }
                     else
                     {
                         var paramName = parameterInfo.Name;
-                        sql = sql.Replace("@" + paramName, "NULL");
+                        sql = Regex.Replace(ToParameter(sql, paramName), "@" + Regex.Escape(paramName) + "\\b", "NULL");
                     }
                 }
             }
@@ -425,7 +436,7 @@ namespace MelvoZa.Form.FormDataSet
                 var paramValue = parameterInfo.Value;
                 if (paramValue != null)
                 {
-                    sql = sql.Replace("#" + paramName, paramValue as string);
+                    sql = sql.Replace("#" + paramName, paramValue.ToString());
                 }
 
                 var paramDbType = DmDbType.VarChar;
@@ -574,7 +585,7 @@ namespace MelvoZa.Form.FormDataSet
                     {
                         var paramName = parameterInfo.Name;
                         var paramValue = parameterInfo.Value.ToString();
-                        sql = sql.Replace("#" + paramName, paramValue);
+                        sql = ToParameter(sql, paramName);
                         var paramDirection = parameterInfo.ParamDirection;
                         var paramType = parameterInfo.Type;
                         dynamicParameters.Add(paramName, paramValue
@@ -585,6 +596,7 @@ namespace MelvoZa.Form.FormDataSet
                     else
                     {
                         var paramName = parameterInfo.Name;
+                        sql = ToParameter(sql, paramName);
                         var paramDirection = parameterInfo.ParamDirection;
                         var paramType = parameterInfo.Type;
                         dynamicParameters.Add(paramName, null, dbType: paramType, direction: paramDirection,
@@ -690,7 +702,7 @@ namespace MelvoZa.Form.FormDataSet
                 var paramValue = parameterInfo.Value;
                 if (paramValue != null)
                 {
-                    sql = sql.Replace("#" + paramName, paramValue as string);
+                    sql = sql.Replace("#" + paramName, paramValue.ToString());
                 }
 
                 var paramDbType = OracleDbType.Varchar2;
