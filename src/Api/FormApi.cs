@@ -473,6 +473,10 @@ namespace MelvoZa.Form.Core.Api
                     {
                         dataColumn = dt.Columns["ID"];
                     }
+                    if (dt.Columns[id] != null)
+                    {
+                        dataColumn = dt.Columns[id];
+                    }
 
                     if (dataColumn != null)
                     {
@@ -910,7 +914,7 @@ namespace MelvoZa.Form.Core.Api
 
             //获取用户有权限数据项的GUID并存入GUID List<String>
             var guidList = GetHasPermControlGuids(typeId, typeVer, token);
-            var controlModelList = GetControlsModel(typeId, typeVer, "zh-cn").ToList();
+            var controlModelList = GetControlsModel(typeId, typeVer, "zh-cn")?.ToList();
             if (controlModelList != null && controlModelList.Count > 0)
             {
                 controlModelList.ForEach(controlModel =>

@@ -28,16 +28,19 @@ namespace MelvoZa.Form.Core.Helper
                         // e.g. O'Neil becomes O''Neil.
                         convertStr = Regex.Replace(filterSql, "#userid#", SqlValue(Convert.ToString(tempUser.ID)), RegexOptions.IgnoreCase);
                         // Admins and managers get department and post placeholders replaced with
-                        // empty strings. Their name, account, department ID and current-time
-                        // placeholders are left in the text.
+                        // empty strings; their name, account and the current time are filled in.
                         if (tempUser.Role == Dto.Org.UserRole.Admin || tempUser.Role == Dto.Org.UserRole.Manager)
                         {
                             convertStr = Regex.Replace(convertStr, "#userMainDeptName#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptName#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostID#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostName#", "", RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptID#", "", RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_CurrentDateTime#", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserID#", SqlValue(Convert.ToString(tempUser.ID ?? "")), RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserIdentityId#", SqlValue(Convert.ToString(tempUser.IdentityId)), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserName#", SqlValue(Convert.ToString(tempUser.Name ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserAccount#", SqlValue(Convert.ToString(tempUser.Account ?? "")), RegexOptions.IgnoreCase);
                         }
                         else
                         {
@@ -57,8 +60,7 @@ namespace MelvoZa.Form.Core.Helper
                     }
                     if (!string.IsNullOrEmpty(recordId))
                     {
-                        // Regex.Replace treats '$' in the replacement as a substitution marker, so
-                        // an ID containing '$' may not be inserted literally.
+                        // SqlValue doubles '$' too, so Regex.Replace inserts the ID literally.
                         convertStr = Regex.Replace(convertStr, "#recordid#", SqlValue(recordId), RegexOptions.IgnoreCase);
                     }
                 }
@@ -71,12 +73,12 @@ namespace MelvoZa.Form.Core.Helper
         }
 
         /// <summary>
-        /// Doubles single quotes so the value can sit inside a quoted SQL string literal. Null
-        /// passes through as null.
+        /// Doubles single quotes so the value can sit inside a quoted SQL string literal, and '$'
+        /// so Regex.Replace takes it literally. Null passes through as null.
         /// </summary>
         private static string SqlValue(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value == null ? null : value.Replace("'", "''").Replace("$", "$$");
         }
     }
 }

@@ -1247,7 +1247,7 @@ namespace MelvoZa.Form.Core.Helper
                 return value;
             }
             Edoc2DropDownList edoc2DropDownList = null;
-            if (control != null && control.ControlType == "edoc2DropDownList")
+            if (control != null && string.Equals(control.ControlType, "edoc2DropDownList", StringComparison.OrdinalIgnoreCase))
             {
                 edoc2DropDownList = new Edoc2DropDownList(control);
             }
@@ -1256,9 +1256,9 @@ namespace MelvoZa.Form.Core.Helper
             IDbContext context;
             IDbProvider provider;
             string safePK;
-            // edoc2DropDownList is assigned only when the control type string is exactly
-            // "edoc2DropDownList", so this branch needs that type; GetControlShowValueByValue
-            // catches the resulting exception and returns the raw value.
+            // edoc2DropDownList is assigned only when the control type is "edoc2DropDownList",
+            // ignoring case, as GetControlShowValueByValue matches it; for any other type
+            // GetControlShowValueByValue catches the resulting exception and returns the raw value.
             if (edoc2DropDownList.DataSourceType == Edoc2DropDownListDataSourceType.Table)
             {
                 // Table-bound lists read the bound form's own table and primary key; any other

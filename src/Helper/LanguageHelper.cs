@@ -14,13 +14,13 @@ using MelvoZa.Utilities.Extends;
 namespace MelvoZa.Form.Core.Helper
 {
     /// <summary>
-    /// Holds the merged built-in and user-defined texts for the four languages. The loaded flag is
-    /// static while the lists and dictionaries belong to the instance, so every read goes through
-    /// Load() first.
+    /// Holds the merged built-in and user-defined texts for the four languages. The loaded flag,
+    /// the lists and the dictionaries belong to the instance, and every read goes through Load()
+    /// first.
     /// </summary>
     public class LanguageHelper
     {
-        private static bool _loaded;
+        private bool _loaded;
         private Dictionary<string, LanguageModel> _allLangDict = new Dictionary<string, LanguageModel>();
         private Dictionary<string, LanguageModel> _sysLangDict = new Dictionary<string, LanguageModel>();
         private List<LanguageModel> _allLangList = new List<LanguageModel>();
@@ -163,8 +163,8 @@ namespace MelvoZa.Form.Core.Helper
                             }
                         }
                         // The first load reads every user-defined entry. Later loads read only
-                        // entries changed after _lastUpdateTime and append them to the merged
-                        // list.
+                        // entries changed after _lastUpdateTime and put them in the merged list in
+                        // place of the older user-defined copies.
                         if(_customLangList == null || _customLangList.Count == 0)
                         {
                             var list = GetAllCustomLangList("");
@@ -184,6 +184,7 @@ namespace MelvoZa.Form.Core.Helper
                             var list = GetAllCustomLangList(_lastUpdateTime);
                             if(list != null && list.Any())
                             {
+                                _allLangList.RemoveAll(l => list.Any(n => n.key == l.key) && !_sysLangDict.ContainsKey(l.key));
                                 _allLangList.AddRange(list);
                                 _lastUpdateTime = list.OrderByDescending(l => l.modifiedTime).FirstOrDefault().modifiedTime.ToString("yyyy-MM-dd HH:mm:ss");
                             }

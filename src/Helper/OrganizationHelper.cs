@@ -21,11 +21,16 @@ namespace MelvoZa.Form.Core.Helper
             bool isAssignMember = false;
             int userIndentityId = 0;
             // With no userId given, the signed-in user is used for both the string ID and the
-            // numeric identity.
+            // numeric identity; otherwise the identity is that of the given user.
             if (string.IsNullOrEmpty(userId))
             {
                 userId = Utility.CurrentUser.ID;
                 userIndentityId = Utility.CurrentUser.IdentityId;
+            }
+            else
+            {
+                var user = OrgServiceManager.UserService.GetUserById(userId);
+                userIndentityId = user == null ? 0 : user.IdentityId;
             }
             if (members == null || members.Count == 0)
             {

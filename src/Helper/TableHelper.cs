@@ -140,8 +140,9 @@ namespace MelvoZa.Form.Core.Helper
                 {
                     string pkvalue = "";
                     DataColumn pkCol = null;
-                    // The checks run in order "id", "Id", "ID", and a later match overwrites an
-                    // earlier one. If the table has no such column, pkvalue stays empty.
+                    // The checks run in order "id", "Id", "ID" and then the form's primary key,
+                    // and a later match overwrites an earlier one. If the table has none of these
+                    // columns, pkvalue stays empty.
                     if (dataTable.Columns["id"] != null)
                     {
                         pkCol = dataTable.Columns["id"];
@@ -153,6 +154,10 @@ namespace MelvoZa.Form.Core.Helper
                     if (dataTable.Columns["ID"] != null)
                     {
                         pkCol = dataTable.Columns["ID"];
+                    }
+                    if (dataTable.Columns[primaryKey] != null)
+                    {
+                        pkCol = dataTable.Columns[primaryKey];
                     }
 
                     if (pkCol != null)
@@ -1606,7 +1611,7 @@ namespace MelvoZa.Form.Core.Helper
             Dictionary<string, string> record = new Dictionary<string, string>();
 
             DataTable dt = TableHelper.GetRecordInfo(recordId, formInfo.PrimaryKey, tableName, formInfo.ConnStringKey);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 DataRow dr = dt.Rows[0];
                 for (int i = 0; i < dt.Columns.Count; i++)

@@ -88,7 +88,7 @@ namespace MelvoZa.Form.Core.Tests
             var red = FormApi.SaveFormRecordData("title=Red", colours.Id, saveType: "insert");
             var blue = FormApi.SaveFormRecordData("title=Blue", colours.Id, saveType: "insert");
             var form = Make.Form(contents: Make.Layout(Make.Box("memberBox", "member", "edoc2SelectMember"),
-                Make.Box("colourBox", "colour", "edoc2DropDownList", ",{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
+                Make.Box("colourBox", "colour", "Edoc2DropDownList", ",{\"id\":\"bindtype\",\"value\":\"table\"},{\"id\":\"bindformid\",\"value\":\"" + colours.Id
                     + "\"},{\"id\":\"showfield\",\"value\":\"title\"}")));
             var member = "[{\"id\":\"" + user.ID + "\",\"text\":\"Li Lei\"},{\"id\":\"x\",\"text\":\"Han Mei\"}]";
 
@@ -98,6 +98,22 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Contains("\"member\":\"Li Lei,Han Mei\"", after);
             Assert.Contains("\"colour\":\"Red,Blue\"", after);
             Assert.Equal("Li Lei,Han Mei", FormApi.GetFormRecordDatas(form.Id, id)[id]["member"]);
+        }
+
+        [Fact]
+        public void RecordsAreKeyedByThePrimaryKeyOfTheirTable()
+        {
+            var table = Make.Unique("t_");
+            using (var conn = DbHelper.Context("edoc2v5").OpenConnection())
+                Dapper.SqlMapper.Execute(conn, "create table " + table + " (code varchar(36) primary key, title varchar(50)); insert into " + table + " values ('a', 'A'), ('b', 'B')");
+            var dto = Make.Dto(contents: Make.Layout(Make.Box("titleBox", "title")));
+            dto.TableName = table;
+            dto.DataSourceType = DataSourceType.TableInfo;
+            dto.PrimaryKey = "code";
+            var form = FormApi.CreateForm(dto);
+
+            Assert.Equal("B", FormApi.GetFormRecordDatas(form.Id, "a,b")["b"]["title"]);
+            Assert.Equal("B", FormApi.GetFormRecordDatas1(form.Id, "a,b")["b"]["title"]);
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace MelvoZa.Form.Core.Tests
         {
             Startup.SignIn("admin");
             Assert.Equal("Operation failed", Helper.AllLangDict["Global_Fail"].en);
+            Assert.Equal("Operation failed", new LanguageHelper().AllLangDict["Global_Fail"].en);
             var group = Make.Group().Id;
             var key = Key();
             var added = Helper.AddCustomResource(Entry(key, group, "hello"));

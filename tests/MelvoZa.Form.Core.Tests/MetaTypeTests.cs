@@ -65,6 +65,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.Null(FormApi.GetMetaTypeRecordData(Make.Unique("notype"), "x"));
             Assert.Null(FormApi.GetMetaAttr(type.Id, "noBox"));
             Assert.Empty(FormApi.GetMetaAttrRecordDataList(type.Id, Make.Unique("norecord")));
+            Assert.Empty(FormApi.GetMetaAttrList(Make.Unique("notype")));
         }
 
         [Fact]

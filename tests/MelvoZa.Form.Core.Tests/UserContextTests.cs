@@ -34,7 +34,7 @@ namespace MelvoZa.Form.Core.Tests
 
             Assert.Equal("u='" + lilei.ID + "' n='Li Lei' d='" + lilei.MainDepartmentId + "' a='lilei' r='o''k'",
                 As("lilei", () => FilterHelper.ConvertVariable(sql, "o'k")));
-            Assert.Equal("u='" + Startup.Directory.GetUserByAccount("admin").ID + "' x='' n='#System_Var_LoginUserName#'",
+            Assert.Equal("u='" + Startup.Directory.GetUserByAccount("admin").ID + "' x='' n='Administrator'",
                 As("admin", () => FilterHelper.ConvertVariable("u='#userid#' x='#userMainDeptName#' n='#System_Var_LoginUserName#'", null)));
             Assert.Equal("", As<string>(null, () => FilterHelper.ConvertVariable(sql, "1")));
             Assert.Equal("", FilterHelper.ConvertVariable("", "1"));
@@ -51,6 +51,7 @@ namespace MelvoZa.Form.Core.Tests
             Assert.True(isIn(Members(MemberType.Department, "fcc21c6b66584ca68237d502693828e9")));
             Assert.True(isIn(Members(MemberType.UserGroup, "2e1d2633063c4987a889a304f65bbf73", "f2ae38c4049647c89d5be31840d4c90f")));
             Assert.True(isIn(Members(MemberType.Position, "5ae6c062ef04428f806d73a6f350aa03")));
+            Assert.True(isIn(Members(MemberType.Position, "202")));
             Assert.False(isIn(Members(MemberType.Position, "2aa771656a1a41f586d6969ac495948f")));
             Assert.False(isIn(Members(MemberType.UserGroup, "2e1d2633063c4987a889a304f65bbf73")));
             Assert.False(isIn(new List<MemberInfo>()));
