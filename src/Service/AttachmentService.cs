@@ -142,7 +142,7 @@ namespace MelvoZa.Form.Core.Service
             }
             catch
             {
-                return false;
+                throw;
             }
         }
     }

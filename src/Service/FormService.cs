@@ -145,7 +145,7 @@ namespace MelvoZa.Form.Core.Service
                 developVersionFomSetting.Resources = resources;
                 ((IBaseServiceDao<FormSettingTable, FormSettingData>)formSettingDao).Update(developVersionFomSetting);
             }
-            FormSettingData formSettingData = formSettingDao.GetDataByFormIdAndFormVer(formId, form.FormVer);
+            FormSettingData formSettingData = null == form ? null : formSettingDao.GetDataByFormIdAndFormVer(formId, form.FormVer);
             if (null != formSettingData)
             {
                 formSettingData.Resources = resources;

@@ -180,9 +180,9 @@ namespace MelvoZa.Form.Core.Service
                 int result = 0;
                 for (int i = 0; i < Id.Length; i++)
                 {
-                    // Only the count from the last delete decides the result; earlier ids are
-                    // deleted regardless of their outcome.
-                    result = TemplateFileDao.Delete(Id[i]);
+                    // The counts of all deletes add up, so the result is true when any id was
+                    // deleted.
+                    result += TemplateFileDao.Delete(Id[i]);
 
                 }
                 if (result > 0)
@@ -268,14 +268,15 @@ namespace MelvoZa.Form.Core.Service
                     foreach (var item in resultFormGroup)
                     {
                         FormTemplateDao.Delete(item);
-                        // Each removed descendant gets a delete log entry; the template passed in
-                        // is deleted without one.
+                        // Each removed descendant gets a delete log entry, as the template passed
+                        // in does.
                         Deleted(Mapper.Map<FormTemplateData, FormTemplateInfo>(item));
                     }
                 }
 
                 // The parent is deleted last, after all its descendants.
                 FormTemplateDao.Delete(data);
+                Deleted(Mapper.Map<FormTemplateData, FormTemplateInfo>(data));
                 return true;
             }
             catch

@@ -247,6 +247,7 @@ namespace MelvoZa.Form.Core.Service
             // An unknown Id is skipped silently, with no insert and no error.
             if (customLanguageData != null)
             {
+                var oldGroupId = customLanguageData.GroupId;
                 customLanguageData.LangKey = customLanguageInfo.Key;
                 customLanguageData.Cn = customLanguageInfo.Cn;
                 customLanguageData.Tw = customLanguageInfo.Tw;
@@ -258,9 +259,13 @@ namespace MelvoZa.Form.Core.Service
                 customLanguageData.ModifiedTime = DateTime.Now;
                 customLanguageData.ModifierId = Utility.CurrentUser?.ID ?? "";
                 LanguageDao.Update(customLanguageData);
-                // The cache is cleared only for the new group. If the update moved the entry to
-                // another group, the old group's cache still holds it.
+                // The cache is cleared for the new group and, if the update moved the entry, for the
+                // old group too.
                 RemoveInbizLangCache(customLanguageData.GroupId);
+                if (oldGroupId != customLanguageData.GroupId)
+                {
+                    RemoveInbizLangCache(oldGroupId);
+                }
             }
         }
 

@@ -368,9 +368,11 @@ namespace MelvoZa.Form.Core.Service
                 ESProvider.Log.EFormOperationLogProvider.Update(entity);
             }
             catch
-            { }
+            {
+                return false;
+            }
 
-            // Returns true whenever updateInfo is non-null, even if the store update threw.
+            // Returns true whenever updateInfo is non-null and the store update did not throw.
             return true;
         }
 
@@ -386,9 +388,11 @@ namespace MelvoZa.Form.Core.Service
                 ESProvider.Log.EFormOperationLogProvider.Delete(logId);
             }
             catch
-            { }
+            {
+                return false;
+            }
 
-            // Returns true for any non-empty id, whether or not the delete succeeded.
+            // Returns true for any non-empty id whose delete did not throw.
             return true;
         }
 
