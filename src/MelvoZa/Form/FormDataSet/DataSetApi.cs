@@ -348,15 +348,15 @@ namespace MelvoZa.Form.FormDataSet
             var sql = SqlExecuteData.Sql;
             using (var conn = DbContext.OpenConnection())
             {
-                var idbTran = conn.BeginTransaction();
+                var transaction = conn.BeginTransaction();
                 try
                 {
-                    recordsAffected = SqlMapper.Execute(conn, sql, param, idbTran);
-                    idbTran.Commit();
+                    recordsAffected = SqlMapper.Execute(conn, sql, param, transaction);
+                    transaction.Commit();
                 }
                 catch (Exception e)
                 {
-                    idbTran.Rollback();
+                    transaction.Rollback();
                     throw e;
                 }
                 finally
@@ -376,7 +376,7 @@ namespace MelvoZa.Form.FormDataSet
 
         public virtual List<object> Query()
         {
-            List<object> dataTable = new List<object>();
+            List<object> resultSets = new List<object>();
             IDbConnection conn = null;
             var param = BuilderParameters();
             var sql = SqlExecuteData.Sql;
@@ -388,7 +388,7 @@ namespace MelvoZa.Form.FormDataSet
                     while (!queryMultiple.IsConsumed)
                     {
                         var items = queryMultiple.Read<object>(true).ToList();
-                        dataTable.Add(items);
+                        resultSets.Add(items);
                     }
                 }
             }
@@ -407,7 +407,7 @@ namespace MelvoZa.Form.FormDataSet
                 }
             }
 
-            return dataTable;
+            return resultSets;
         }
     }
 
