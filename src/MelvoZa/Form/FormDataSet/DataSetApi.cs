@@ -440,8 +440,7 @@ namespace MelvoZa.Form.FormDataSet
                 }
 
                 var paramDbType = DmDbType.VarChar;
-                var paramDirection = System.Data.ParameterDirection.Input;
-                paramDirection = parameterInfo.ParamDirection;
+                var paramDirection = parameterInfo.ParamDirection;
                 if (parameterInfo.Type == DataTypes.DmCursor)
                 {
                     paramDbType = DmDbType.Cursor;
@@ -497,7 +496,6 @@ namespace MelvoZa.Form.FormDataSet
 
         public override List<object> ExecProcedure(out int recordsAffected)
         {
-            var paras = ParameterInfos;
             var param = BuilderParameters() as DmDynamicParameters;
             var sql = SqlExecuteData.Sql;
             List<object> ret = new List<object>();
@@ -519,7 +517,7 @@ namespace MelvoZa.Form.FormDataSet
 
                 List<object> outputInfos = new List<object>();
                 Dictionary<string, object> argDic = new Dictionary<string, object>();
-                foreach (var parameterInfo in paras ?? new List<ParameterInfo>())
+                foreach (var parameterInfo in ParameterInfos ?? new List<ParameterInfo>())
                 {
                     if (parameterInfo.ParamDirection == ParameterDirection.InputOutput ||
                         parameterInfo.ParamDirection == ParameterDirection.Output)
@@ -706,8 +704,7 @@ namespace MelvoZa.Form.FormDataSet
                 }
 
                 var paramDbType = OracleDbType.Varchar2;
-                var paramDirection = System.Data.ParameterDirection.Input;
-                paramDirection = parameterInfo.ParamDirection;
+                var paramDirection = parameterInfo.ParamDirection;
                 if (parameterInfo.Type == DataTypes.Cursor)
                 {
                     paramDbType = OracleDbType.RefCursor;
@@ -763,7 +760,6 @@ namespace MelvoZa.Form.FormDataSet
 
         public override List<object> ExecProcedure(out int recordsAffected)
         {
-            var paras = ParameterInfos;
             var param = BuilderParameters() as OracleDynamicParameters;
             var sql = SqlExecuteData.Sql;
             List<object> ret = new List<object>();
@@ -785,7 +781,7 @@ namespace MelvoZa.Form.FormDataSet
 
                 List<object> outputInfos = new List<object>();
                 Dictionary<string, object> argDic = new Dictionary<string, object>();
-                foreach (var parameterInfo in paras ?? new List<ParameterInfo>())
+                foreach (var parameterInfo in ParameterInfos ?? new List<ParameterInfo>())
                 {
                     if (parameterInfo.ParamDirection == ParameterDirection.InputOutput ||
                         parameterInfo.ParamDirection == ParameterDirection.Output)
