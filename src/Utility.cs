@@ -180,11 +180,11 @@ namespace MelvoZa.Form.Core
                     {
                         string[] autoLoginArr = autoLoginString.Split(',');
 
-                        string zero = autoLoginArr[0];
+                        string autoLoginSwitch = autoLoginArr[0];
                         string userAccount = autoLoginArr.Length > 1 ? autoLoginArr[1] : string.Empty;
                         string sign = autoLoginArr.Length > 2 ? autoLoginArr[2] : string.Empty;
 
-                        if (string.IsNullOrEmpty(userAccount) || zero.Equals("0"))
+                        if (string.IsNullOrEmpty(userAccount) || autoLoginSwitch.Equals("0"))
                         {
                             autoLoginInfo.IsAutoLogin = IsAutoLogin.No;
                         }
@@ -215,10 +215,10 @@ namespace MelvoZa.Form.Core
 
         public static string ProcessWeiXinJSSDK(string rawUrl)
         {
-            string appId = (string)HttpContext.Current.Request.Query["appid"];
-            string nonceStr = (string)HttpContext.Current.Request.Query["noncestr"];
-            string timestamp = (string)HttpContext.Current.Request.Query["timestamp"];
-            string signature = (string)HttpContext.Current.Request.Query["signature"];
+            string appId = HttpContext.Current.Request.Query["appid"];
+            string nonceStr = HttpContext.Current.Request.Query["noncestr"];
+            string timestamp = HttpContext.Current.Request.Query["timestamp"];
+            string signature = HttpContext.Current.Request.Query["signature"];
             if (!string.IsNullOrWhiteSpace(appId))
             {
                 HttpContext.Current.Response.Cookies.Delete("appId");
@@ -285,16 +285,16 @@ namespace MelvoZa.Form.Core
             }
         }
 
-        private static string _melectMemberPath = null;
+        private static string _selectMemberPath = null;
         public static string SelectMemberPath
         {
             get
             {
-                if (string.IsNullOrWhiteSpace(_melectMemberPath))
+                if (string.IsNullOrWhiteSpace(_selectMemberPath))
                 {
-                    _melectMemberPath = FormAppConfig.AppSettings["OrganizationPath"];
+                    _selectMemberPath = FormAppConfig.AppSettings["OrganizationPath"];
                 }
-                return _melectMemberPath;
+                return _selectMemberPath;
             }
         }
         private static string _edoc2Path = null;
@@ -433,12 +433,12 @@ namespace MelvoZa.Form.Core
         {
             get
             {
-                var _JsCssBundleType = FormAppConfig.AppSettings["JsCssBundleType"];
-                if (string.IsNullOrEmpty(_JsCssBundleType))
+                var bundleType = FormAppConfig.AppSettings["JsCssBundleType"];
+                if (string.IsNullOrEmpty(bundleType))
                 {
-                    _JsCssBundleType = "none";
+                    bundleType = "none";
                 }
-                return _JsCssBundleType;
+                return bundleType;
             }
         }
 
@@ -594,8 +594,8 @@ namespace MelvoZa.Form.Core
             {
                 if (string.IsNullOrWhiteSpace(_JsCssTheme))
                 {
-                    var lp = GetProductionType();
-                    switch (lp.ToLower())
+                    var productType = GetProductionType();
+                    switch (productType.ToLower())
                     {
                         case "indrive":
                             _JsCssTheme = "gray";
@@ -618,8 +618,7 @@ namespace MelvoZa.Form.Core
         {
             get
             {
-                var file = Cryptography.EncryptDES(CurrentUser.ID, CurrentUser.ID);
-                return file;
+                return Cryptography.EncryptDES(CurrentUser.ID, CurrentUser.ID);
             }
         }
 
@@ -627,8 +626,7 @@ namespace MelvoZa.Form.Core
         {
             get
             {
-                var file = Cryptography.EncryptDES("YOUR_ENCRYPTION_KEY", "YOUR_ENCRYPTION_KEY");
-                return file;
+                return Cryptography.EncryptDES("YOUR_ENCRYPTION_KEY", "YOUR_ENCRYPTION_KEY");
             }
         }
 
