@@ -43,11 +43,11 @@ namespace MelvoZa.Form.Core
             if (totalCount == 0)
             {
                 IRow headerRow = sheet.CreateRow(0);
-                int aaColIndex = 0;
+                int colIndex = 0;
                 foreach (JToken item in fieldArray)
                 {
                     JObject field = (JObject)item;
-                    headerRow.CreateCell(aaColIndex++).SetCellValue(field["title"].ToString());
+                    headerRow.CreateCell(colIndex++).SetCellValue(field["title"].ToString());
                 }
                 workbook.Write(ms);
                 ms.Flush();
@@ -145,10 +145,10 @@ namespace MelvoZa.Form.Core
                 // Rewrites the header on each new sheet, as in ExportDataTableToExcel.
                 if (i == 0 || mysheetRowIndex == 1)
                 {
-                    IRow aaaRow = sheet.CreateRow(0);
-                    foreach (DataColumn colum in sourceTable.Columns)
+                    IRow headerRow = sheet.CreateRow(0);
+                    foreach (DataColumn column in sourceTable.Columns)
                     {
-                        aaaRow.CreateCell(colum.Ordinal).SetCellValue(colum.ColumnName);
+                        headerRow.CreateCell(column.Ordinal).SetCellValue(column.ColumnName);
                     }
                 }
                 HSSFRow dataRow = (HSSFRow)sheet.CreateRow(mysheetRowIndex);
@@ -268,9 +268,9 @@ namespace MelvoZa.Form.Core
                 IRow dataRow = sheet.CreateRow(rowIndex);
 
                 headColIndex = 0;
-                foreach (JToken item2 in fieldArray)
+                foreach (JToken fieldItem in fieldArray)
                 {
-                    JObject field = (JObject)item2;
+                    JObject field = (JObject)fieldItem;
                     string formatter = field["formatter"].ToString();
                     // A key that is absent from a row object gives null from the indexer, which
                     // becomes an empty cell.
@@ -344,7 +344,7 @@ namespace MelvoZa.Form.Core
 
             foreach (var item in source)
             {
-                object rowObj = (object)item;
+                object rowObj = item;
                 headerIndex = 0;
 
                 IRow dataRow = sheet.CreateRow(rowIndex);
@@ -624,18 +624,18 @@ namespace MelvoZa.Form.Core
 				{
 					//获得表头的每一列
 					ICell cell = headerRow.GetCell(j);
-					string FiledName = "";
+					string fieldName = "";
 					string columnValue = cell.ToString();
-					// If several controls match, the last one wins. With no match FiledName stays
+					// If several controls match, the last one wins. With no match fieldName stays
 					// "", and DataTable.Add("") assigns a default name such as "Column1". Two
-					// headers that map to the same FiledName make Add throw.
+					// headers that map to the same fieldName make Add throw.
 					controlModelList.ForEach(item=> {
 						if(item.Name.ToLower()== columnValue.ToLower())
 						{
-							FiledName = item.FiledName;
+							fieldName = item.FiledName;
 						}
                     });
-					table.Columns.Add(FiledName);
+					table.Columns.Add(fieldName);
 				}
 				for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
 				{
