@@ -32,11 +32,9 @@ namespace MelvoZa.Form.Core
             HSSFWorkbook workbook = new HSSFWorkbook();
             MemoryStream ms = new MemoryStream();
             int totalCount = sourceTable.Rows.Count;
-            int pagecount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(totalCount) / (short.MaxValue + 1)));
             int sheetCount = 1;
             #region 表头及样式
             // Data rows start at index 1 because row 0 of every sheet holds the header.
-            int myrowIndex = 1;
             int mysheetRowIndex = 1;
             ISheet sheet = workbook.CreateSheet("sheet" + sheetCount);
             // An empty table still yields a workbook, holding only the header row.
@@ -110,7 +108,6 @@ namespace MelvoZa.Form.Core
                     sheet = workbook.CreateSheet("sheet" + sheetCount);
                     mysheetRowIndex = 0;
                 }
-                myrowIndex++;
                 mysheetRowIndex++;
             }
 
@@ -135,8 +132,6 @@ namespace MelvoZa.Form.Core
             HSSFWorkbook workbook = new HSSFWorkbook();
             MemoryStream ms = new MemoryStream();
             int totalCount = sourceTable.Rows.Count;
-            int pagecount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(totalCount) / (short.MaxValue + 1)));
-            int myrowIndex = 1;
             int mysheetRowIndex = 1;
             int sheetCount = 1;
             ISheet sheet = workbook.CreateSheet("sheet" + sheetCount);
@@ -166,7 +161,6 @@ namespace MelvoZa.Form.Core
                     sheet = workbook.CreateSheet("sheet" + sheetCount);
                     mysheetRowIndex = 0;
                 }
-                myrowIndex++;
                 mysheetRowIndex++;
             }
 
@@ -424,7 +418,6 @@ namespace MelvoZa.Form.Core
                 DataColumn column = new DataColumn(headerRow.GetCell(j).StringCellValue);
                 table.Columns.Add(column);
             }
-            int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
@@ -478,7 +471,6 @@ namespace MelvoZa.Form.Core
                 DataColumn column = new DataColumn(headerRow.GetCell(j).StringCellValue);
                 table.Columns.Add(column);
             }
-            int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
@@ -525,7 +517,6 @@ namespace MelvoZa.Form.Core
 
                 //获取sheet
                 ISheet sheet = hssfworkbook.GetSheetAt(0);
-                System.Collections.IEnumerator rows = sheet.GetRowEnumerator();
                 //获取第一行
                 IRow headerRow = sheet.GetRow(0);//headerRow.LastCellNum 获取表头的列数
 
@@ -555,7 +546,6 @@ namespace MelvoZa.Form.Core
                         if (cell != null)
                         {
                             string tempValue = "";
-                            HSSFDataFormatter formatter = new HSSFDataFormatter();
 
                             // Date-formatted numeric cells are turned into text. Other cells keep
                             // NPOI's ToString() form.
@@ -614,7 +604,6 @@ namespace MelvoZa.Form.Core
 
 				//获取sheet
 				ISheet sheet = hssfworkbook.GetSheetAt(0);
-				System.Collections.IEnumerator rows = sheet.GetRowEnumerator();
 				//获取第一行
 				IRow headerRow = sheet.GetRow(0);//headerRow.LastCellNum 获取表头的列数
 
@@ -652,7 +641,6 @@ namespace MelvoZa.Form.Core
 						if (cell != null)
 						{
 							string tempValue = "";
-							HSSFDataFormatter formatter = new HSSFDataFormatter();
 
 							if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell) == true)//处理数字型时间
 							{
