@@ -37,9 +37,7 @@ namespace MelvoZa.Form.Core
             {
                 return null;
             }
-            var xmlProvider = new XmlStringResouceProvider(xmlPath);
-
-            return xmlProvider;
+            return new XmlStringResouceProvider(xmlPath);
         }
     }
 }

@@ -11,14 +11,14 @@ namespace MelvoZa.Form.Core
         {
             XmlDocument xml = new XmlDocument();
             xml.Load(xmlPath);
-            XmlNamespaceManager xnm = new XmlNamespaceManager(xml.NameTable);
-            xnm.AddNamespace("sr", xml.DocumentElement.NamespaceURI);
-            XmlNodeList xList = xml.DocumentElement.SelectNodes("//sr:item", xnm);
+            XmlNamespaceManager namespaceManager = new XmlNamespaceManager(xml.NameTable);
+            namespaceManager.AddNamespace("sr", xml.DocumentElement.NamespaceURI);
+            XmlNodeList itemNodes = xml.DocumentElement.SelectNodes("//sr:item", namespaceManager);
 
             _resourceDict = new Dictionary<string, string>();
             string name = string.Empty;
             string value = string.Empty;
-            foreach (XmlNode item in xList)
+            foreach (XmlNode item in itemNodes)
             {
                 name = XmlHelper.GetAttributeValue(item, "name", string.Empty);
                 value = XmlHelper.GetChildNodeValue(item, "value", string.Empty);
