@@ -37,9 +37,9 @@ namespace MelvoZa.Form.Core.Engine
                 // Handler DLLs are loaded only from eform/formhandler under the web root, using
                 // the file name stored in the extension record.
                 Assembly asm = Assembly.LoadFrom(Path.Combine(Utility.WebRootPath, "eform", "formhandler", extend.AssemblyName));
-                object ins = asm.CreateInstance(extend.ClassName);
+                object handler = asm.CreateInstance(extend.ClassName);
                 // The handler class must expose a public method named OnPageLoad.
-                MethodInfo method = ins.GetType().GetMethod("OnPageLoad");
+                MethodInfo method = handler.GetType().GetMethod("OnPageLoad");
 
                 ContextInfo context = new ContextInfo();
                 context.UserInfo = user;
@@ -50,7 +50,7 @@ namespace MelvoZa.Form.Core.Engine
                 args[2] = dataPairInfo;
                 // OnPageLoad receives, in this order, the form, a context carrying the current
                 // user, and the data pairs.
-                method.Invoke(ins, args);
+                method.Invoke(handler, args);
             }
         }
     }
