@@ -200,18 +200,18 @@ namespace MelvoZa.Form.Core
 
                 foreach (DataColumn column in SourceTable.Columns)
                 {
-                    object tempValue = row[column];
+                    object cellValue = row[column];
                     // Dates are written as text "yyyy-MM-dd", so any time part is dropped. Other
                     // values use their ToString() form.
-                    if (tempValue.GetType() == typeof(DateTime))
+                    if (cellValue.GetType() == typeof(DateTime))
                     {
-                        tempValue = DateTime.Parse(tempValue.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cellValue.ToString()).ToString("yyyy-MM-dd");
                     }
-                    else if (tempValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
+                    else if (cellValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
                     {
-                        tempValue = DateTime.Parse(tempValue.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cellValue.ToString()).ToString("yyyy-MM-dd");
                     }
-                    dataRow.CreateCell(column.Ordinal).SetCellValue(tempValue.ToString());
+                    dataRow.CreateCell(column.Ordinal).SetCellValue(cellValue.ToString());
                 }
 
                 rowIndex++;
@@ -429,16 +429,16 @@ namespace MelvoZa.Form.Core
                 {
                     ICell cell = row.GetCell(j);
                     if (cell == null) continue;
-                    string tempValue = cell.ToString();
+                    string cellValue = cell.ToString();
                     if (cell.GetType() == typeof(DateTime))
                     {
-                        tempValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
                     }
-                    else if (tempValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
+                    else if (cellValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
                     {
-                        tempValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
                     }
-                    dataRow[j] = tempValue.ToString();
+                    dataRow[j] = cellValue.ToString();
                 }
                 table.Rows.Add(dataRow);
             }
@@ -545,7 +545,7 @@ namespace MelvoZa.Form.Core
                         ICell cell = row.GetCell(j);
                         if (cell != null)
                         {
-                            string tempValue = "";
+                            string cellValue = "";
 
                             // Date-formatted numeric cells are turned into text. Other cells keep
                             // NPOI's ToString() form.
@@ -557,19 +557,19 @@ namespace MelvoZa.Form.Core
                                 // keeps its time.
                                 if (cell.DateCellValue.Hour == 0 && cell.DateCellValue.Minute == 0 && cell.DateCellValue.Second == 0)
                                 {
-                                    tempValue = cell.DateCellValue.ToString("yyyy-MM-dd");
+                                    cellValue = cell.DateCellValue.ToString("yyyy-MM-dd");
                                 }
                                 else
                                 {
-                                    tempValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+                                    cellValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
                                 }
 
                             }
                             else
                             {
-                                tempValue = cell.ToString();
+                                cellValue = cell.ToString();
                             }
-                            dataRow[j] = tempValue.ToString();
+                            dataRow[j] = cellValue.ToString();
 
 
                         }
@@ -640,7 +640,7 @@ namespace MelvoZa.Form.Core
 						ICell cell = row.GetCell(j);
 						if (cell != null)
 						{
-							string tempValue = "";
+							string cellValue = "";
 
 							if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell) == true)//处理数字型时间
 							{
@@ -649,19 +649,19 @@ namespace MelvoZa.Form.Core
 								// keeps hh:mm:ss.
 								if (cell.DateCellValue.Hour == 0 && cell.DateCellValue.Minute == 0 && cell.DateCellValue.Second == 0)
 								{
-									tempValue = cell.DateCellValue.ToString("yyyy-MM-dd");
+									cellValue = cell.DateCellValue.ToString("yyyy-MM-dd");
 								}
 								else
 								{
-									tempValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+									cellValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
 								}
 
 							}
 							else
 							{
-								tempValue = cell.ToString();
+								cellValue = cell.ToString();
 							}
-							dataRow[j] = tempValue.ToString();
+							dataRow[j] = cellValue.ToString();
 
 
 						}
@@ -697,7 +697,7 @@ namespace MelvoZa.Form.Core
                 {
                     // member, folder and file values are JSON objects or arrays of them. The
                     // display key is picked per formatter, and the results are joined with commas.
-                    string tempValue = srcValue;
+                    string jsonValue = srcValue;
                     string valueKey = string.Empty;
 
                     switch (formatter)
@@ -717,14 +717,14 @@ namespace MelvoZa.Form.Core
 
                     // A single object is wrapped into an array, for example {"text":"A"} becomes
                     // [{"text":"A"}].
-                    if (!tempValue.StartsWith("[") && !tempValue.EndsWith("]"))
+                    if (!jsonValue.StartsWith("[") && !jsonValue.EndsWith("]"))
                     {
-                        tempValue = "[" + tempValue + "]";
+                        jsonValue = "[" + jsonValue + "]";
                     }
 
                     try
                     {
-                        JArray valueArray = JArray.Parse(tempValue);
+                        JArray valueArray = JArray.Parse(jsonValue);
                         foreach (JToken item in valueArray)
                         {
                             JObject member = (JObject)item;
