@@ -54,8 +54,7 @@ namespace MelvoZa.Form.Core
                 {
                     var userInfo = GetCurrentUser.Invoke();
                     if (userInfo != null) return userInfo;
-                    userInfo = OrgServiceManager.AuthenticationService.GetAuthenticatedUser(CurrentUserToken);
-                    return userInfo;
+                    return OrgServiceManager.AuthenticationService.GetAuthenticatedUser(CurrentUserToken);
                 }
                 catch
                 {
