@@ -32,22 +32,20 @@ namespace MelvoZa.Form.Core
             HSSFWorkbook workbook = new HSSFWorkbook();
             MemoryStream ms = new MemoryStream();
             int totalCount = sourceTable.Rows.Count;
-            int pagecount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(totalCount) / (short.MaxValue + 1)));
             int sheetCount = 1;
             #region 表头及样式
             // Data rows start at index 1 because row 0 of every sheet holds the header.
-            int myrowIndex = 1;
             int mysheetRowIndex = 1;
             ISheet sheet = workbook.CreateSheet("sheet" + sheetCount);
             // An empty table still yields a workbook, holding only the header row.
             if (totalCount == 0)
             {
                 IRow headerRow = sheet.CreateRow(0);
-                int aaColIndex = 0;
+                int colIndex = 0;
                 foreach (JToken item in fieldArray)
                 {
                     JObject field = (JObject)item;
-                    headerRow.CreateCell(aaColIndex++).SetCellValue(field["title"].ToString());
+                    headerRow.CreateCell(colIndex++).SetCellValue(field["title"].ToString());
                 }
                 workbook.Write(ms);
                 ms.Flush();
@@ -110,7 +108,6 @@ namespace MelvoZa.Form.Core
                     sheet = workbook.CreateSheet("sheet" + sheetCount);
                     mysheetRowIndex = 0;
                 }
-                myrowIndex++;
                 mysheetRowIndex++;
             }
 
@@ -135,8 +132,6 @@ namespace MelvoZa.Form.Core
             HSSFWorkbook workbook = new HSSFWorkbook();
             MemoryStream ms = new MemoryStream();
             int totalCount = sourceTable.Rows.Count;
-            int pagecount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(totalCount) / (short.MaxValue + 1)));
-            int myrowIndex = 1;
             int mysheetRowIndex = 1;
             int sheetCount = 1;
             ISheet sheet = workbook.CreateSheet("sheet" + sheetCount);
@@ -145,10 +140,10 @@ namespace MelvoZa.Form.Core
                 // Rewrites the header on each new sheet, as in ExportDataTableToExcel.
                 if (i == 0 || mysheetRowIndex == 1)
                 {
-                    IRow aaaRow = sheet.CreateRow(0);
-                    foreach (DataColumn colum in sourceTable.Columns)
+                    IRow headerRow = sheet.CreateRow(0);
+                    foreach (DataColumn column in sourceTable.Columns)
                     {
-                        aaaRow.CreateCell(colum.Ordinal).SetCellValue(colum.ColumnName);
+                        headerRow.CreateCell(column.Ordinal).SetCellValue(column.ColumnName);
                     }
                 }
                 HSSFRow dataRow = (HSSFRow)sheet.CreateRow(mysheetRowIndex);
@@ -166,7 +161,6 @@ namespace MelvoZa.Form.Core
                     sheet = workbook.CreateSheet("sheet" + sheetCount);
                     mysheetRowIndex = 0;
                 }
-                myrowIndex++;
                 mysheetRowIndex++;
             }
 
@@ -206,18 +200,18 @@ namespace MelvoZa.Form.Core
 
                 foreach (DataColumn column in SourceTable.Columns)
                 {
-                    object tempValue = row[column];
+                    object cellValue = row[column];
                     // Dates are written as text "yyyy-MM-dd", so any time part is dropped. Other
                     // values use their ToString() form.
-                    if (tempValue.GetType() == typeof(DateTime))
+                    if (cellValue.GetType() == typeof(DateTime))
                     {
-                        tempValue = DateTime.Parse(tempValue.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cellValue.ToString()).ToString("yyyy-MM-dd");
                     }
-                    else if (tempValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
+                    else if (cellValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
                     {
-                        tempValue = DateTime.Parse(tempValue.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cellValue.ToString()).ToString("yyyy-MM-dd");
                     }
-                    dataRow.CreateCell(column.Ordinal).SetCellValue(tempValue.ToString());
+                    dataRow.CreateCell(column.Ordinal).SetCellValue(cellValue.ToString());
                 }
 
                 rowIndex++;
@@ -268,9 +262,9 @@ namespace MelvoZa.Form.Core
                 IRow dataRow = sheet.CreateRow(rowIndex);
 
                 headColIndex = 0;
-                foreach (JToken item2 in fieldArray)
+                foreach (JToken fieldItem in fieldArray)
                 {
-                    JObject field = (JObject)item2;
+                    JObject field = (JObject)fieldItem;
                     string formatter = field["formatter"].ToString();
                     // A key that is absent from a row object gives null from the indexer, which
                     // becomes an empty cell.
@@ -344,7 +338,7 @@ namespace MelvoZa.Form.Core
 
             foreach (var item in source)
             {
-                object rowObj = (object)item;
+                object rowObj = item;
                 headerIndex = 0;
 
                 IRow dataRow = sheet.CreateRow(rowIndex);
@@ -424,7 +418,6 @@ namespace MelvoZa.Form.Core
                 DataColumn column = new DataColumn(headerRow.GetCell(j).StringCellValue);
                 table.Columns.Add(column);
             }
-            int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
@@ -436,16 +429,16 @@ namespace MelvoZa.Form.Core
                 {
                     ICell cell = row.GetCell(j);
                     if (cell == null) continue;
-                    string tempValue = cell.ToString();
+                    string cellValue = cell.ToString();
                     if (cell.GetType() == typeof(DateTime))
                     {
-                        tempValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
                     }
-                    else if (tempValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
+                    else if (cellValue.GetType() == typeof(MySql.Data.Types.MySqlDateTime))
                     {
-                        tempValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
+                        cellValue = DateTime.Parse(cell.ToString()).ToString("yyyy-MM-dd");
                     }
-                    dataRow[j] = tempValue.ToString();
+                    dataRow[j] = cellValue.ToString();
                 }
                 table.Rows.Add(dataRow);
             }
@@ -478,7 +471,6 @@ namespace MelvoZa.Form.Core
                 DataColumn column = new DataColumn(headerRow.GetCell(j).StringCellValue);
                 table.Columns.Add(column);
             }
-            int rowCount = sheet.LastRowNum;
             // 除去开头表头行 接下来应该是值了
             for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
             {
@@ -525,7 +517,6 @@ namespace MelvoZa.Form.Core
 
                 //获取sheet
                 ISheet sheet = hssfworkbook.GetSheetAt(0);
-                System.Collections.IEnumerator rows = sheet.GetRowEnumerator();
                 //获取第一行
                 IRow headerRow = sheet.GetRow(0);//headerRow.LastCellNum 获取表头的列数
 
@@ -554,8 +545,7 @@ namespace MelvoZa.Form.Core
                         ICell cell = row.GetCell(j);
                         if (cell != null)
                         {
-                            string tempValue = "";
-                            HSSFDataFormatter formatter = new HSSFDataFormatter();
+                            string cellValue = "";
 
                             // Date-formatted numeric cells are turned into text. Other cells keep
                             // NPOI's ToString() form.
@@ -567,19 +557,19 @@ namespace MelvoZa.Form.Core
                                 // keeps its time.
                                 if (cell.DateCellValue.Hour == 0 && cell.DateCellValue.Minute == 0 && cell.DateCellValue.Second == 0)
                                 {
-                                    tempValue = cell.DateCellValue.ToString("yyyy-MM-dd");
+                                    cellValue = cell.DateCellValue.ToString("yyyy-MM-dd");
                                 }
                                 else
                                 {
-                                    tempValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+                                    cellValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
                                 }
 
                             }
                             else
                             {
-                                tempValue = cell.ToString();
+                                cellValue = cell.ToString();
                             }
-                            dataRow[j] = tempValue.ToString();
+                            dataRow[j] = cellValue.ToString();
 
 
                         }
@@ -614,7 +604,6 @@ namespace MelvoZa.Form.Core
 
 				//获取sheet
 				ISheet sheet = hssfworkbook.GetSheetAt(0);
-				System.Collections.IEnumerator rows = sheet.GetRowEnumerator();
 				//获取第一行
 				IRow headerRow = sheet.GetRow(0);//headerRow.LastCellNum 获取表头的列数
 
@@ -624,18 +613,18 @@ namespace MelvoZa.Form.Core
 				{
 					//获得表头的每一列
 					ICell cell = headerRow.GetCell(j);
-					string FiledName = "";
+					string fieldName = "";
 					string columnValue = cell.ToString();
-					// If several controls match, the last one wins. With no match FiledName stays
+					// If several controls match, the last one wins. With no match fieldName stays
 					// "", and DataTable.Add("") assigns a default name such as "Column1". Two
-					// headers that map to the same FiledName make Add throw.
+					// headers that map to the same fieldName make Add throw.
 					controlModelList.ForEach(item=> {
 						if(item.Name.ToLower()== columnValue.ToLower())
 						{
-							FiledName = item.FiledName;
+							fieldName = item.FiledName;
 						}
                     });
-					table.Columns.Add(FiledName);
+					table.Columns.Add(fieldName);
 				}
 				for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
 				{
@@ -651,8 +640,7 @@ namespace MelvoZa.Form.Core
 						ICell cell = row.GetCell(j);
 						if (cell != null)
 						{
-							string tempValue = "";
-							HSSFDataFormatter formatter = new HSSFDataFormatter();
+							string cellValue = "";
 
 							if (cell.CellType == CellType.Numeric && DateUtil.IsCellDateFormatted(cell) == true)//处理数字型时间
 							{
@@ -661,19 +649,19 @@ namespace MelvoZa.Form.Core
 								// keeps hh:mm:ss.
 								if (cell.DateCellValue.Hour == 0 && cell.DateCellValue.Minute == 0 && cell.DateCellValue.Second == 0)
 								{
-									tempValue = cell.DateCellValue.ToString("yyyy-MM-dd");
+									cellValue = cell.DateCellValue.ToString("yyyy-MM-dd");
 								}
 								else
 								{
-									tempValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+									cellValue = cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
 								}
 
 							}
 							else
 							{
-								tempValue = cell.ToString();
+								cellValue = cell.ToString();
 							}
-							dataRow[j] = tempValue.ToString();
+							dataRow[j] = cellValue.ToString();
 
 
 						}
@@ -709,7 +697,7 @@ namespace MelvoZa.Form.Core
                 {
                     // member, folder and file values are JSON objects or arrays of them. The
                     // display key is picked per formatter, and the results are joined with commas.
-                    string tempValue = srcValue;
+                    string jsonValue = srcValue;
                     string valueKey = string.Empty;
 
                     switch (formatter)
@@ -729,14 +717,14 @@ namespace MelvoZa.Form.Core
 
                     // A single object is wrapped into an array, for example {"text":"A"} becomes
                     // [{"text":"A"}].
-                    if (!tempValue.StartsWith("[") && !tempValue.EndsWith("]"))
+                    if (!jsonValue.StartsWith("[") && !jsonValue.EndsWith("]"))
                     {
-                        tempValue = "[" + tempValue + "]";
+                        jsonValue = "[" + jsonValue + "]";
                     }
 
                     try
                     {
-                        JArray valueArray = JArray.Parse(tempValue);
+                        JArray valueArray = JArray.Parse(jsonValue);
                         foreach (JToken item in valueArray)
                         {
                             JObject member = (JObject)item;
