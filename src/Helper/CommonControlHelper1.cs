@@ -15,24 +15,24 @@ namespace MelvoZa.Form.Core.Helper
     /// </summary>
     public class CommonControlHelper1
     {
-        public static IList<CommonControlCategoryInfo> GetCategories(DirectoryInfo dir, bool isParaer)
+        public static IList<CommonControlCategoryInfo> GetCategories(DirectoryInfo dir, bool isParser)
         {
-            IList<CommonControlCategoryInfo> lResult = new List<CommonControlCategoryInfo>();
+            IList<CommonControlCategoryInfo> result = new List<CommonControlCategoryInfo>();
             DirectoryInfo[] categories = dir.GetDirectories();
             for (int j = 0; j < categories.Count(); j++)
             {
-                var category = GetCategory(categories[j], isParaer);
+                var category = GetCategory(categories[j], isParser);
                 if (category != null)
                 {
-                    lResult.Add(category);
+                    result.Add(category);
                 }
             }
             // Categories are sorted by Sort. Folders without config.xml keep the default Sort
             // value, and GetCategory never returns null, so the null check never filters anything.
-            return lResult.OrderBy(p => p.Sort).ToList();
+            return result.OrderBy(p => p.Sort).ToList();
         }
 
-        private static CommonControlCategoryInfo GetCategory(DirectoryInfo directoryInfo, bool isParaer)
+        private static CommonControlCategoryInfo GetCategory(DirectoryInfo directoryInfo, bool isParser)
         {
             CommonControlCategoryInfo category = new CommonControlCategoryInfo();
             FileInfo[] files = directoryInfo.GetFiles("config.xml");
@@ -54,12 +54,12 @@ namespace MelvoZa.Form.Core.Helper
             DirectoryInfo[] controls = directoryInfo.GetDirectories();
             for (int i = 0; i < controls.Count(); i++)
             {
-                category.Controls.Add(GetControlInfo(controls[i], isParaer));
+                category.Controls.Add(GetControlInfo(controls[i], isParser));
             }
             category.Controls = category.Controls.OrderBy(p => p.Sort).ToList();
             return category;
         }
-        private static CommonControlInfo GetControlInfo(DirectoryInfo directoryInfo, bool isParaer)
+        private static CommonControlInfo GetControlInfo(DirectoryInfo directoryInfo, bool isParser)
         {
             CommonControlInfo controlInfo = new CommonControlInfo();
             FileInfo[] files = directoryInfo.GetFiles("config.xml");
@@ -82,9 +82,9 @@ namespace MelvoZa.Form.Core.Helper
                 XmlNodeList scripts = doc.SelectNodes("//Script");
                 for (int i = 0; i < scripts.Count; i++)
                 {
-                    if (isParaer)
+                    if (isParser)
                     {
-                        // In the isParaer mode, scripts that carry a type attribute are skipped.
+                        // In the isParser mode, scripts that carry a type attribute are skipped.
                         // In the other mode, every script is included.
                         if (scripts[i].Attributes["type"] == null)
                         {

@@ -19,20 +19,20 @@ namespace MelvoZa.Form.Core.Helper
         /// </summary>
         public static IList<ExtendInfo> GetExtends(DirectoryInfo dir)
         {
-            IList<ExtendInfo> _extends = new List<ExtendInfo>();
+            IList<ExtendInfo> extends = new List<ExtendInfo>();
             DirectoryInfo[] dirList = dir.GetDirectories();
             for (int i = 0; i < dirList.Count(); i++)
             {
                 ExtendInfo extend = GetExtend(dirList[i]);
                 if (extend != null)
                 {
-                    _extends.Add(extend);
+                    extends.Add(extend);
                 }
             }
             // Runs even when no add-on was found, so an empty folder clears every stored add-on
             // row.
-            UpdateModifiedExtend(_extends);
-            return _extends;
+            UpdateModifiedExtend(extends);
+            return extends;
         }
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace MelvoZa.Form.Core.Helper
             try
             {
                 var extendDao = ServiceHelper.Service<ExtendDao>();
-                var beExt = extendDao.Select().ToList();
-                extendDao.Delete(beExt, true);   
+                var existing = extendDao.Select().ToList();
+                extendDao.Delete(existing, true);   
                 for (int i = 0; i < extends.Count(); i++)
                 {
                     extendDao.Insert(
@@ -91,18 +91,18 @@ namespace MelvoZa.Form.Core.Helper
         }
         public static IList<JSExtendInfo> GetJSExtends(DirectoryInfo dir)
         {
-            IList<JSExtendInfo> _extends = new List<JSExtendInfo>();
+            IList<JSExtendInfo> extends = new List<JSExtendInfo>();
             DirectoryInfo[] dirList = dir.GetDirectories();
             for (int i = 0; i < dirList.Count(); i++)
             {
                 JSExtendInfo extend = GetJSExtend(dirList[i]);
                 if (extend != null)
                 {
-                    _extends.Add(extend);
+                    extends.Add(extend);
                 }
             }
-            UpdateModifiedJSExtend(_extends);
-            return _extends;
+            UpdateModifiedJSExtend(extends);
+            return extends;
         }
 
         /// <summary>
@@ -112,8 +112,8 @@ namespace MelvoZa.Form.Core.Helper
         private static void UpdateModifiedJSExtend(IList<JSExtendInfo> extends)
         {
             var jsextendDao = ServiceHelper.Service<JSExtendDao>();
-            var beExt = jsextendDao.Select().ToList();
-            jsextendDao.Delete(beExt, true);
+            var existing = jsextendDao.Select().ToList();
+            jsextendDao.Delete(existing, true);
             for (int i = 0; i < extends.Count(); i++)
             {
                 jsextendDao.Insert(
@@ -166,14 +166,14 @@ namespace MelvoZa.Form.Core.Helper
             // CreateInstance returns null when className is not found, and GetMethod returns null
             // when there is no public "Service" method; both cases fail here, before the try
             // block.
-            var obj = assembly.CreateInstance(className);
-            var method = obj.GetType().GetMethod("Service");
+            var instance = assembly.CreateInstance(className);
+            var method = instance.GetType().GetMethod("Service");
             // Service is called with a single argument, the param dictionary.
             object[] paramObjs = new object[1];
             paramObjs[0] = param;
             try
             {
-                object result = method.Invoke(obj, paramObjs);
+                object result = method.Invoke(instance, paramObjs);
                 if (result != null)
                 {
                     return result.ToString();

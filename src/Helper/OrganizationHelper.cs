@@ -19,18 +19,18 @@ namespace MelvoZa.Form.Core.Helper
         public static bool ValidateUserInAssignMembers(List<MemberInfo> members, string userId = null)
         {
             bool isAssignMember = false;
-            int userIndentityId = 0;
+            int userIdentityId = 0;
             // With no userId given, the signed-in user is used for both the string ID and the
             // numeric identity; otherwise the identity is that of the given user.
             if (string.IsNullOrEmpty(userId))
             {
                 userId = Utility.CurrentUser.ID;
-                userIndentityId = Utility.CurrentUser.IdentityId;
+                userIdentityId = Utility.CurrentUser.IdentityId;
             }
             else
             {
                 var user = OrgServiceManager.UserService.GetUserById(userId);
-                userIndentityId = user == null ? 0 : user.IdentityId;
+                userIdentityId = user == null ? 0 : user.IdentityId;
             }
             if (members == null || members.Count == 0)
             {
@@ -41,7 +41,7 @@ namespace MelvoZa.Form.Core.Helper
             {
                 isAssignMember = true;
             }
-            else if (members.Any(x => x.MemberType == MemberType.User && (x.MemberId == userId || x.MemberId == userIndentityId.ToString())))
+            else if (members.Any(x => x.MemberType == MemberType.User && (x.MemberId == userId || x.MemberId == userIdentityId.ToString())))
             {
                 //只存在用户分配且存在登录用户直接返回true
                 //若部门、岗位、组内存在则进一步验证
@@ -63,7 +63,7 @@ namespace MelvoZa.Form.Core.Helper
                         }
                         else
                         {
-                            isAssignMember = OrgServiceManager.DepartmentService.IsUserInDepartment(userIndentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
+                            isAssignMember = OrgServiceManager.DepartmentService.IsUserInDepartment(userIdentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
                         }
                     }
                     else if (m.MemberType == MemberType.UserGroup)
@@ -75,7 +75,7 @@ namespace MelvoZa.Form.Core.Helper
                         }
                         else
                         {
-                            isAssignMember = OrgServiceManager.GroupService.IsUserInUserGroup(userIndentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
+                            isAssignMember = OrgServiceManager.GroupService.IsUserInUserGroup(userIdentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
                         }
                     }
                     else if (m.MemberType == MemberType.Position)
@@ -87,7 +87,7 @@ namespace MelvoZa.Form.Core.Helper
                         }
                         else
                         {
-                            isAssignMember = OrgServiceManager.PositionService.IsUserInPosition(userIndentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
+                            isAssignMember = OrgServiceManager.PositionService.IsUserInPosition(userIdentityId, Common.DataConvert.ConvertToInt(m.MemberId), true);
                         }
                     }
                     if (isAssignMember) break;
