@@ -30,9 +30,9 @@ namespace MelvoZa.Form.Core.Helper
         private readonly ILanguageService languageService;
         private readonly bool isLocalCache = Utility.CacheModule == "local";
 
-        private static readonly object _objlock1 = new object();
-        private static readonly object _objlock2 = new object();
-        private static readonly object _objlock3 = new object();
+        private static readonly object _loadLock = new object();
+        private static readonly object _refreshLock = new object();
+        private static readonly object _systemLangListLock = new object();
 
         public LanguageHelper()
         {
@@ -109,27 +109,27 @@ namespace MelvoZa.Form.Core.Helper
         /// or en falls back to simplified Chinese. The result is never null: a null or empty
         /// dictionary gives an empty list.
         /// </summary>
-        public IList<SRModel> CurrentCultureResourceList(Dictionary<string, LanguageModel> langModeDcit)
+        public IList<SRModel> CurrentCultureResourceList(Dictionary<string, LanguageModel> langModelDict)
         {
             IList<SRModel> list = null;
-            if(langModeDcit != null && langModeDcit.Count > 0)
+            if(langModelDict != null && langModelDict.Count > 0)
             {
                 switch(Utility.CurrentLanguage)
                 {
                     case "zh-tw":
-                        list = langModeDcit.Select(x => new SRModel(x.Key, x.Value.zh_tw)).ToList();
+                        list = langModelDict.Select(x => new SRModel(x.Key, x.Value.zh_tw)).ToList();
                         break;
 
                     case "ja":
-                        list = langModeDcit.Select(x => new SRModel(x.Key, x.Value.ja)).ToList();
+                        list = langModelDict.Select(x => new SRModel(x.Key, x.Value.ja)).ToList();
                         break;
 
                     case "en":
-                        list = langModeDcit.Select(x => new SRModel(x.Key, x.Value.en)).ToList();
+                        list = langModelDict.Select(x => new SRModel(x.Key, x.Value.en)).ToList();
                         break;
 
                     default:
-                        list = langModeDcit.Select(x => new SRModel(x.Key, x.Value.zh_cn)).ToList();
+                        list = langModelDict.Select(x => new SRModel(x.Key, x.Value.zh_cn)).ToList();
                         break;
                 }
             }
@@ -146,7 +146,7 @@ namespace MelvoZa.Form.Core.Helper
         {
             if(!_loaded)
             {
-                lock(_objlock1)
+                lock(_loadLock)
                 {
                     if(!_loaded)
                     {
@@ -228,13 +228,13 @@ namespace MelvoZa.Form.Core.Helper
                 // is made.
                 if(!isLocalCache)
                 {
-                    lock(_objlock2)
+                    lock(_refreshLock)
                     {
                         var lastUpdateTime = string.Empty;
-                        var tmp = Utility.FormCacheManager.Get(LastTimeUpdateKey);
+                        var cachedTime = Utility.FormCacheManager.Get(LastTimeUpdateKey);
                         // When the shared time has expired or was removed after an edit, it is
                         // re-read from the service and stored again for ten minutes.
-                        if(tmp == null)
+                        if(cachedTime == null)
                         {
                             lastUpdateTime = languageService.GetLastUpdateTime();
                             Utility.FormCacheManager.Remove(LastTimeUpdateKey);
@@ -242,7 +242,7 @@ namespace MelvoZa.Form.Core.Helper
                         }
                         else
                         {
-                            lastUpdateTime = (string)tmp;
+                            lastUpdateTime = (string)cachedTime;
                         }
                         // Clears the flag and re-enters Load(). Because _customLangList is already
                         // filled, this reload takes the incremental path.
@@ -326,7 +326,7 @@ namespace MelvoZa.Form.Core.Helper
         {
             if(_systemLangList == null)
             {
-                lock(_objlock3)
+                lock(_systemLangListLock)
                 {
                     if(_systemLangList == null)
                     {
@@ -387,16 +387,16 @@ namespace MelvoZa.Form.Core.Helper
                 lr.Key = dy.Key;
                 if(_allLangDict.ContainsKey(dy.Key))
                 {
-                    var tmp = _allLangDict[dy.Key];
-                    tmp.id = dy.Id;
-                    tmp.en = dy.En;
-                    tmp.zh_cn = dy.Cn;
-                    tmp.key = dy.Key;
-                    tmp.ja = dy.Ja;
-                    tmp.zh_tw = dy.Tw;
-                    tmp.groupId = dy.GroupId;
-                    tmp.modifiedTime = dy.ModifiedTime;
-                    tmp.modifierId = dy.ModifierId;
+                    var cachedModel = _allLangDict[dy.Key];
+                    cachedModel.id = dy.Id;
+                    cachedModel.en = dy.En;
+                    cachedModel.zh_cn = dy.Cn;
+                    cachedModel.key = dy.Key;
+                    cachedModel.ja = dy.Ja;
+                    cachedModel.zh_tw = dy.Tw;
+                    cachedModel.groupId = dy.GroupId;
+                    cachedModel.modifiedTime = dy.ModifiedTime;
+                    cachedModel.modifierId = dy.ModifierId;
                 }
                 Utility.FormCacheManager.Remove(LastTimeUpdateKey);
             }
@@ -572,10 +572,10 @@ namespace MelvoZa.Form.Core.Helper
         {
             try
             {
-                var cls = languageService.GetLanguagesByIds(ids);
+                var languages = languageService.GetLanguagesByIds(ids);
                 // No matching ids counts as success, and nothing is deleted.
-                if(cls == null || !cls.Any()) return true;
-                var list = cls.Select(l => l.Key).ToList();
+                if(languages == null || !languages.Any()) return true;
+                var list = languages.Select(l => l.Key).ToList();
                 languageService.DeleteByKeys(list);
                 foreach(var key in list)
                 {
@@ -685,8 +685,7 @@ namespace MelvoZa.Form.Core.Helper
                 // same key.
                 foreach (var item in shareGroup)
                 {
-                    var tmp = GetCustomLangListByGroudId(item.Id);
-                    allLang.AddRange(tmp);
+                    allLang.AddRange(GetCustomLangListByGroudId(item.Id));
                 }
 
                 allLang.AddRange(sysLang);
@@ -709,8 +708,7 @@ namespace MelvoZa.Form.Core.Helper
                         Utility.FormCacheManager.Add(string.Format("rootgroupid_{0}_formlanginit", rootGroupId).ToUpper(), allLangDict,
                             new ExpirationCacheDependency(TimeSpan.FromMinutes(15d)));
                 }
-                var val = CurrentCultureResourceList(allLangDict).ToDictionary(srModel => srModel.key, srModel => srModel.value);
-                    return val;
+                return CurrentCultureResourceList(allLangDict).ToDictionary(srModel => srModel.key, srModel => srModel.value);
             }
             catch (Exception ex)
             {
@@ -720,9 +718,8 @@ namespace MelvoZa.Form.Core.Helper
             }
             else
             {
-                var tmpLangDict = (Dictionary<string, MelvoZa.Form.Core.Helper.LanguageModel>)oAllLang;
-                var val = CurrentCultureResourceList(tmpLangDict).ToDictionary(srModel => srModel.key, srModel => srModel.value);
-                return val;
+                var cachedLangDict = (Dictionary<string, LanguageModel>)oAllLang;
+                return CurrentCultureResourceList(cachedLangDict).ToDictionary(srModel => srModel.key, srModel => srModel.value);
             }
         }
     }
