@@ -94,12 +94,12 @@ namespace MelvoZa.Form.Core.Helper
             try
             {
                 //是否为空Id
-                if (string.IsNullOrEmpty(recordIds) || recordIds == int.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture))
+                if (string.IsNullOrEmpty(recordIds) || recordIds == int.MaxValue.ToString(CultureInfo.InvariantCulture))
                 {
                     return result;
                 }
 
-                var formDto = null as FormDTO;
+                FormDTO formDto = null;
                 // With no version given, the form's current definition is used; otherwise that
                 // exact version is used. A missing form gives an empty result, not an exception.
                 if (string.IsNullOrEmpty(formVer))
@@ -165,7 +165,7 @@ namespace MelvoZa.Form.Core.Helper
                         pkvalue = dataRow[pkCol].ToString();
                     }
 
-                    var RSDataPairInfos = new List<DataPairInfo>();
+                    var rowPairs = new List<DataPairInfo>();
 
                     foreach (DataColumn dataColumn in dataTable.Columns)
                     {
@@ -188,7 +188,7 @@ namespace MelvoZa.Form.Core.Helper
                         {
                             // 根据mtadata类型进行处理后会成文本 ，等：下拉列表，多选框，单选框等
                             // 根据mtadata进行处理  
-                            var ControlModel = FormHelper.GetControlByField(formDto.FormInfo, key);
+                            var control = FormHelper.GetControlByField(formDto.FormInfo, key);
                             try
                             {
                                 // MetaAttrValue turns selector JSON, dates and rich text into
@@ -196,7 +196,7 @@ namespace MelvoZa.Form.Core.Helper
                                 // matching control, so columns without a control come out blank
                                 // here. If conversion throws, the raw text kept from the row is
                                 // used instead.
-                                value = MetaAttrValue(ControlModel, objvalue.ToString());
+                                value = MetaAttrValue(control, objvalue.ToString());
                             }
                             catch { }
                         }
@@ -223,7 +223,7 @@ namespace MelvoZa.Form.Core.Helper
                                 }
                             }
                         }
-                        RSDataPairInfos.Add(new DataPairInfo
+                        rowPairs.Add(new DataPairInfo
                         {
                             key = key,
                             value = value
@@ -234,7 +234,7 @@ namespace MelvoZa.Form.Core.Helper
                     // The result is keyed by the value of the id column. Two rows giving the same
                     // key would make Add throw, and the outer catch would then return what was
                     // built so far.
-                    result.Add(pkvalue, RSDataPairInfos);
+                    result.Add(pkvalue, rowPairs);
                 }
                 if (result.Count > 0)
                 {
@@ -393,13 +393,13 @@ namespace MelvoZa.Form.Core.Helper
             try
             {
                 //是否为空Id
-                if (string.IsNullOrEmpty(recordId) || recordId == int.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture))
+                if (string.IsNullOrEmpty(recordId) || recordId == int.MaxValue.ToString(CultureInfo.InvariantCulture))
                 {
                     return DataPairInfos;
                 }
 
 
-                var formDto = null as FormDTO;
+                FormDTO formDto = null;
                 if (string.IsNullOrEmpty(formVer))
                 {
                     formDto = ServiceHelper.Service<Service.FormService>().Get(formId);
@@ -414,8 +414,8 @@ namespace MelvoZa.Form.Core.Helper
                     return DataPairInfos;
                 }
                 // 获取缓存
-                string cahceKey = "FORMRECORDDATA-" + formDto.TableName + "-" + recordId;
-                var cacheData = Utility.FormCacheManager.Get(cahceKey) as List<DataPairInfo>;
+                string cacheKey = "FORMRECORDDATA-" + formDto.TableName + "-" + recordId;
+                var cacheData = Utility.FormCacheManager.Get(cacheKey) as List<DataPairInfo>;
                 if (cacheData != null)
                 {
                     // A cached list is returned as the same instance that was stored, so callers
@@ -510,9 +510,9 @@ namespace MelvoZa.Form.Core.Helper
                     }
                    
                     // An existing entry is left untouched, so its original expiry still applies.
-                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cahceKey))
+                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
                     {
-                        Utility.FormCacheManager.Add(cahceKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
+                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
                     }
                 }
 
@@ -549,13 +549,13 @@ namespace MelvoZa.Form.Core.Helper
                 // empty one. These entries are not removed on update or delete; they last only the
                 // 5 seconds set below.
                 var rowCacheKey = "FORMRECORDDATA-" + formId.ToUpper() + "-" + fieldId.ToUpper() + "-" + (fieldValue ?? string.Empty).ToUpper();
-                var cacheData1 = Utility.FormCacheManager.Get(rowCacheKey) as List<DataPairInfo>;
-                if (cacheData1 != null)
+                var cacheData = Utility.FormCacheManager.Get(rowCacheKey) as List<DataPairInfo>;
+                if (cacheData != null)
                 {
-                    return cacheData1;
+                    return cacheData;
                 }
 
-                var formDto = null as FormDTO;
+                FormDTO formDto = null;
                 if (string.IsNullOrEmpty(formVer))
                 {
                     formDto = ServiceHelper.Service<Service.FormService>().Get(formId);
@@ -684,15 +684,15 @@ namespace MelvoZa.Form.Core.Helper
                 // Existence results use their own key prefix, so they never collide with cached
                 // row data for the same field and value.
                 var rowCacheKey = "FORMRECORDDATA-EXIST-" + formId.ToUpper() + "-" + fieldId.ToUpper() + "-" + (fieldValue ?? string.Empty).ToUpper();
-                var cacheData1 = Utility.FormCacheManager.Get(rowCacheKey) as object;
-                if (cacheData1 != null)
+                var cacheData = Utility.FormCacheManager.Get(rowCacheKey);
+                if (cacheData != null)
                 {
                     // Both true and false are cached, so a negative answer is also reused for 5
                     // seconds.
-                    return (bool)cacheData1;
+                    return (bool)cacheData;
                 }
 
-                var formDto = null as FormDTO;
+                FormDTO formDto = null;
                 if (string.IsNullOrEmpty(formVer))
                 {
                     formDto = ServiceHelper.Service<Service.FormService>().Get(formId);
@@ -764,13 +764,13 @@ namespace MelvoZa.Form.Core.Helper
             try
             {
                 //是否为空Id
-                if (string.IsNullOrEmpty(recordId) || recordId == int.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture))
+                if (string.IsNullOrEmpty(recordId) || recordId == int.MaxValue.ToString(CultureInfo.InvariantCulture))
                 {
                     return DataPairInfos;
                 }
 
 
-                var formDto = null as FormDTO;
+                FormDTO formDto = null;
                 if (string.IsNullOrEmpty(formVer))
                 {
                     formDto = ServiceHelper.Service<Service.FormService>().Get(formId);
@@ -785,10 +785,10 @@ namespace MelvoZa.Form.Core.Helper
                 }
 
                 //获取缓存
-                string cahceKey = "FORMRECORDDATA-" + formDto.TableName + "-" + recordId;
+                string cacheKey = "FORMRECORDDATA-" + formDto.TableName + "-" + recordId;
                 // Shares the cache key format with GetData, so entries written by either method
                 // are visible to the other.
-                var cacheData = Utility.FormCacheManager.Get(cahceKey) as List<DataPairInfo>;
+                var cacheData = Utility.FormCacheManager.Get(cacheKey) as List<DataPairInfo>;
                 if (cacheData != null)
                 {
                     return cacheData;
@@ -875,9 +875,9 @@ namespace MelvoZa.Form.Core.Helper
                         int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
                     }
 
-                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cahceKey))
+                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
                     {
-                        Utility.FormCacheManager.Add(cahceKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
+                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
                     }
                 }
 
@@ -1077,31 +1077,31 @@ namespace MelvoZa.Form.Core.Helper
             // only when they exist. createTime and modifiedTime get the same instant on insert.
             var tbfields = DbHelper.DbApi(formInfo.ConnStringKey).GetTableFields(tableName).ToList();
 
-            var createtimeExit = tbfields.Find(s => s.Name.ToLower().Equals( "createtime")) != null;
-            var modifiedtimeExit = tbfields.Find(s => s.Name.ToLower().Equals("modifiedtime")) != null;  
-            var createIdExit = tbfields.Find(s => s.Name.ToLower().Equals("createid")) != null;
-            var updateIdExit = tbfields.Find(s => s.Name.ToLower().Equals("updateid")) != null;
+            var createTimeExists = tbfields.Find(s => s.Name.ToLower().Equals( "createtime")) != null;
+            var modifiedTimeExists = tbfields.Find(s => s.Name.ToLower().Equals("modifiedtime")) != null;  
+            var createIdExists = tbfields.Find(s => s.Name.ToLower().Equals("createid")) != null;
+            var updateIdExists = tbfields.Find(s => s.Name.ToLower().Equals("updateid")) != null;
 
             Dictionary<string, string> columnValues = new Dictionary<string, string>();
 
             DateTime dtNow = DateTime.Now;
             var context = DbHelper.Context(formInfo.ConnStringKey);
             var insertBuilder = context.Insert(tableName);
-            if (createIdExit)
+            if (createIdExists)
             {
                 insertBuilder.Column("createId", userInfo.ID, DataTypes.Char);
             }
 
-            if (updateIdExit)
+            if (updateIdExists)
             {
                 insertBuilder.Column("updateId", userInfo.ID, DataTypes.Char);
             }
 
-            if (createtimeExit)
+            if (createTimeExists)
             {
                 insertBuilder.Column("createTime", dtNow, DataTypes.Date);
             }
-            if (modifiedtimeExit)
+            if (modifiedTimeExists)
             {
                 insertBuilder.Column("modifiedTime", dtNow, DataTypes.Date);
             }
@@ -1223,13 +1223,13 @@ namespace MelvoZa.Form.Core.Helper
             string primaryKey = formInfo.PrimaryKey;
 
             var tbfields = DbHelper.DbApi(formInfo.ConnStringKey).GetTableFields(tableName).ToList();
-            var modifiedtimeExit = tbfields.Find(s => s.Name.ToLower().Equals("modifiedtime")) != null;
+            var modifiedTimeExists = tbfields.Find(s => s.Name.ToLower().Equals("modifiedtime")) != null;
             //修改日志关键字段
-            var updateIdExit = tbfields.Find(s => s.Name.ToLower().Equals("updateid")) != null;
+            var updateIdExists = tbfields.Find(s => s.Name.ToLower().Equals("updateid")) != null;
 
             var context = DbHelper.Context(formInfo.ConnStringKey);
             var updateBuilder = context.Update(tableName);
-            if (modifiedtimeExit)
+            if (modifiedTimeExists)
             {
                 updateBuilder.Column("modifiedTime", dtNow, DataTypes.Date);
             }
@@ -1238,7 +1238,7 @@ namespace MelvoZa.Form.Core.Helper
             if (!string.IsNullOrWhiteSpace(token))
             {
                 UserInfo userInfo = OrgServiceManager.AuthenticationService.GetAuthenticatedUser(token);
-                if (userInfo != null && updateIdExit)
+                if (userInfo != null && updateIdExists)
                 {
                     updateBuilder.Column("updateId", userInfo.ID, DataTypes.Char);
                 }
@@ -1246,7 +1246,7 @@ namespace MelvoZa.Form.Core.Helper
             else
             {
                 UserInfo userInfo = Utility.CurrentUser;
-                if (updateIdExit && userInfo != null)
+                if (updateIdExists && userInfo != null)
                 {
                     updateBuilder.Column("updateId", userInfo.ID, DataTypes.Char);
                 }
@@ -1391,7 +1391,7 @@ namespace MelvoZa.Form.Core.Helper
                     foreach (string id in ids)
                     {
                         var delBuilder = context.Delete(tableName)
-                                .Where(primaryKey, (object)id, DataTypes.Char);
+                                .Where(primaryKey, id, DataTypes.Char);
                         // The result is the row count of the last delete only, not a total.
                         result = delBuilder.Execute();
                         var pkkey = "FORMRECORDDATA-" + formInfo.TableName + "-" + id;
