@@ -131,27 +131,27 @@ namespace MelvoZa.Form.Core.Helper
                 newMbBlock.Columns.Add(new ColumnInfo { Id = pcColumns[0].Id, Title = pcColumns[0].Title, Width = string.Empty });
                 foreach (ColumnInfo column in pcColumns)
                 {
-                    foreach (ControlInfo element1 in column.Controls)
+                    foreach (ControlInfo pcControl in column.Controls)
                     {
                         ControlInfo mbControl = new ControlInfo
                         {
-                            Id = element1.Id,
-                            ControlType = element1.ControlType,
-                            Setting = element1.Setting,
+                            Id = pcControl.Id,
+                            ControlType = pcControl.ControlType,
+                            Setting = pcControl.Setting,
                             Containers = null
                         };
                         newMbBlock.Columns[0].Controls.Add(mbControl);
                         //递归处理容器控件中的Containers
-                        if (element1.Containers != null)
+                        if (pcControl.Containers != null)
                         {
                             // Nested containers get fresh mobile containers and are merged
                             // recursively, keeping the same depth as the desktop layout.
                             mbControl.Containers = new List<ContainerInfo>();
-                            foreach (ContainerInfo element2 in element1.Containers)
+                            foreach (ContainerInfo pcContainer in pcControl.Containers)
                             {
                                 ContainerInfo mbContainer = new ContainerInfo();
                                 mbControl.Containers.Add(mbContainer);
-                                MergeContainerForMobile(element2, mbContainer);
+                                MergeContainerForMobile(pcContainer, mbContainer);
                             }
                         }
                     }
@@ -556,15 +556,15 @@ namespace MelvoZa.Form.Core.Helper
 
         public static IList<FormGroupInfo> GetFormGroupsByRootIdAndCurrentId(string rootGroupId, string currentGroupId)
         {
-            FormGroupService fSObj = ServiceHelper.Service<FormGroupService>();
-            FormGroupInfo formGroup = fSObj.Get(rootGroupId);
+            FormGroupService formGroupService = ServiceHelper.Service<FormGroupService>();
+            FormGroupInfo formGroup = formGroupService.Get(rootGroupId);
             List<FormGroupInfo> groupList = new List<FormGroupInfo>();
             groupList.Add(formGroup);
             // Children are filled onto the root in place and the returned list holds only the root
             // plus shared groups, so the tree is reached through Children.
             GetChildrenFormGroupsBreakWithId(formGroup, currentGroupId);
 
-            IList<FormGroupInfo> shareGroups = fSObj.GetShareFormGroupInfos(formGroup.Id, false);
+            IList<FormGroupInfo> shareGroups = formGroupService.GetShareFormGroupInfos(formGroup.Id, false);
             if (shareGroups.Count > 0)
             {
                 groupList.AddRange(shareGroups);
@@ -766,7 +766,7 @@ namespace MelvoZa.Form.Core.Helper
             // an empty list.
             if (!string.IsNullOrEmpty(formDto.TableName) && formDto.DataSourceType == DataSourceType.ProcedureInfo)
             {
-                return DbHelper.DbApi(formDto.ConnStringKey).GetProcedureParams(formDto.TableName); ;
+                return DbHelper.DbApi(formDto.ConnStringKey).GetProcedureParams(formDto.TableName);
             }
             return new List<ParameterInfo>();
         }
@@ -831,10 +831,10 @@ namespace MelvoZa.Form.Core.Helper
 
             // SingleOrDefault throws if two columns match "id" in a case-insensitive comparison; a
             // single match is renamed to "ID" in place, which also changes a cached instance.
-            DataFieldInfo fieldInfo1 = fields.SingleOrDefault((DataFieldInfo s) => s.Name.ToLower().Equals("id"));
-            if (fieldInfo1 != null)
+            DataFieldInfo idField = fields.SingleOrDefault((DataFieldInfo s) => s.Name.ToLower().Equals("id"));
+            if (idField != null)
             {
-                fieldInfo1.Name = "ID";
+                idField.Name = "ID";
             }
             return fields;
         }
@@ -881,10 +881,10 @@ namespace MelvoZa.Form.Core.Helper
                 }).ToList<DataFieldInfo>();
             }
 
-            DataFieldInfo fieldInfo1 = fields.SingleOrDefault((DataFieldInfo s) => s.Name.ToLower().Equals("id"));
-            if (fieldInfo1 != null)
+            DataFieldInfo idField = fields.SingleOrDefault((DataFieldInfo s) => s.Name.ToLower().Equals("id"));
+            if (idField != null)
             {
-                fieldInfo1.Name = "ID";
+                idField.Name = "ID";
             }
             return fields;
         }
@@ -1120,15 +1120,15 @@ namespace MelvoZa.Form.Core.Helper
             string tableName = GetTableName(formInfo);
             if (!string.IsNullOrEmpty(tableName))
             {
-                List<string> tableLsit = new List<string>();
+                List<string> tableList = new List<string>();
                 // Only an existing table is put into the list, so RenameTables receives an empty
                 // list when the table is already gone.
                 if (dbApi.CheckTableExist(tableName))
                 {
-                    tableLsit.Add(tableName);
+                    tableList.Add(tableName);
                 }
                 // The table is renamed instead of dropped, so its data stays in the database.
-                dbApi.RenameTables(tableLsit);   // 重命名表
+                dbApi.RenameTables(tableList);   // 重命名表
             }
         }
         /// <summary>
@@ -1276,7 +1276,7 @@ namespace MelvoZa.Form.Core.Helper
                 tableName = edoc2DropDownList.BindViewName;
                 safePK = provider.EscapeColumnName(edoc2DropDownList.PrimaryKey);
             }
-            var safeSF = provider.EscapeColumnName(edoc2DropDownList.ShowField);
+            var safeShowField = provider.EscapeColumnName(edoc2DropDownList.ShowField);
             string[] values = null;
             // A comma-separated value is looked up one item at a time, so "3,7" runs two queries
             // and joins the results as "Red,Blue".
@@ -1298,12 +1298,12 @@ namespace MelvoZa.Form.Core.Helper
                 // Each item gets its own parameter name, DP_0, DP_1 and so on, and the value is
                 // passed as a parameter rather than placed in the WHERE text; only the escaped
                 // column names go into the text.
-                string parameName = "DP_" + count;
-                string parameNameValue = provider.GetParameterName(parameName);
-                string whre = string.Format("{0}={1}", safePK, parameNameValue);
+                string paramName = "DP_" + count;
+                string paramPlaceholder = provider.GetParameterName(paramName);
+                string whereSql = string.Format("{0}={1}", safePK, paramPlaceholder);
 
-                string showFieldValue = context.Select(safeSF).From(tableName).Where(whre)
-                    .Parameter(parameName, values[count], MelvoZa.Form.DbProvider.DapperExtensions.Data.DataTypes.NVarchar, MelvoZa.Form.DbProvider.DapperExtensions.Data.ParameterDirection.Input, 0)
+                string showFieldValue = context.Select(safeShowField).From(tableName).Where(whereSql)
+                    .Parameter(paramName, values[count], MelvoZa.Form.DbProvider.DapperExtensions.Data.DataTypes.NVarchar, MelvoZa.Form.DbProvider.DapperExtensions.Data.ParameterDirection.Input, 0)
                     .QueryFirst<string>();
                 // An item with no matching row, or an empty show field, keeps its stored key, so
                 // one missing row does not blank the whole display value.
