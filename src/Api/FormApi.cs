@@ -337,10 +337,10 @@ namespace MelvoZa.Form.Core.Api
                 pagingContext.PageIndex = PageIndex;
                 pagingContext.PageSize = PageSize;
             }
-            var Forms = formService.formDao.GetForms(groupId, string.Empty, 1.ToString(), string.Empty, string.Empty, pagingContext, 0.ToString()).ToList();
-            if (Forms != null)
+            var forms = formService.formDao.GetForms(groupId, string.Empty, ((int)PublishStatus.Published).ToString(), string.Empty, string.Empty, pagingContext, ((int)PageType.Form).ToString()).ToList();
+            if (forms != null)
             {
-                Forms.ForEach(formData =>
+                forms.ForEach(formData =>
                 {
                     UserBasicInfo creator = OrgServiceManager.UserService.GetUserBasicInfoById(formData.CreatorId);
                     formData.CreatorId = (creator == null) ? string.Empty : creator.Name;
@@ -413,19 +413,19 @@ namespace MelvoZa.Form.Core.Api
         /// <returns></returns>
         public static IList<AttachmentInfo> GetAttachmentRecordData(string refId, string controlId)
         {
-            List<AttachmentInfo> attchments = new List<AttachmentInfo>();
+            List<AttachmentInfo> attachments = new List<AttachmentInfo>();
             try
             {
-                attchments = ServiceHelper.Service<AttachmentService>().AttachmentDao.GetAttachments(refId, controlId)
+                attachments = ServiceHelper.Service<AttachmentService>().AttachmentDao.GetAttachments(refId, controlId)
                 .ToList().Select(AutoMapper.Mapper.Map<AttachmentInfo>).ToList();
-                return attchments;
+                return attachments;
             }
             catch (Exception e)
             {
                 LogManager.Error("FormApi.GetAttachmentRecordData Exception", "Exception.Message=>" + e.Message + "Exception.StackTrace=>" + e.StackTrace);
             }
             
-            return attchments;
+            return attachments;
       
         }
         #endregion
@@ -483,10 +483,10 @@ namespace MelvoZa.Form.Core.Api
                         dataId = row[dataColumn].ToString();
                     }
                     IDictionary<string, string> dicData = new Dictionary<string, string>();
-                    foreach (DataColumn dataColumn1 in dt.Columns)
+                    foreach (DataColumn column in dt.Columns)
                     {
-                        var key = dataColumn1.ColumnName;
-                        string value = row[dataColumn1].ToString();
+                        var key = column.ColumnName;
+                        string value = row[column].ToString();
 
                         if (!string.IsNullOrEmpty(value))
                         {
@@ -536,12 +536,12 @@ namespace MelvoZa.Form.Core.Api
                 {
                     var recordId = item.Key;
                     var formAttrs = item.Value;
-                    IDictionary<string, string> temp = new Dictionary<string, string>();
+                    IDictionary<string, string> record = new Dictionary<string, string>();
                     formAttrs.ForEach(attr =>
                     {
-                        temp.Add(attr.key, attr.value);
+                        record.Add(attr.key, attr.value);
                     });
-                    resultModel.Add(recordId, temp);
+                    resultModel.Add(recordId, record);
                 });
             }
             return resultModel;
@@ -705,9 +705,7 @@ namespace MelvoZa.Form.Core.Api
                     }
                 }
 
-                recordId =  TableHelper.SaveData(formId, formVer, paramSet, recordId, token);
-
-                return recordId;
+                return TableHelper.SaveData(formId, formVer, paramSet, recordId, token);
             }
             catch (Exception e)
             {
@@ -861,9 +859,7 @@ namespace MelvoZa.Form.Core.Api
                 formDto.Assembly = string.Empty;
             if (string.IsNullOrEmpty(formDto.JsExtend))
                 formDto.JsExtend = string.Empty;
-            var formInfo = formService.Create(formDto);
-
-            return formInfo;
+            return formService.Create(formDto);
 
         }
         #endregion
@@ -879,15 +875,15 @@ namespace MelvoZa.Form.Core.Api
         /// <returns></returns>
         public static MetaAttrModel GetMetaAttr(string typeId, string attrId, string typeVer = "")
         {
-            MetaAttrModel cacheObj = null;
+            MetaAttrModel metaAttr = null;
             var metaModelList = GetMetaAttrList(typeId, typeVer);
             if (metaModelList != null && metaModelList.Count > 0)
             {
-                cacheObj = metaModelList.FirstOrDefault(item => item.AttrId == attrId);
+                metaAttr = metaModelList.FirstOrDefault(item => item.AttrId == attrId);
             }
-            if (cacheObj == null)
+            if (metaAttr == null)
                 return null;
-            return cacheObj;
+            return metaAttr;
 
         }
         #endregion
@@ -910,7 +906,7 @@ namespace MelvoZa.Form.Core.Api
                 return cacheObj;
 
 
-            var metaAttrModellList = new List<MetaAttrModel>();
+            var metaAttrModelList = new List<MetaAttrModel>();
 
             //获取用户有权限数据项的GUID并存入GUID List<String>
             var guidList = GetHasPermControlGuids(typeId, typeVer, token);
@@ -924,7 +920,7 @@ namespace MelvoZa.Form.Core.Api
                     {
                         if (guidList.Contains(controlModel.Id))
                         {
-                            metaAttrModellList.Add(new MetaAttrModel()
+                            metaAttrModelList.Add(new MetaAttrModel()
                             {
                                 AttrId = controlModel.ControlId,
                                 AttrName = controlModel.Name,
@@ -934,7 +930,7 @@ namespace MelvoZa.Form.Core.Api
                     }
                     else
                     {
-                        metaAttrModellList.Add(new MetaAttrModel()
+                        metaAttrModelList.Add(new MetaAttrModel()
                         {
                             AttrId = controlModel.ControlId,
                             AttrName = controlModel.Name,
@@ -944,11 +940,11 @@ namespace MelvoZa.Form.Core.Api
 
                 });
             }
-            if (metaAttrModellList != null && metaAttrModellList.Count > 0)
+            if (metaAttrModelList != null && metaAttrModelList.Count > 0)
             {
-                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModellList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
+                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModelList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
             }
-            return metaAttrModellList;
+            return metaAttrModelList;
 
         }
         #endregion
@@ -972,11 +968,11 @@ namespace MelvoZa.Form.Core.Api
                 return cacheObj;
 
 
-            var metaAttrModellList = new List<MetaAttrModel>();
+            var metaAttrModelList = new List<MetaAttrModel>();
 
             var formDataProperties = GetFormRecordData(typeId, recordId, typeVer);//获取表单当前记录的所有属性值
             if (formDataProperties == null || formDataProperties.Count == 0)
-                return metaAttrModellList;
+                return metaAttrModelList;
             //获取用户有权限数据项的GUID并存入GUID List<String>
             var guidList = GetHasPermControlGuids(typeId, typeVer, token);
             var controlModelList = GetControlsModel(typeId, typeVer, "zh-cn").ToList();
@@ -1069,7 +1065,7 @@ namespace MelvoZa.Form.Core.Api
                     {
                         if (guidList.Contains(controlModel.Id))
                         {
-                            metaAttrModellList.Add(new MetaAttrModel()
+                            metaAttrModelList.Add(new MetaAttrModel()
                             {
                                 AttrId = controlModel.ControlId,
                                 AttrName = controlModel.Name,
@@ -1080,7 +1076,7 @@ namespace MelvoZa.Form.Core.Api
                     }
                     else
                     {
-                        metaAttrModellList.Add(new MetaAttrModel()
+                        metaAttrModelList.Add(new MetaAttrModel()
                         {
                             AttrId = controlModel.ControlId,
                             AttrName = controlModel.Name,
@@ -1090,11 +1086,11 @@ namespace MelvoZa.Form.Core.Api
                     }
                 });
             }
-            if (metaAttrModellList != null && metaAttrModellList.Count > 0)
+            if (metaAttrModelList != null && metaAttrModelList.Count > 0)
             {
-                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModellList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
+                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModelList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
             }
-            return metaAttrModellList;
+            return metaAttrModelList;
 
 
 
@@ -1127,7 +1123,7 @@ namespace MelvoZa.Form.Core.Api
                 {
                     var recordId = item;
                     var formRecord = formDataList[recordId];
-                    var metaAttrModellList = new Dictionary<string, MetaAttrModel>();
+                    var metaAttrModelList = new Dictionary<string, MetaAttrModel>();
                     
                     controlModelList.ForEach(controlModel =>
                     {
@@ -1216,7 +1212,7 @@ namespace MelvoZa.Form.Core.Api
                         {
                             if (guidList.Contains(controlModel.Id))
                             {
-                                metaAttrModellList.Add(controlModel.ControlId, new MetaAttrModel()
+                                metaAttrModelList.Add(controlModel.ControlId, new MetaAttrModel()
                                 {
                                     AttrId = controlModel.ControlId,
                                     AttrName = controlModel.Name,
@@ -1227,7 +1223,7 @@ namespace MelvoZa.Form.Core.Api
                         }
                         else
                         {
-                            metaAttrModellList.Add(controlModel.ControlId, new MetaAttrModel()
+                            metaAttrModelList.Add(controlModel.ControlId, new MetaAttrModel()
                             {
                                 AttrId = controlModel.ControlId,
                                 AttrName = controlModel.Name,
@@ -1236,7 +1232,7 @@ namespace MelvoZa.Form.Core.Api
                             });
                         }
                     });
-                    retDic.Add(recordId, metaAttrModellList);
+                    retDic.Add(recordId, metaAttrModelList);
                 }
 
             }
@@ -1297,9 +1293,9 @@ namespace MelvoZa.Form.Core.Api
         {
             
             ParamWhere paramWhere = new ParamWhere(connStringKey);
-            paramWhere.AndWhere("GroupId", "52c689db-197d-4fa5-8898-e4b9226d2b8e", CompareType.Equal);
-            paramWhere.AndWhere("PublishStatus", 1, CompareType.Equal);
-            paramWhere.AndWhere("PageType", 0, CompareType.Equal);
+            paramWhere.AndWhere("GroupId", Utility.MetaDataGroupId, CompareType.Equal);
+            paramWhere.AndWhere("PublishStatus", (int)PublishStatus.Published, CompareType.Equal);
+            paramWhere.AndWhere("PageType", (int)PageType.Form, CompareType.Equal);
             total  = ServiceHelper.Service<FormDao>().Count(paramWhere);
 
             string cacheKey = $"GetMetaTypeListPage-{pageNum}-{pageSize}-{isFillMetaAttr}";
@@ -1352,7 +1348,7 @@ namespace MelvoZa.Form.Core.Api
                 return cacheObj;
 
 
-            var metaAttrModellList = new List<MetaAttrModel>();
+            var metaAttrModelList = new List<MetaAttrModel>();
 
             //获取用户有权限数据项的GUID并存入GUID List<String>
             var guidList = GetHasPermControlGuids(typeId, typeVer, token);
@@ -1369,7 +1365,7 @@ namespace MelvoZa.Form.Core.Api
                         {
                             if (guidList.Contains(controlModel.Id))
                             {
-                                metaAttrModellList.Add(new MetaAttrModel()
+                                metaAttrModelList.Add(new MetaAttrModel()
                                 {
                                     AttrId = controlModel.ControlId,
                                     AttrName = controlModel.Name,
@@ -1379,7 +1375,7 @@ namespace MelvoZa.Form.Core.Api
                         }
                         else
                         {
-                            metaAttrModellList.Add(new MetaAttrModel()
+                            metaAttrModelList.Add(new MetaAttrModel()
                             {
                                 AttrId = controlModel.ControlId,
                                 AttrName = controlModel.Name,
@@ -1391,11 +1387,11 @@ namespace MelvoZa.Form.Core.Api
 
                 });
             }
-            if (metaAttrModellList != null && metaAttrModellList.Count > 0)
+            if (metaAttrModelList != null && metaAttrModelList.Count > 0)
             {
-                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModellList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
+                Utility.FormLocalCacheManager.Add(cacheKey, metaAttrModelList, new ExpirationCacheDependency(DateTime.Now.AddSeconds(5)));
             }
-            return metaAttrModellList;
+            return metaAttrModelList;
         }
 
         /// <summary>
@@ -1634,9 +1630,7 @@ namespace MelvoZa.Form.Core.Api
             formDto.TableName = "metadata_" + formDto.Id;
             formDto.PrimaryKey = "Id";
 
-            var formInfo = CreateForm(formDto);
-
-            return formInfo;
+            return CreateForm(formDto);
         }
         #endregion
 
