@@ -19,17 +19,17 @@ namespace MelvoZa.Form.Core.Helper
                 var currentUser = Utility.CurrentUser;
                 if (!string.IsNullOrEmpty(filterSql) && currentUser != null)
                 {
-                    var tempUser = Utility.UserService.GetUserByIdentityId(currentUser.IdentityId, true);
+                    var user = Utility.UserService.GetUserByIdentityId(currentUser.IdentityId, true);
                     // If the user lookup returns null, only #recordid# is replaced, and it is
                     // applied to the still-empty convertStr, so the result stays empty.
-                    if (tempUser != null && !string.IsNullOrEmpty(filterSql))
+                    if (user != null && !string.IsNullOrEmpty(filterSql))
                     {
                         // Every user value passes through SqlValue so single quotes are doubled,
                         // e.g. O'Neil becomes O''Neil.
-                        convertStr = Regex.Replace(filterSql, "#userid#", SqlValue(Convert.ToString(tempUser.ID)), RegexOptions.IgnoreCase);
+                        convertStr = Regex.Replace(filterSql, "#userid#", SqlValue(Convert.ToString(user.ID)), RegexOptions.IgnoreCase);
                         // Admins and managers get department and post placeholders replaced with
                         // empty strings; their name, account and the current time are filled in.
-                        if (tempUser.Role == Dto.Org.UserRole.Admin || tempUser.Role == Dto.Org.UserRole.Manager)
+                        if (user.Role == Dto.Org.UserRole.Admin || user.Role == Dto.Org.UserRole.Manager)
                         {
                             convertStr = Regex.Replace(convertStr, "#userMainDeptName#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptName#", "", RegexOptions.IgnoreCase);
@@ -37,25 +37,25 @@ namespace MelvoZa.Form.Core.Helper
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostName#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptID#", "", RegexOptions.IgnoreCase);
                             convertStr = Regex.Replace(convertStr, "#System_Var_CurrentDateTime#", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserID#", SqlValue(Convert.ToString(tempUser.ID ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserIdentityId#", SqlValue(Convert.ToString(tempUser.IdentityId)), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserName#", SqlValue(Convert.ToString(tempUser.Name ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserAccount#", SqlValue(Convert.ToString(tempUser.Account ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserID#", SqlValue(Convert.ToString(user.ID ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserIdentityId#", SqlValue(Convert.ToString(user.IdentityId)), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserName#", SqlValue(Convert.ToString(user.Name ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserAccount#", SqlValue(Convert.ToString(user.Account ?? "")), RegexOptions.IgnoreCase);
                         }
                         else
                         {
-                            convertStr = Regex.Replace(convertStr, "#userMainDeptName#", SqlValue(Convert.ToString(tempUser.MainDepartmentName ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#userMainDeptName#", SqlValue(Convert.ToString(user.MainDepartmentName ?? "")), RegexOptions.IgnoreCase);
                             // Uses server local time formatted as, for example, 2020-01-31
                             // 14:05:09, with no quoting applied.
                             convertStr = Regex.Replace(convertStr, "#System_Var_CurrentDateTime#", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserID#", SqlValue(Convert.ToString(tempUser.ID ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserIdentityId#", SqlValue(Convert.ToString(tempUser.IdentityId)), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserName#", SqlValue(Convert.ToString(tempUser.Name ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptID#", SqlValue(Convert.ToString(tempUser.MainDepartmentId ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptName#", SqlValue(Convert.ToString(tempUser.MainDepartmentName ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostID#", SqlValue(Convert.ToString(tempUser.MainPositionId ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostName#", SqlValue(Convert.ToString(tempUser.MainPositionName ?? "")), RegexOptions.IgnoreCase);
-                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserAccount#", SqlValue(Convert.ToString(tempUser.Account ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserID#", SqlValue(Convert.ToString(user.ID ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserIdentityId#", SqlValue(Convert.ToString(user.IdentityId)), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserName#", SqlValue(Convert.ToString(user.Name ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptID#", SqlValue(Convert.ToString(user.MainDepartmentId ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserDeptName#", SqlValue(Convert.ToString(user.MainDepartmentName ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostID#", SqlValue(Convert.ToString(user.MainPositionId ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserPostName#", SqlValue(Convert.ToString(user.MainPositionName ?? "")), RegexOptions.IgnoreCase);
+                            convertStr = Regex.Replace(convertStr, "#System_Var_LoginUserAccount#", SqlValue(Convert.ToString(user.Account ?? "")), RegexOptions.IgnoreCase);
                         }
                     }
                     if (!string.IsNullOrEmpty(recordId))
