@@ -1002,18 +1002,18 @@ namespace MelvoZa.Form.Core.Api
                                         var datasource = JsonConvert.DeserializeObject<List<TextValueModel>>(attr.value);
                                         if (datasource != null && datasource.Count > 0)
                                         {
-                                            var _filedValue = "";
+                                            var displayValue = "";
                                             datasource.ForEach(item =>
                                             {
                                                 if (("," + filedValue.Trim(',') + ",").IndexOf("," + item.value + ",") > -1)
                                                 {
-                                                    _filedValue += item.text + ",";
+                                                    displayValue += item.text + ",";
                                                 }
 
                                             });
-                                            if (!string.IsNullOrEmpty(_filedValue))
+                                            if (!string.IsNullOrEmpty(displayValue))
                                             {
-                                                filedValue = _filedValue.Trim(',');
+                                                filedValue = displayValue.Trim(',');
                                             }
                                         }
                                     }
@@ -1030,18 +1030,18 @@ namespace MelvoZa.Form.Core.Api
                                     var datasource = JsonConvert.DeserializeObject<List<TextValueModel>>(attr.value);
                                     if (datasource != null && datasource.Count > 0)
                                     {
-                                        var _filedValue = "";
+                                        var displayValue = "";
                                         datasource.ForEach(item =>
                                         {
                                             if (("," + filedValue.Trim(',') + ",").IndexOf("," + item.value + ",") > -1)
                                             {
-                                                _filedValue += item.text + ",";
+                                                displayValue += item.text + ",";
                                             }
 
                                         });
-                                        if (!string.IsNullOrEmpty(_filedValue))
+                                        if (!string.IsNullOrEmpty(displayValue))
                                         {
-                                            filedValue = _filedValue.Trim(',');
+                                            filedValue = displayValue.Trim(',');
                                         }
                                     }
                                 }
@@ -1149,18 +1149,18 @@ namespace MelvoZa.Form.Core.Api
                                             var datasource = JsonConvert.DeserializeObject<List<TextValueModel>>(attr.value);
                                             if (datasource != null && datasource.Count > 0)
                                             {
-                                                var _filedValue = "";
+                                                var displayValue = "";
                                                 datasource.ForEach(itemMeta =>
                                                 {
                                                     if (("," + filedValue.Trim(',') + ",").IndexOf("," + itemMeta.value + ",") > -1)
                                                     {
-                                                        _filedValue += itemMeta.text + ",";
+                                                        displayValue += itemMeta.text + ",";
                                                     }
 
                                                 });
-                                                if (!string.IsNullOrEmpty(_filedValue))
+                                                if (!string.IsNullOrEmpty(displayValue))
                                                 {
-                                                    filedValue = _filedValue.Trim(',');
+                                                    filedValue = displayValue.Trim(',');
                                                 }
                                             }
                                         }
@@ -1177,18 +1177,18 @@ namespace MelvoZa.Form.Core.Api
                                         var datasource = JsonConvert.DeserializeObject<List<TextValueModel>>(attr.value);
                                         if (datasource != null && datasource.Count > 0)
                                         {
-                                            var _filedValue = "";
+                                            var displayValue = "";
                                             datasource.ForEach(itemMeta =>
                                             {
                                                 if (("," + filedValue.Trim(',') + ",").IndexOf("," + itemMeta.value + ",") > -1)
                                                 {
-                                                    _filedValue += itemMeta.text + ",";
+                                                    displayValue += itemMeta.text + ",";
                                                 }
 
                                             });
-                                            if (!string.IsNullOrEmpty(_filedValue))
+                                            if (!string.IsNullOrEmpty(displayValue))
                                             {
-                                                filedValue = _filedValue.Trim(',');
+                                                filedValue = displayValue.Trim(',');
                                             }
                                         }
                                     }
