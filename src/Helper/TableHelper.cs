@@ -241,18 +241,18 @@ namespace MelvoZa.Form.Core.Helper
                     // The cache lifetime is read from configuration: meta-data forms use
                     // MetaFormRecordDataCacheSecond and other forms use FormRecordDataCacheSecond.
                     // A missing or non-numeric setting leaves it at 0.
-                    int secondslv = 0;
+                    int cacheSeconds = 0;
 
                     if (Utility.MetaDataGroupId == formDto.RootId)
                     {
                         if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"]))
                         {
-                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out secondslv);
+                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out cacheSeconds);
                         }
                     }
                     else if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["FormRecordDataCacheSecond"]))
                     {
-                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
+                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out cacheSeconds);
                     }
 
                 }
@@ -494,25 +494,25 @@ namespace MelvoZa.Form.Core.Helper
                 if (DataPairInfos.Count > 0)
                 {
                     // 过期时间
-                    int secondslv = 0;  
+                    int cacheSeconds = 0;  
                     // A lifetime of 0 or less, from a missing or unparsable setting, disables
                     // caching for this read.
                     if (Utility.MetaDataGroupId == formDto.RootId)
                     {
                         if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"]))
                         {
-                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out secondslv);
+                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out cacheSeconds);
                         }
                     }
                     else if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["FormRecordDataCacheSecond"]))
                     {
-                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
+                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out cacheSeconds);
                     }
                    
                     // An existing entry is left untouched, so its original expiry still applies.
-                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
+                    if (cacheSeconds > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
                     {
-                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
+                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(cacheSeconds)));
                     }
                 }
 
@@ -647,10 +647,10 @@ namespace MelvoZa.Form.Core.Helper
                 {
 
                     // The short fixed lifetime limits how long a stale lookup can be served.
-                    var secondslv = 5; //5秒缓存
-                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(rowCacheKey))
+                    var cacheSeconds = 5; //5秒缓存
+                    if (cacheSeconds > 0 && !Utility.FormCacheManager.ContainsKey(rowCacheKey))
                     {
-                        Utility.FormCacheManager.Add(rowCacheKey, DataPairInfos, new ExpirationCacheDependency(DateTime.Now.AddSeconds(secondslv)));
+                        Utility.FormCacheManager.Add(rowCacheKey, DataPairInfos, new ExpirationCacheDependency(DateTime.Now.AddSeconds(cacheSeconds)));
                     }
                 }
 
@@ -734,11 +734,11 @@ namespace MelvoZa.Form.Core.Helper
                 {
                     result = true;
                 }
-                var secondslv = 5; //5秒缓存
+                var cacheSeconds = 5; //5秒缓存
                 // On an exception before this point nothing is cached, and false is returned.
-                if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(rowCacheKey))
+                if (cacheSeconds > 0 && !Utility.FormCacheManager.ContainsKey(rowCacheKey))
                 {
-                    Utility.FormCacheManager.Add(rowCacheKey, result, new ExpirationCacheDependency(DateTime.Now.AddSeconds(secondslv)));
+                    Utility.FormCacheManager.Add(rowCacheKey, result, new ExpirationCacheDependency(DateTime.Now.AddSeconds(cacheSeconds)));
                 }
 
             }
@@ -862,22 +862,22 @@ namespace MelvoZa.Form.Core.Helper
                 //加入缓存
                 if (DataPairInfos.Count > 0)
                 {
-                    int secondslv = 0;  
+                    int cacheSeconds = 0;  
                     if (Utility.MetaDataGroupId == formDto.RootId)
                     {
                         if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"]))
                         {
-                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out secondslv);
+                            int.TryParse(FormAppConfig.AppSettings["MetaFormRecordDataCacheSecond"], out cacheSeconds);
                         }
                     }
                     else if (!string.IsNullOrEmpty(FormAppConfig.AppSettings["FormRecordDataCacheSecond"]))
                     {
-                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out secondslv);
+                        int.TryParse(FormAppConfig.AppSettings["FormRecordDataCacheSecond"], out cacheSeconds);
                     }
 
-                    if (secondslv > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
+                    if (cacheSeconds > 0 && !Utility.FormCacheManager.ContainsKey(cacheKey))
                     {
-                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(secondslv)));
+                        Utility.FormCacheManager.Add(cacheKey, DataPairInfos, new ExpirationCacheDependency(TimeSpan.FromSeconds(cacheSeconds)));
                     }
                 }
 
@@ -1305,10 +1305,10 @@ namespace MelvoZa.Form.Core.Helper
             try
             {
                 rt = updateBuilder.Execute();
-                var pkkey =  "FORMRECORDDATA-" + formInfo.TableName + "-" + recordId;
+                var recordCacheKey =  "FORMRECORDDATA-" + formInfo.TableName + "-" + recordId;
                 // The cached read for this record is dropped after the write so GetData does not
                 // return stale values.
-                Utility.FormCacheManager.Remove(pkkey);
+                Utility.FormCacheManager.Remove(recordCacheKey);
                 // A log entry is written only when a row actually changed and logging is enabled.
                 if (rt > 0 && addLog)
                 {
@@ -1394,8 +1394,8 @@ namespace MelvoZa.Form.Core.Helper
                                 .Where(primaryKey, id, DataTypes.Char);
                         // The result is the row count of the last delete only, not a total.
                         result = delBuilder.Execute();
-                        var pkkey = "FORMRECORDDATA-" + formInfo.TableName + "-" + id;
-                        Utility.FormCacheManager.Remove(pkkey);
+                        var recordCacheKey = "FORMRECORDDATA-" + formInfo.TableName + "-" + id;
+                        Utility.FormCacheManager.Remove(recordCacheKey);
 
                         strSql += "," + context.Data.DbProvider.GetSqlForDeleteBuilder(delBuilder.BuilderData);
                     }
