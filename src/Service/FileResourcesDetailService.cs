@@ -280,7 +280,7 @@ namespace MelvoZa.Form.Core.Service
             bool isSuccess = FileResourcesDetailDao.DeleteByFolderId(folderId, out msg);
             if (isSuccess)
             {
-                Utility._formFileResourcesDetailCacheManger.ClearAll();
+                Utility.FormFileResourcesDetailCacheManger.ClearAll();
                 Utility.FormFileResourceDataCacheManger.ClearAll();
             }
             return isSuccess;

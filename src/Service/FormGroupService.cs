@@ -268,7 +268,7 @@ namespace MelvoZa.Form.Core.Service
         {
             var systemIds = FormGroupDao.GetSystemFormGroup().Select(x => x.Id).ToList();
             var list = ToInfos(FormGroupDao.Select(x => string.IsNullOrEmpty(x.ParentId) && !systemIds.Contains(x.Id) && predicate(x)));
-            new PermFilter().FilterFormGroup(list, (FormGroupInfo)null, userId);
+            new PermFilter().FilterFormGroup(list, null, userId);
             return list;
         }
 

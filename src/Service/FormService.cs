@@ -143,13 +143,13 @@ namespace MelvoZa.Form.Core.Service
             if (null != developVersionFomSetting)
             {
                 developVersionFomSetting.Resources = resources;
-                ((IBaseServiceDao<FormSettingTable, FormSettingData>)formSettingDao).Update(developVersionFomSetting);
+                formSettingDao.Update(developVersionFomSetting);
             }
             FormSettingData formSettingData = null == form ? null : formSettingDao.GetDataByFormIdAndFormVer(formId, form.FormVer);
             if (null != formSettingData)
             {
                 formSettingData.Resources = resources;
-                ((IBaseServiceDao<FormSettingTable, FormSettingData>)formSettingDao).Update(formSettingData);
+                formSettingDao.Update(formSettingData);
             }
         }
 
@@ -218,7 +218,7 @@ namespace MelvoZa.Form.Core.Service
             string cacheKeyForm = "FORMDATA-";
             if (!string.IsNullOrEmpty(formEntity.Id) && !string.IsNullOrEmpty(formVer))
             {
-                cacheKeyForm = "FORMDATA-" + formEntity.Id + "-" + formVer.ToString() + "-" + formEntity.PageType.ToString();
+                cacheKeyForm = "FORMDATA-" + formEntity.Id + "-" + formVer + "-" + formEntity.PageType.ToString();
             }
             formData = (FormData)Utility.FormCacheManager.Get(cacheKeyForm);
             if (null == formData)
@@ -871,8 +871,7 @@ namespace MelvoZa.Form.Core.Service
 
         public bool IsExist(string groupId, string formName)
         {
-            FormGroupData groupData = ((IBaseServiceDao<FormGroupTable, FormGroupData>)formGroupDao)
-                .GetById(groupId);
+            FormGroupData groupData = formGroupDao.GetById(groupId);
             if (groupData != null)
             {
                 string parentId = string.IsNullOrEmpty(groupData.RootId) ? groupData.Id : groupData.RootId;
@@ -1696,7 +1695,7 @@ namespace MelvoZa.Form.Core.Service
             formData.ChartTheme = createInfo.ChartTheme;
             formData.TableName = createInfo.TableName;
             formData.DataSourceType = createInfo.DataSourceType;
-            formData.FormGroup = ((IBaseServiceDao<FormGroupTable, FormGroupData>)formGroupDao).GetById(createInfo.GroupId);
+            formData.FormGroup = formGroupDao.GetById(createInfo.GroupId);
             formData.GroupId = formData.FormGroup.Id;
             formData.PublicExtend = createInfo.PublicExtend;
             formData.PublicCss = createInfo.PublicCss;
@@ -1922,7 +1921,7 @@ namespace MelvoZa.Form.Core.Service
             formData.PublishStatus = updateInfo.Status;
 
             formData.DataSourceType = updateInfo.DataSourceType;
-            formData.FormGroup = ((IBaseServiceDao<FormGroupTable, FormGroupData>)formGroupDao).GetById(updateInfo.GroupId);
+            formData.FormGroup = formGroupDao.GetById(updateInfo.GroupId);
             formData.GroupId = formData.FormGroup.Id;
             formData.Assembly = updateInfo.Assembly;
             formData.TableName = updateInfo.TableName;
@@ -2216,7 +2215,7 @@ namespace MelvoZa.Form.Core.Service
 
             formData.DataSourceType = sourceFormDto.DataSourceType;
             // The group must exist: its Id and PublishStatus are read right after the lookup.
-            formData.FormGroup = ((IBaseServiceDao<FormGroupTable, FormGroupData>)formGroupDao).GetById(sourceFormDto.GroupId);
+            formData.FormGroup = formGroupDao.GetById(sourceFormDto.GroupId);
             formData.GroupId = formData.FormGroup.Id;
             formData.PublishStatus = formData.FormGroup.PublishStatus;
             sourceFormDto.Status = formData.FormGroup.PublishStatus;
@@ -2972,7 +2971,7 @@ namespace MelvoZa.Form.Core.Service
         }
         public DatabaseSourceData CreateDataSource(DatabaseSourceData data)
         {
-            var result = databaseSourceDao.Insert(data);
+            databaseSourceDao.Insert(data);
             return this.GetDataSourceById(data.Id);
         }
 

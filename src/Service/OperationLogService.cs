@@ -476,12 +476,10 @@ namespace MelvoZa.Form.Core.Service
             if (result != null)
             {
 
-                var list = result.Select(m =>
+                return result.Select(m =>
                 {
                     return AutoMapper.Mapper.Map<OperationLogInfo>(m);
                 }).ToList();
-
-                return list;
             }
 
             // Returns null, not an empty list, when the store gives back no result.
@@ -498,12 +496,10 @@ namespace MelvoZa.Form.Core.Service
             if (result != null)
             {
 
-                var list = result.Select(m =>
+                return result.Select(m =>
                 {
                     return AutoMapper.Mapper.Map<OperationLogInfo>(m);
                 }).ToList();
-
-                return list;
             }
 
             return null;
