@@ -139,11 +139,11 @@ namespace MelvoZa.Form.Core.Service
                 {
                 }
             }
-            FormSettingData developVersionFomSetting = formSettingDao.GetDataByFormIdAndFormVer(formId, 0);
-            if (null != developVersionFomSetting)
+            FormSettingData developVersionFormSetting = formSettingDao.GetDataByFormIdAndFormVer(formId, 0);
+            if (null != developVersionFormSetting)
             {
-                developVersionFomSetting.Resources = resources;
-                formSettingDao.Update(developVersionFomSetting);
+                developVersionFormSetting.Resources = resources;
+                formSettingDao.Update(developVersionFormSetting);
             }
             FormSettingData formSettingData = null == form ? null : formSettingDao.GetDataByFormIdAndFormVer(formId, form.FormVer);
             if (null != formSettingData)
@@ -248,16 +248,16 @@ namespace MelvoZa.Form.Core.Service
                     {
                         pcFormId = this.GetPcFormIdBySettingId(formData.FormSettingId);
                     }
-                    string tempforsettingid = formSettingDao.GetIdByFormIdAndFormVer(pcFormId, 0);
-                    if (string.IsNullOrEmpty(tempforsettingid))
+                    string developSettingId = formSettingDao.GetIdByFormIdAndFormVer(pcFormId, 0);
+                    if (string.IsNullOrEmpty(developSettingId))
                     {
                         // The lock is static, so it serialises develop-row creation across every
                         // FormService instance in this process, but not across processes.
                         lock (createDevelopVerLock)
                         {
                             //double check
-                            tempforsettingid = formSettingDao.GetIdByFormIdAndFormVer(pcFormId, 0);
-                            if (string.IsNullOrEmpty(tempforsettingid))
+                            developSettingId = formSettingDao.GetIdByFormIdAndFormVer(pcFormId, 0);
+                            if (string.IsNullOrEmpty(developSettingId))
                             {
                                 //有些表单无formsetting
                                 string devFormSettingId = CreateDevelopVerFormSetting(formData, pcFormId);
@@ -267,7 +267,7 @@ namespace MelvoZa.Form.Core.Service
                     }
                     else
                     {
-                        formData.FormSettingId = tempforsettingid;
+                        formData.FormSettingId = developSettingId;
                     }
                 }
                 FixedNoFormSettingData(formData);
@@ -673,8 +673,8 @@ namespace MelvoZa.Form.Core.Service
             FormDTO formDtoDev = Get(formId);
             var formInfo = formDto.FormInfo;
 
-            FormDTO pcDto = null;
-            FormInfo pcFormInfo = null;
+            FormDTO targetDto = null;
+            FormInfo mobileFormInfo = null;
 
             if (formDto.PageType == PageType.Computer)
             {
@@ -685,42 +685,42 @@ namespace MelvoZa.Form.Core.Service
                 {
                     if (createMobile)
                     {
-                        pcFormInfo = CreateMobile(Utility.CurrentUser, formDtoDev, formDto);
-                        return pcFormInfo.Id;
+                        mobileFormInfo = CreateMobile(Utility.CurrentUser, formDtoDev, formDto);
+                        return mobileFormInfo.Id;
                     }
                     return string.Empty;
                 }
-                pcDto = GetByVer(mbFormId, "0");
+                targetDto = GetByVer(mbFormId, "0");
                 // The mobile layout is rebuilt from the PC blocks when it is empty, or when it has
                 // no controls while the PC form has some.
-                if (pcDto.FormInfo.Container.Blocks.Count == 0 || (formInfo.GetControls().Count > 0 && pcDto.FormInfo.GetControls().Count == 0))
+                if (targetDto.FormInfo.Container.Blocks.Count == 0 || (formInfo.GetControls().Count > 0 && targetDto.FormInfo.GetControls().Count == 0))
                 {
-                    pcDto.FormInfo.Container.Blocks.Clear();
-                    FormHelper.MergeBlockToMobile(formInfo, pcDto.FormInfo);
+                    targetDto.FormInfo.Container.Blocks.Clear();
+                    FormHelper.MergeBlockToMobile(formInfo, targetDto.FormInfo);
                 }
             }
             else
             {
                 string pcFormId = GetPcFormIdBySettingId(formDtoDev.FormSettingId);
-                pcDto = GetByVer(pcFormId, "0");
+                targetDto = GetByVer(pcFormId, "0");
                 // A PC target with no blocks takes the mobile container as its starting layout.
-                if (pcDto.FormInfo.Container.Blocks.Count == 0)
+                if (targetDto.FormInfo.Container.Blocks.Count == 0)
                 {
-                    pcDto.FormInfo.Container = TransExpV2<ContainerInfo, ContainerInfo>.Trans(formInfo.Container);
+                    targetDto.FormInfo.Container = TransExpV2<ContainerInfo, ContainerInfo>.Trans(formInfo.Container);
                 }
             }
 
             var controls = formInfo.GetControls();
-            var pcFinalInfo = pcDto.FormInfo;
-            var pcControls = pcFinalInfo.GetControls();
+            var targetInfo = targetDto.FormInfo;
+            var targetControls = targetInfo.GetControls();
 
             // 新增同步到移动表单
             foreach (var control in controls)
             {
                 ControlInfo finalControl = null;
-                foreach (var temp in pcFinalInfo.Container.Blocks)
+                foreach (var block in targetInfo.Container.Blocks)
                 {
-                    finalControl = temp.GetControl(control.Id);
+                    finalControl = block.GetControl(control.Id);
                     if (finalControl != null)
                     {
                         break;
@@ -734,7 +734,7 @@ namespace MelvoZa.Form.Core.Service
                     finalControl.Setting = control.Setting;
                     // A control missing on the target side is appended to the first column of the
                     // last block. This needs at least one block with at least one column.
-                    pcFinalInfo.Container.Blocks[pcFinalInfo.Container.Blocks.Count - 1].Columns[0].Controls.Add(finalControl);
+                    targetInfo.Container.Blocks[targetInfo.Container.Blocks.Count - 1].Columns[0].Controls.Add(finalControl);
                 }
                 else
                 {
@@ -746,12 +746,12 @@ namespace MelvoZa.Form.Core.Service
             }
 
             //删除移动表单已有，但会到pc表单不存在的控件
-            foreach (var control in pcControls)
+            foreach (var control in targetControls)
             {
                 bool exist = false;
-                foreach (var temp in controls)
+                foreach (var sourceControl in controls)
                 {
-                    if (temp.Id == control.Id)
+                    if (sourceControl.Id == control.Id)
                     {
                         exist = true;
                         break;
@@ -759,7 +759,7 @@ namespace MelvoZa.Form.Core.Service
                 }
                 if (!exist)
                 {
-                    pcFinalInfo.RemoveControl(control.Id);
+                    targetInfo.RemoveControl(control.Id);
                 }
             }
 
@@ -768,16 +768,16 @@ namespace MelvoZa.Form.Core.Service
             FormSettingData formSetting = formSettingDao.GetById(formDto.FormSettingId);
             if (formDto.PageType == PageType.Mobile)
             {
-                formSetting.PcContents = JsonConvert.SerializeObject(pcFinalInfo);
+                formSetting.PcContents = JsonConvert.SerializeObject(targetInfo);
             }
             else
             {
-                formSetting.MbContents = JsonConvert.SerializeObject(pcFinalInfo);
+                formSetting.MbContents = JsonConvert.SerializeObject(targetInfo);
             }
 
             formSettingService.formSettingDao.Update(formSetting);
 
-            return pcDto.Id;
+            return targetDto.Id;
         }
 
         /// <summary>
@@ -796,13 +796,13 @@ namespace MelvoZa.Form.Core.Service
                 ConvertToFormData(form);
                 FormInfo formInfo = FormHelper.ConvertFormInfo(form);
 
-                string setformId = string.Empty;
+                string mobileFormId = string.Empty;
                 IEnumerable<FormSettingData> formSettingData = null;
                 if (!string.IsNullOrEmpty(form.FormSettingId))
                 {
                     // The mobile id is looked up before anything is deleted, because the lookup
                     // needs the setting rows that are removed below.
-                    setformId = GetFormIdBySettingId(form.FormSettingId, PageType.Mobile);
+                    mobileFormId = GetFormIdBySettingId(form.FormSettingId, PageType.Mobile);
                     formSettingData = formSettingDao.GetDataByFormId(form.Id, "ID", null, null, null, null);
                 }
                 // The data table is dropped only on request, and only for built-in data sources.
@@ -815,9 +815,9 @@ namespace MelvoZa.Form.Core.Service
                 {
                     formSettingDao.Delete(formSettingData, false);
                 }
-                if (!string.IsNullOrEmpty(setformId))
+                if (!string.IsNullOrEmpty(mobileFormId))
                 {
-                    formDao.Delete(setformId);
+                    formDao.Delete(mobileFormId);
                 }
                 formDao.Delete(form);
             }
@@ -1382,7 +1382,7 @@ namespace MelvoZa.Form.Core.Service
                 }
                 bool isMe = true;
 
-                var obj = new
+                var versionItem = new
                 {
                     formSettingId = formSettingData.Id,
                     formId = sourceFormId,
@@ -1396,13 +1396,13 @@ namespace MelvoZa.Form.Core.Service
 
                 // Published versions keep the order of the query. The develop row is moved to the
                 // front of the list.
-                if (obj.formVer > 0)
+                if (versionItem.formVer > 0)
                 {
-                    versionList.Add(obj);
+                    versionList.Add(versionItem);
                 }
                 else
                 {
-                    versionList.Insert(0, obj);
+                    versionList.Insert(0, versionItem);
                 }
             });
             return versionList;
@@ -1598,12 +1598,12 @@ namespace MelvoZa.Form.Core.Service
             // form's develop version.
             IList<FormData> formDataList = formDao.GetForms(tableName, pageType, dataSourceType).ToList();
 
-            List<FormData> finlFormDataList = new List<FormData>();
+            List<FormData> versionFormDataList = new List<FormData>();
             foreach (FormData formData in formDataList)
             {
-                finlFormDataList.Add(GetDataByVer(formData.Id, formVer));
+                versionFormDataList.Add(GetDataByVer(formData.Id, formVer));
             }
-            return finlFormDataList;
+            return versionFormDataList;
         }
 
         public int GetMaxSettingVer(string formId)
@@ -1706,10 +1706,10 @@ namespace MelvoZa.Form.Core.Service
             formData.PublishStatus = createInfo.Status;
             formData.Resources = createInfo.Resources;
 
-            bool bInert = false;
+            bool isNewSetting = false;
             if (null == formSettingData)
             {
-                bInert = true;
+                isNewSetting = true;
                 formSettingData = new FormSettingData()
                 {
                     Id = formData.FormSettingId
@@ -1720,7 +1720,7 @@ namespace MelvoZa.Form.Core.Service
             {
                 // Setting-level fields are filled only for a new row. An existing row keeps them,
                 // and only its contents, name, form id and version are overwritten.
-                if (bInert)
+                if (isNewSetting)
                 {
                     formSettingData.CreateId = formData.CreatorId;
                     formSettingData.CreateTime = formData.CreateTime;
@@ -1784,7 +1784,7 @@ namespace MelvoZa.Form.Core.Service
             try
             {
                 formDao.Insert(formData);
-                if (bInert)
+                if (isNewSetting)
                 {
                     formSettingDao.Insert(formSettingData);
                 }
@@ -1884,10 +1884,10 @@ namespace MelvoZa.Form.Core.Service
                 updateInfo.VerRemark = formData.VerRemark;
                 if (formData.PageType == PageType.Computer)
                 {
-                    FormSettingData tempSetting = formSettingDao.GetDevelopVerDataByFormId(formData.Id);
-                    if (null != tempSetting)
+                    FormSettingData developSetting = formSettingDao.GetDevelopVerDataByFormId(formData.Id);
+                    if (null != developSetting)
                     {
-                        formSettingDao.Delete(tempSetting);
+                        formSettingDao.Delete(developSetting);
                     }
                 }
             }
@@ -1927,10 +1927,10 @@ namespace MelvoZa.Form.Core.Service
             formData.TableName = updateInfo.TableName;
             formData.Resources = updateInfo.Resources;
 
-            bool bInert = false;
+            bool isNewSetting = false;
             if (null == formSettingData)
             {
-                bInert = true;
+                isNewSetting = true;
                 formSettingData = new FormSettingData()
                 {
                     Id = formData.FormSettingId
@@ -1991,7 +1991,7 @@ namespace MelvoZa.Form.Core.Service
             try
             {
                 formDao.Update(formData);
-                if (bInert)
+                if (isNewSetting)
                 {
                     formSettingDao.Insert(formSettingData);
                 }
@@ -2305,8 +2305,8 @@ namespace MelvoZa.Form.Core.Service
             , FormSettingData formSettingData, string fields = "", string listFields = "")
         {
             IList<ControlInfo> masterControls = masterFormDto.FormInfo.GetControls();
-            List<string> masterLogics = new List<string>();
-            List<string> listLogics = new List<string>();
+            List<string> selectedFields = new List<string>();
+            List<string> selectedListFields = new List<string>();
             if (!string.IsNullOrEmpty(fields))
             {
                 string[] fieldsArr = fields.Split(",");
@@ -2314,7 +2314,7 @@ namespace MelvoZa.Form.Core.Service
                 {
                     if (!string.IsNullOrEmpty(t))
                     {
-                        masterLogics.Add(t);
+                        selectedFields.Add(t);
                     }
                 }
             }
@@ -2325,7 +2325,7 @@ namespace MelvoZa.Form.Core.Service
                 {
                     if (!string.IsNullOrEmpty(t))
                     {
-                        listLogics.Add(t);
+                        selectedListFields.Add(t);
                     }
                 }
             }
@@ -2412,7 +2412,7 @@ namespace MelvoZa.Form.Core.Service
                                             // Sub-table columns are kept only when listed in
                                             // listFields. ID, createTime and modifiedTime are
                                             // always kept.
-                                            if (listLogics.Contains(loadField) || loadField == "ID" || loadField == "createTime" || loadField == "modifiedTime")
+                                            if (selectedListFields.Contains(loadField) || loadField == "ID" || loadField == "createTime" || loadField == "modifiedTime")
                                             {
                                                 finalFields.Add(tempField);
                                             }
@@ -2425,7 +2425,7 @@ namespace MelvoZa.Form.Core.Service
 
                                 dicTemp.Add(controlId, tempControl);
                             }
-                            else if (masterLogics.Contains(tempControl.FiledName))
+                            else if (selectedFields.Contains(tempControl.FiledName))
                             {
                                 dicTemp.Add(controlId, tempControl);
                             }
