@@ -101,8 +101,7 @@ namespace MelvoZa.Form.Core.Service
             //获取模板对象
             var formInfo = ServiceHelper.Service<FormService>().GetByVer(formId, "0");
             List<LanguageData> customLangInfos = new List<LanguageData>();
-            List<CustomLanguageInfo> cust = new List<CustomLanguageInfo>();
-            IList<CustomLanguageInfo> custLangInfos = null;
+            List<CustomLanguageInfo> matchedInfos = new List<CustomLanguageInfo>();
 
             // Template placeholders are matched as CUSTOM_<letters>_<n> or CUSTOM_<n>, where n has
             // no leading zero, so "CUSTOM_0" or "CUSTOM_x_012" are never picked up as keys.
@@ -134,7 +133,7 @@ namespace MelvoZa.Form.Core.Service
                     customLanguageInfo.Id = languageInfosFromTemplate.Id;
                     customLanguageInfo.Key = languageInfosFromTemplate.LangKey;
                     customLanguageInfo.ModifiedTime = languageInfosFromTemplate.ModifiedTime;
-                    cust.Add(customLanguageInfo);
+                    matchedInfos.Add(customLanguageInfo);
                     customLangInfos.Add(languageInfosFromTemplate);
                 }
             }
@@ -142,17 +141,16 @@ namespace MelvoZa.Form.Core.Service
             // The total counts only keys that have a stored entry; placeholders with no matching
             // row are left out of both the total and the pages.
             total = 0;
-            total = cust.Count;
+            total = matchedInfos.Count;
             // Paging is done in memory after every entry has been loaded. With pageIndex 2 and
             // pageSize 10, entries 11 to 20 are returned.
-            if (cust != null && cust.Count > 0)
+            if (matchedInfos != null && matchedInfos.Count > 0)
             {
                 //跳过前面记录，然后取当前页数据
-                custLangInfos = cust.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
-                return custLangInfos;
+                return matchedInfos.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
             }
             // This line is reached only when no entry matched. Every matched row is also added to
-            // cust, so customLangInfos is empty here and an empty list comes back.
+            // matchedInfos, so customLangInfos is empty here and an empty list comes back.
             return customLangInfos.Select(p => Mapper.Map<LanguageData, CustomLanguageInfo>(p)).ToList();
         }
 
@@ -214,7 +212,7 @@ namespace MelvoZa.Form.Core.Service
                 // gets a new GUID.
                 customLanguageInfo.Id = Guid.NewGuid().ToString();
             }
-            var no = new LanguageData()
+            var languageData = new LanguageData()
             {
                 Id = customLanguageInfo.Id,
                 LangKey = customLanguageInfo.Key,
@@ -228,10 +226,10 @@ namespace MelvoZa.Form.Core.Service
                 ModifiedTime = customLanguageInfo.CreateTime,
                 ModifierId = customLanguageInfo.CreatorId
             };
-            LanguageDao.Insert(no);
+            LanguageDao.Insert(languageData);
             // Cached translations are dropped only after the insert, so a read that happens in
             // between cannot cache the entry before it is stored.
-            RemoveInbizLangCache(no.GroupId);
+            RemoveInbizLangCache(languageData.GroupId);
         }
 
         /// <summary>
@@ -346,36 +344,36 @@ namespace MelvoZa.Form.Core.Service
             {
                 //添加key值 
 
-                CustomLanguageInfo vmlan = this.GetByKey(orgArray[i]);
+                CustomLanguageInfo newInfo = this.GetByKey(orgArray[i]);
 
-                vmlan.Id = Guid.NewGuid().ToString();
-                vmlan.Key = distArray[i];
-                vmlan.GroupId = groupId;
+                newInfo.Id = Guid.NewGuid().ToString();
+                newInfo.Key = distArray[i];
+                newInfo.GroupId = groupId;
                 // Utility.CurrentUser is dereferenced without a null check, so this needs a
                 // logged-in user.
-                vmlan.CreatorId = Utility.CurrentUser.ID;
+                newInfo.CreatorId = Utility.CurrentUser.ID;
 
                 var languageData = new LanguageData()
                 {
-                    Id = vmlan.Id,
-                    LangKey = vmlan.Key,
-                    Cn = vmlan.Cn,
-                    Tw = vmlan.Tw,
-                    En = vmlan.En,
-                    Ja = vmlan.Ja,
-                    GroupId = vmlan.GroupId,
-                    CreateTime = vmlan.CreateTime,
-                    CreatorId = vmlan.CreatorId,
-                    ModifiedTime = vmlan.CreateTime,
+                    Id = newInfo.Id,
+                    LangKey = newInfo.Key,
+                    Cn = newInfo.Cn,
+                    Tw = newInfo.Tw,
+                    En = newInfo.En,
+                    Ja = newInfo.Ja,
+                    GroupId = newInfo.GroupId,
+                    CreateTime = newInfo.CreateTime,
+                    CreatorId = newInfo.CreatorId,
+                    ModifiedTime = newInfo.CreateTime,
                 };
-                listCust.Add(vmlan);
+                listCust.Add(newInfo);
                 customLanguageData.Add(languageData);
                 RemoveInbizLangCache(languageData.GroupId);
             }
-            int InsertResult = LanguageDao.Insert(customLanguageData, false);
+            int insertResult = LanguageDao.Insert(customLanguageData, false);
             // Any insert result other than 1 yields null instead of the list, even though cache
             // entries for the group have already been cleared.
-            if (InsertResult != 1)
+            if (insertResult != 1)
                 return null;
             return listCust;
         }
@@ -417,8 +415,8 @@ namespace MelvoZa.Form.Core.Service
         {
             var curLanguage = Utility.CurrentLanguage;
             // Only the first match is used when several entries share the same texts.
-            var datas = this.LanguageDao.GetDatasByLang(curLanguage, groupId, cHLangText, twLangText, enLangText, jaLangText).FirstOrDefault();
-            return (Mapper.Map<LanguageData, CustomLanguageInfo>(datas));
+            var data = this.LanguageDao.GetDatasByLang(curLanguage, groupId, cHLangText, twLangText, enLangText, jaLangText).FirstOrDefault();
+            return Mapper.Map<LanguageData, CustomLanguageInfo>(data);
         }
 
         /// <summary>
