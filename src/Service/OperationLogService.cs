@@ -287,32 +287,32 @@ namespace MelvoZa.Form.Core.Service
                     var i = waitDeleteValueDicList.IndexOf(dic);
                     // A new entry per record: its own Id, and OptBefore stays empty when the
                     // dictionary is null or empty.
-                    var tempOpLogEntity = AutoMapper.Mapper.Map<Data.FormData, ESProvider.Dto.EFormOperationLogData>(entity);
+                    var opLogEntity = AutoMapper.Mapper.Map<Data.FormData, ESProvider.Dto.EFormOperationLogData>(entity);
 
                     if (dic != null && dic.Count > 0)
                     {
-                        var oValuesDic = new Dictionary<string, string>();
+                        var deletedValuesDic = new Dictionary<string, string>();
                         foreach (var item in dic)
                         {
                             //删除表单操作日志前的值时，将选型控件的 值 替换为 显示的文本
                             string showValueStr = Helper.FormHelper.GetControlShowValueByValue(Helper.FormHelper.GetControlByField(formInfo, item.Key), item.Value);
                             string fieldName = Helper.FormHelper.GetNameByField(formInfo, item.Key);
-                            if (!oValuesDic.ContainsKey(fieldName))
+                            if (!deletedValuesDic.ContainsKey(fieldName))
                             {
-                                oValuesDic.Add(fieldName, showValueStr);
+                                deletedValuesDic.Add(fieldName, showValueStr);
                             }
                         }
 
-                        tempOpLogEntity.OptBefore = Newtonsoft.Json.JsonConvert.SerializeObject(oValuesDic);
+                        opLogEntity.OptBefore = Newtonsoft.Json.JsonConvert.SerializeObject(deletedValuesDic);
                     }
 
-                    tempOpLogEntity.OptAfter = "";
-                    tempOpLogEntity.OptType = (int)IApi.Domain.OperationType.DeleteRecord;
-                    tempOpLogEntity.OptContent = "";
-                    tempOpLogEntity.RecordId = recordIds[i];
-                    tempOpLogEntity.OptTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    opLogEntity.OptAfter = "";
+                    opLogEntity.OptType = (int)IApi.Domain.OperationType.DeleteRecord;
+                    opLogEntity.OptContent = "";
+                    opLogEntity.RecordId = recordIds[i];
+                    opLogEntity.OptTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-                    ESProvider.Log.EFormOperationLogProvider.WriteLog(tempOpLogEntity);
+                    ESProvider.Log.EFormOperationLogProvider.WriteLog(opLogEntity);
                 }
 
             }
@@ -455,20 +455,20 @@ namespace MelvoZa.Form.Core.Service
 
             // The Descending flag chooses the direction. An unknown OrderBy value sends an empty
             // sort list, and the store then uses its default order.
-            var orderAsc = searchModel.Descending ? "desc" : "asc";
+            var sortDirection = searchModel.Descending ? "desc" : "asc";
 
             var queryOrderList = new List<Object>();
             if (searchModel.OrderBy == "opttime")
             {
-                queryOrderList.Add(new { opttime = orderAsc });
+                queryOrderList.Add(new { opttime = sortDirection });
             }
             else if (searchModel.OrderBy == "optusername")
             {
-                queryOrderList.Add(new { optusername = orderAsc });
+                queryOrderList.Add(new { optusername = sortDirection });
             }
             else if (searchModel.OrderBy == "opttype")
             {
-                queryOrderList.Add(new { opttype = orderAsc });
+                queryOrderList.Add(new { opttype = sortDirection });
             }
 
             var result = ESProvider.Log.EFormOperationLogProvider.Search(queryString, searchModel.PageIndex, searchModel.PageSize, queryOrderList, out totalCount);
