@@ -181,10 +181,10 @@ namespace MelvoZa.Form.Core.Service
             var type = Path.GetExtension(storagePath);
             // Removes the include cache keyed by the folder id, then the key for the resolved
             // group once GetFilePath has found it, because the folder id may not be the group id.
-            string fileResources = string.Format("fileresourcessystem_{0}", folderId);
-            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey(fileResources))
+            string folderCacheKey = string.Format("fileresourcessystem_{0}", folderId);
+            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey(folderCacheKey))
             {
-                Utility.FormFileResourcesDetailCacheManger.Remove(fileResources);
+                Utility.FormFileResourcesDetailCacheManger.Remove(folderCacheKey);
             }
             // Clears every group's script list, not just this group's, because the list cache is
             // not keyed by folder.
@@ -193,10 +193,10 @@ namespace MelvoZa.Form.Core.Service
             string groupId;
             var filePath = GetFilePath(folderId, "", out groupId);
             filePath = Path.Combine(filePath, fileName);
-            string fileResource = string.Format("fileresourcessystem_{0}", groupId);
-            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey(fileResource))
+            string groupCacheKey = string.Format("fileresourcessystem_{0}", groupId);
+            if (Utility.FormFileResourcesDetailCacheManger.ContainsKey(groupCacheKey))
             {
-                Utility.FormFileResourcesDetailCacheManger.Remove(fileResource);
+                Utility.FormFileResourcesDetailCacheManger.Remove(groupCacheKey);
             }
             return FileResourcesDetailDao.CreateFile(folderId, fileId, fileName, fleSize, type, userId, filePath, storagePath, groupId, out msg);
         }
@@ -212,16 +212,16 @@ namespace MelvoZa.Form.Core.Service
         {
             if (fileResourcesDao.IsExtis(folderId))
             {
-                var filerResources = fileResourcesDao.GetDbDataById(folderId);
-                filePath =Path.Combine(filerResources.FolderName,filePath);
-                if ((filerResources.FormGroupId) == (filerResources.ParentId))
+                var folder = fileResourcesDao.GetDbDataById(folderId);
+                filePath =Path.Combine(folder.FolderName,filePath);
+                if (folder.FormGroupId == folder.ParentId)
                 {
-                    groupId = filerResources.FormGroupId;
+                    groupId = folder.FormGroupId;
                     return filePath;
                 }
                 else
                 {
-                    return GetFilePath(filerResources.ParentId, filePath, out groupId);
+                    return GetFilePath(folder.ParentId, filePath, out groupId);
                 }
             }
             else

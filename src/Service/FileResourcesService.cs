@@ -124,11 +124,11 @@ namespace MelvoZa.Form.Core.Service
         /// <summary>
         /// 获目录
         /// </summary>
-        /// <param name="patentId"></param>
+        /// <param name="parentId"></param>
         /// <returns></returns>
-        public List<FileResourcesData> GetFoldersByParentId(string patentId)
+        public List<FileResourcesData> GetFoldersByParentId(string parentId)
         {
-            return FileResourcesDao.GetFileSourceByGroupId(patentId);
+            return FileResourcesDao.GetFileSourceByGroupId(parentId);
         }
 
         /// <summary>

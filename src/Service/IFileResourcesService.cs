@@ -72,9 +72,9 @@ namespace MelvoZa.Form.Core.Service {
 		/// <summary>
 		/// 根据父级ID查询文件夹
 		/// </summary>
-		/// <param name="patentId">父级Id</param>
+		/// <param name="parentId">父级Id</param>
 		/// <returns>文件夹列表</returns>
-		List<FileResourcesData> GetFoldersByParentId(string patentId);
+		List<FileResourcesData> GetFoldersByParentId(string parentId);
 
 		/// <summary>
 		/// 目录是否存在
