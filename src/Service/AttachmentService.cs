@@ -58,12 +58,12 @@ namespace MelvoZa.Form.Core.Service
         public IList<dynamic> GetAttachmentField(UserInfo userInfo)
         {
             List<dynamic> properties = new List<dynamic>();
-            dynamic temp = null;
+            dynamic field = null;
             foreach (var p in typeof(AttachmentData).GetProperties())
             {
-                temp = new ExpandoObject();
-                temp.Name = p.Name;
-                properties.Add(temp);
+                field = new ExpandoObject();
+                field.Name = p.Name;
+                properties.Add(field);
             }
             return properties;
         }

@@ -49,16 +49,16 @@ namespace MelvoZa.Form.Core.Service
         /// </summary>
         public  int CreateCustomForm(CustormFormDTO formDTO)
         {
-            CustomFormLayoutData custormData = new CustomFormLayoutData();
-            custormData.Id = formDTO.Id;
-            custormData.CreatorId = formDTO.CreatorId;
-            custormData.ModifierId = formDTO.ModifierId;
-            custormData.LayoutName = formDTO.LayoutName;
-            custormData.LayoutCode = formDTO.LayoutCode;
-            custormData.CreateTime = formDTO.CreateTime;
-            custormData.ModifiedTime = formDTO.ModifiedTime;
-            custormData.Remarks = formDTO.Remarks;
-            return formDao.Insert(custormData);
+            CustomFormLayoutData customData = new CustomFormLayoutData();
+            customData.Id = formDTO.Id;
+            customData.CreatorId = formDTO.CreatorId;
+            customData.ModifierId = formDTO.ModifierId;
+            customData.LayoutName = formDTO.LayoutName;
+            customData.LayoutCode = formDTO.LayoutCode;
+            customData.CreateTime = formDTO.CreateTime;
+            customData.ModifiedTime = formDTO.ModifiedTime;
+            customData.Remarks = formDTO.Remarks;
+            return formDao.Insert(customData);
 
         }
 

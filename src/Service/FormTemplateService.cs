@@ -294,10 +294,10 @@ namespace MelvoZa.Form.Core.Service
             // descendants.
             var result = new List<FormTemplateData>();
 
-            var hasChildren = FormTemplateDao.GetChildrenFormTemplate(parent.Id).ToList();
-            if (hasChildren.Any())
+            var directChildren = FormTemplateDao.GetChildrenFormTemplate(parent.Id).ToList();
+            if (directChildren.Any())
             {
-                foreach (var item in hasChildren)
+                foreach (var item in directChildren)
                 {
                     result.Add(item);
 
@@ -427,18 +427,18 @@ namespace MelvoZa.Form.Core.Service
             // "3MB".
             if (Convert.ToDouble(fileSize) < 102.4)
             {
-                double pTFileSize = Convert.ToDouble(fileSize);
-                result = Convert.ToString(Math.Round(pTFileSize, 2)) + "B";
+                double size = Convert.ToDouble(fileSize);
+                result = Convert.ToString(Math.Round(size, 2)) + "B";
             }
             else if (Convert.ToDouble(fileSize) < 1024 * 102.4)
             {
-                double pTFileSize = Convert.ToDouble(fileSize);
-                result = Convert.ToString(Math.Round(pTFileSize / 1024, 2)) + "KB";
+                double size = Convert.ToDouble(fileSize);
+                result = Convert.ToString(Math.Round(size / 1024, 2)) + "KB";
             }
             else
             {
-                double pTFileSize = Convert.ToDouble(fileSize);
-                result = Convert.ToString(Math.Round(pTFileSize / (1024 * 1024), 2)) + "MB";
+                double size = Convert.ToDouble(fileSize);
+                result = Convert.ToString(Math.Round(size / (1024 * 1024), 2)) + "MB";
             }
             string left = result + "";
             int index = left.IndexOf(".");
