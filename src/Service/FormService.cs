@@ -2265,7 +2265,7 @@ namespace MelvoZa.Form.Core.Service
             // A "{}" layout means no controls, so Controls is set to "{}" and not parsed.
             if (sourceFormDto.Contents != "{}")
             {
-                Dictionary<string, ControlInfo> dicTemp = new Dictionary<string, ControlInfo>();
+                Dictionary<string, ControlInfo> controlDic = new Dictionary<string, ControlInfo>();
                 if (sourceFormDto.FormInfo == null)
                 {
                     sourceFormDto.FormInfo = FormHelper.ConvertFormInfo(formData);
@@ -2276,14 +2276,14 @@ namespace MelvoZa.Form.Core.Service
                     ControlInfo tempControl = controls[i];
                     string controlId = tempControl.Id;
                     // When two controls share an id, the first one found is kept.
-                    if (!dicTemp.Keys.Contains(controlId))
+                    if (!controlDic.Keys.Contains(controlId))
                     {
-                        dicTemp.Add(controlId, tempControl);
+                        controlDic.Add(controlId, tempControl);
                     }
                 }
-                if (dicTemp.Any())
+                if (controlDic.Any())
                 {
-                    formSettingData.Controls = JsonConvert.SerializeObject(dicTemp);
+                    formSettingData.Controls = JsonConvert.SerializeObject(controlDic);
                 }
                 else
                 {
@@ -2363,7 +2363,7 @@ namespace MelvoZa.Form.Core.Service
 
             if (sourceFormDto.Contents != "{}")
             {
-                Dictionary<string, ControlInfo> dicTemp = new Dictionary<string, ControlInfo>();
+                Dictionary<string, ControlInfo> controlDic = new Dictionary<string, ControlInfo>();
                 if (sourceFormDto.FormInfo == null)
                 {
                     sourceFormDto.FormInfo = FormHelper.ConvertFormInfo(formData);
@@ -2383,7 +2383,7 @@ namespace MelvoZa.Form.Core.Service
                     {
                         ControlInfo tempControl = controls[i];
                         string controlId = tempControl.Id;
-                        if (!dicTemp.Keys.Contains(controlId))
+                        if (!controlDic.Keys.Contains(controlId))
                         {
                             // Controls with no field name, such as layout controls and sub-tables,
                             // are always kept.
@@ -2423,18 +2423,18 @@ namespace MelvoZa.Form.Core.Service
                                     }
                                 }
 
-                                dicTemp.Add(controlId, tempControl);
+                                controlDic.Add(controlId, tempControl);
                             }
                             else if (selectedFields.Contains(tempControl.FiledName))
                             {
-                                dicTemp.Add(controlId, tempControl);
+                                controlDic.Add(controlId, tempControl);
                             }
                         }
                     }
                 }
-                if (dicTemp.Any())
+                if (controlDic.Any())
                 {
-                    formSettingData.Controls = JsonConvert.SerializeObject(dicTemp);
+                    formSettingData.Controls = JsonConvert.SerializeObject(controlDic);
                 }
                 else
                 {
@@ -2503,16 +2503,16 @@ namespace MelvoZa.Form.Core.Service
 
             if (sourceFormDto.Contents != "{}")
             {
-                Dictionary<string, ControlInfo> dicTemp = new Dictionary<string, ControlInfo>();
+                Dictionary<string, ControlInfo> controlDic = new Dictionary<string, ControlInfo>();
                 if (controls != null)
                 {
                     for (int i = 0; i < controls.Count; i++)
                     {
                         ControlInfo tempControl = controls[i];
                         string controlId = tempControl.Id;
-                        if (!dicTemp.Keys.Contains(controlId))
+                        if (!controlDic.Keys.Contains(controlId))
                         {
-                            dicTemp.Add(controlId, tempControl);
+                            controlDic.Add(controlId, tempControl);
                             ControlInfo findControl = null;
                             if (tempControl.ControlType != ControlType.MasterSlave.ToString())
                             {
@@ -2551,9 +2551,9 @@ namespace MelvoZa.Form.Core.Service
                         }
                     }
                 }
-                if (dicTemp.Any())
+                if (controlDic.Any())
                 {
-                    formSettingData.Controls = JsonConvert.SerializeObject(dicTemp);
+                    formSettingData.Controls = JsonConvert.SerializeObject(controlDic);
                 }
                 else
                 {
@@ -2682,20 +2682,20 @@ namespace MelvoZa.Form.Core.Service
         /// <returns></returns>
         private string GetFormSettingControlsJson(FormInfo formInfo)
         {
-            Dictionary<string, ControlInfo> dicTemp = new Dictionary<string, ControlInfo>();
+            Dictionary<string, ControlInfo> controlDic = new Dictionary<string, ControlInfo>();
             IList<ControlInfo> controls = formInfo.GetControls();
             for (int i = 0; i < controls.Count; i++)
             {
                 ControlInfo tempControl = controls[i];
                 string controlId = tempControl.Id;
-                if (!dicTemp.Keys.Contains(controlId))
+                if (!controlDic.Keys.Contains(controlId))
                 {
-                    dicTemp.Add(controlId, tempControl);
+                    controlDic.Add(controlId, tempControl);
                 }
             }
-            if (dicTemp.Any())
+            if (controlDic.Any())
             {
-                return JsonConvert.SerializeObject(dicTemp);
+                return JsonConvert.SerializeObject(controlDic);
             }
             else
             {
