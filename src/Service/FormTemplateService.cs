@@ -351,20 +351,20 @@ namespace MelvoZa.Form.Core.Service
         /// <summary>
         /// update form template
         /// </summary>
-        public FormTemplateInfo Update(UserInfo user, FormTemplateInfo FormTemplateInfo)
+        public FormTemplateInfo Update(UserInfo user, FormTemplateInfo updateInfo)
         {
             // Returns null when no template has this Id, so callers must check before use.
-            var data = FormTemplateDao.GetById(FormTemplateInfo.Id);
+            var data = FormTemplateDao.GetById(updateInfo.Id);
             if (data == null)
             {
                 return null;
             }
-            data.TemplateName = FormTemplateInfo.TemplateName;
-            data.TemplateCode = FormTemplateInfo.TemplateCode;
+            data.TemplateName = updateInfo.TemplateName;
+            data.TemplateCode = updateInfo.TemplateCode;
             data.ModifiedTime = DateTime.Now;
             // The modifier id comes from the incoming info, while the operator name comes from the
             // passed user.
-            data.ModifiedId = FormTemplateInfo.ModifiedID;
+            data.ModifiedId = updateInfo.ModifiedID;
             data.ModifiedfyOperatorName = user.Name;
             FormTemplateDao.Update(data);
             // The update is logged only after the stored row has changed.

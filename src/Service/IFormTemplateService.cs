@@ -67,9 +67,9 @@ namespace MelvoZa.Form.Core.Service {
 		/// 修改表单模板
 		/// </summary>
 		/// <param name="user">登录用户信息</param>
-		/// <param name="FormTemplateInfo">修改信息</param>
+		/// <param name="updateInfo">修改信息</param>
 		/// <returns>模板信息</returns>
-		FormTemplateInfo Update(UserInfo user, FormTemplateInfo FormTemplateInfo);
+		FormTemplateInfo Update(UserInfo user, FormTemplateInfo updateInfo);
 
 		/// <summary>
 		/// Source data Trans
